@@ -1,0 +1,12 @@
+namespace AldeTro.Entities
+{
+    /// <summary>
+    /// Holds no data.
+    /// </summary>
+    internal class BookingType
+    {
+        public BookingType()
+        {
+        }
+    }
+}

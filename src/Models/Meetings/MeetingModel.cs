@@ -1,0 +1,68 @@
+using Talroto;
+using AldeTro.Data;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace AldeTro.Models.Meetings
+{
+    public class MeetingModel 
+    {
+        private AldeTroData Data { get; }
+
+        public MeetingModel(AldeTroData data)
+        {
+            Data = data;
+        }
+
+        /// <summary>
+        /// Returns only meetings from startDate onward that have a live nomination for a current,
+        /// unexpired horse. DISTINCT stops a meeting from repeating once per entry.
+        /// </summary>
+        public IEnumerable<MeetingInfo> GetMeetings(DateTime startDate)
+        {
+            var meetings =
+                Data.TalrotoSql.Query<Meeting>(@"SELECT DISTINCT Meet.*
+                    FROM Meet
+                    JOIN Race ON Meet.MeetingID = Race.MeetingID
+                    JOIN Noms ON Race.RaceID = Noms.RaceID
+                    JOIN Horse ON Noms.HorseID = Horse.HorseID
+                   WHERE Meet.MeetingDate >= ?
+                     AND Noms.Expired = 0
+                     AND Horse.Expired = 0
+                     AND Horse.CurrentHorse = 1", startDate)
+                    .Where(m => !string.IsNullOrEmpty(m.State) && RisaStage.Parse(m.State) >= RisaStage.Acceptances);
+
+            // The inner join drops meetings whose track is expired or not flagged RisaImport.
+            return meetings.Join
+            (
+                Data.TalrotoSql.Places.Where(p => !p.Expired && p.RisaImport),
+                m => m.TrackID,
+                p => p.PlaceID,
+                (m, p) => new MeetingInfo(m, p)
+            ); 
+        }
+    }
+
+    public class RaceRunner : Runner
+    {
+        public Race Race { get; }
+
+        public RaceRunner(Race race, Nomination nomination, Horse horse) : base(nomination, horse)
+        {
+            Race = race;
+        }
+    }
+
+    public class Runner
+    {
+        public Nomination Nomination { get; }
+        public Horse Horse { get; }
+
+        public Runner(Nomination nomination, Horse horse)
+        {
+            Nomination = nomination;
+            Horse = horse;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace AldeTro.Models.Procedures.Trackwork
+{
+    public enum ToDoDone
+    {
+        ToDo, Done, All, 
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Concurrent;
+
+namespace AldeTro.UI.ListTemplate.Internal
+{
+	/// <summary>
+	/// Gives each cell class a fixed index in order of first registration. Indices start at 0 and
+	/// are never removed, so they are unique for the life of the process.
+	/// </summary>
+	internal static class ViewTypeRegistry
+	{
+		private static readonly ConcurrentDictionary<Type, int> ViewTypes = new ConcurrentDictionary<Type, int>();
+
+		public static int Count {
+			get { return ViewTypes.Count; }
+		}
+
+		public static void Register (Type type)
+		{
+			// Checking ContainsKey before taking the lock skips locking for types already known.
+			// Inside the lock the Count read and the add cannot race, so no two types get the same
+			// index.
+			if (!ViewTypes.ContainsKey(type))
+			{
+				lock (ViewTypes)
+				{
+					ViewTypes.TryAdd(type, ViewTypes.Count);
+				}
+			}
+		}
+
+		public static int Get (Type type)
+		{
+			// Throws KeyNotFoundException for a type that was never created.
+			return ViewTypes[type];
+		}
+	}
+}
