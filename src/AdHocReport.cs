@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using SQLite;
 using System.Runtime.Serialization;
-using static AldeTro.DataUtilities;
 
 namespace AldeTro
 {

@@ -3,7 +3,6 @@ using SQLite;
 using System;
 using System.Linq;
 using System.Runtime.Serialization;
-using static AldeTro.DataUtilities;
 
 namespace AldeTro
 {

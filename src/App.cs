@@ -7,7 +7,6 @@ using AldeTro.Api.Client;
 using AldeTro.Composites;
 using AldeTro.Customisation;
 using AldeTro.Data;
-using AldeTro.Infrastructure.Internal;
 using AldeTro.Settings;
 using AldeTro.UserSettings;
 using static System.Environment;

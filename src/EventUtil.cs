@@ -11,7 +11,7 @@ namespace AldeTro
         /// <summary>
         /// True when at least one handler is attached; a null delegate means none.
         /// </summary>
-        public static bool HasConfirmedReferences(Delegate eventDelegate)
+        public static bool HasConfirmedReferences(this Delegate eventDelegate)
         {
             return eventDelegate != null && eventDelegate.GetInvocationList().Length != 0;
         }
@@ -19,7 +19,7 @@ namespace AldeTro
         /// <summary>
         /// Determines if the eventDelegate (event handler) has subscribed to the nominated object (obj) event.
         /// </summary>
-        public static bool HasConfirmedReferences(Delegate eventDelegate, object obj)
+        public static bool HasConfirmedReferences(this Delegate eventDelegate, object obj)
         {
             if (eventDelegate != null)
             {

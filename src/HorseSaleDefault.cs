@@ -2,7 +2,6 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SQLite;
-using static AldeTro.DataUtilities;
 
 namespace AldeTro
 {

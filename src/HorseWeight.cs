@@ -4,7 +4,6 @@ using SQLite;
 using System;
 using System.Linq;
 using System.Runtime.Serialization;
-using static AldeTro.DataUtilities;
 
 namespace AldeTro
 {

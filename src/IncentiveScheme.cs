@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SQLite;
 using System.Runtime.Serialization;
-using static AldeTro.DataUtilities;
 
 namespace AldeTro
 {

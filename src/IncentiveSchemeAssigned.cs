@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using SQLite;
 using System;
 using System.Runtime.Serialization;
-using static AldeTro.DataUtilities;
 
 namespace AldeTro
 {

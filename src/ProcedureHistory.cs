@@ -67,6 +67,8 @@ namespace AldeTro
         [DataMember(EmitDefaultValue = false)]
         public int NominationID { get; set; }
         [DataMember(EmitDefaultValue = false)]
+        public int SaleID { get; set; }
+        [DataMember(EmitDefaultValue = false)]
         public int ProcedurePendingID { get; set; }
         [DataMember(EmitDefaultValue = false)]
         public int PerformedByID { get; set; }

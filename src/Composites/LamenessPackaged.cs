@@ -1,4 +1,3 @@
-using Talroto.ServiceModel;
 
 namespace AldeTro.Composites
 {

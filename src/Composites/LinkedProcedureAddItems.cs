@@ -1,4 +1,3 @@
-using Talroto.ServiceModel;
 using AldeTro.Entities;
 
 namespace AldeTro.Composites

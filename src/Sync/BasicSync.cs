@@ -33,10 +33,10 @@ namespace AldeTro.Sync
 			using (await SynchroniseSemaphore.LockAsync(ct).ConfigureAwait(false))
 			{
 				// convert pending object collection to array for easy sending
-				ProcedurePendingSyncStub[] procedurePendingSyncStubs = MapProceduresPending(basicSync.ProceduresPendingStubs);
+				ProcedurePending[] procedurePendingSyncStubs = MapProceduresPending(basicSync.ProceduresPending);
 
-				LamenessSyncStub[] lamenessSyncStubs = MapLamenesses(basicSync.LamenessesStubs);
-				ProcedureHistorySyncStub[] procedureHistorySyncStubs = MapProcedureHistories(basicSync.ProcedureHistoriesStubs);
+				Lameness[] lamenessSyncStubs = MapLamenesses(basicSync.Lamenesses);
+				ProcedureHistory[] procedureHistorySyncStubs = MapProcedureHistories(basicSync.ProcedureHistories);
 
 				SyncPayload payload = new SyncPayload
 				{

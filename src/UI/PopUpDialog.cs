@@ -10,6 +10,11 @@ namespace AldeTro.UI
 {
     public class PopUpDialogButton
     {
+        /// <summary>
+        /// A plain OK button with no click handler.
+        /// </summary>
+        public static PopUpDialogButton OK => new PopUpDialogButton("OK");
+
         public string Text { get; set; }
 
         public event System.Action Clicked;

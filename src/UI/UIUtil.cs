@@ -1,6 +1,7 @@
 using Android.Content;
 using Android.App;
 using Android.OS;
+using Environment = System.Environment;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
@@ -21,11 +22,11 @@ using AldeTro.Models.Filters.People;
 using Android.Provider;
 using Java.IO;
 using Talroto.Text;
-using Talroto.Collections.Generic.Enumerators;
 using Android.Database;
 using Talroto.Collections.Generic;
 using Talroto.Threading;
 using Uri = Android.Net.Uri;
+using Activity = Android.App.Activity;
 
 namespace AldeTro.UI
 {
@@ -138,7 +139,7 @@ namespace AldeTro.UI
 		/// <param name="title">Title.</param>
 		/// <param name="currentValue">Current value.</param>
 		/// <param name="onUpdate">On update.</param>
-		public static void PromptMessageText (Context ctxt, String title, String currentValue, Action<string> onUpdate)
+		public static void PromptMessageText (this Context ctxt, String title, String currentValue, Action<string> onUpdate)
 		{
 			var input = new EditText (ctxt);
 			input.SetLines (6);
@@ -171,7 +172,7 @@ namespace AldeTro.UI
 		/// <param name="title">Title.</param>
 		/// <param name="currentValue">Current value.</param>
 		/// <param name="onUpdate">On update.</param>
-		public static void PromptStringSingle (Context ctxt, String title, String currentValue, Action<string> onUpdate)
+		public static void PromptStringSingle (this Context ctxt, String title, String currentValue, Action<string> onUpdate)
 		{
 			var builder = new AlertDialog.Builder (ctxt);
 			builder.SetTitle (title);
@@ -189,7 +190,7 @@ namespace AldeTro.UI
 			builder.Show ();
 		}
 
-		public static void PromptStringSingleNumeric (Context ctxt, String title, String currentValue, Action<string> onUpdate)
+		public static void PromptStringSingleNumeric (this Context ctxt, String title, String currentValue, Action<string> onUpdate)
 		{
 			var builder = new AlertDialog.Builder (ctxt);
 			builder.SetTitle (title);
@@ -248,7 +249,7 @@ namespace AldeTro.UI
 		/// <param name="selectedItem">Selected item.</param>
 		/// <param name="items">Items.</param>
 		/// <param name="onItemSelected">On item selected.</param>
-		public static void SelectSingleDialog (Context ctxt, string title, string selectedItem, string[] items, Action<int> onItemSelected)
+		public static void SelectSingleDialog (this Context ctxt, string title, string selectedItem, string[] items, Action<int> onItemSelected)
 		{
 			var selectedIndex = Array.IndexOf (items, selectedItem);
 			var items2 = items;
@@ -278,7 +279,7 @@ namespace AldeTro.UI
 			SelectSingleDialog (ctxt, title, selectedItem == null ? "" : selectedItem.DisplayName, itemsAsString, (index) => onItemSelected (items [index]));
 		}
 
-		public static void SelectMultiDialog (Context ctxt, string title, bool[] selectedItems, string[] items, Action<string[]> onItemsSelected)
+		public static void SelectMultiDialog (this Context ctxt, string title, bool[] selectedItems, string[] items, Action<string[]> onItemsSelected)
 		{
 			var popUp = new AlertDialog.Builder (ctxt);
 			AlertDialog dialog = null;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Android.Media;
 using AldeTro.Composites;
 using AldeTro.Data.Tables;
-using AldeTro.Models.Cloud;
 using Android.OS;
 using AldeTro.Data.DataContext;
 
@@ -18,6 +17,7 @@ namespace AldeTro.UI
     public sealed class VideoCompressor
     {
         public string FilePath { get; }
+        public static System.Collections.Generic.Dictionary<VideoQuality, string> VideoQualityMap; // SCAFFOLD
 
         public VideoCompressor(string filePath)
         {

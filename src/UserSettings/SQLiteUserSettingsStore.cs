@@ -32,7 +32,7 @@ namespace AldeTro.UserSettings
 
             // The table is created up front so that LoadSettings can query it before any save has
             // run.
-            __db = new SQLiteConnection(DatabasePath, open: true);
+            __db = new SQLiteConnection(DatabasePath);
             __db.CreateTable<UserSettingsCache>();
         }
 

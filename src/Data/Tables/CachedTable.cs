@@ -29,6 +29,13 @@ namespace AldeTro.Data.Tables
         }
         private readonly SQLiteTableCache __cache;
 
+        public CachedTable(SQLiteConnection db, Func<TEntity, int> keySelector)
+            : base(keySelector)
+        {
+            this.DB = db;
+            this.__cache = new SQLiteTableCache(this);
+        }
+
         public override void Insert(TEntity entity)
         {
             this.ThrowIfDisposed();

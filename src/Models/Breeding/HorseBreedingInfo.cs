@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Talroto.Collections.Generic.Enumerators;
 using Talroto.Text;
 using AldeTro.Data.DataContext;
-using AldeTro.UI.Controls;
 using AldeTro.UI.HorseList.ListItems;
 using AldeTro.Util;
 

@@ -1,7 +1,4 @@
 using Talroto;
-using Talroto.Data;
-using Talroto.Extensions;
-using Talroto.ServerLink.API;
 using AldeTro.Models.Procedures;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using AldeTro.Composites;
 using AldeTro.Entities;
-using AldeTro.Extensions;
 using SQLite;
 using System;
 using System.Collections.Generic;

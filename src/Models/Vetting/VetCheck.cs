@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AldeTro.ViewModels;
 
 namespace AldeTro.Models.Vetting
 {

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Text;
 using Talroto.Collections.Tables;
-using AldeTro.ViewModels;
 
 namespace AldeTro.Models.Vetting
 {

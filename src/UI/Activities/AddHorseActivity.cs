@@ -12,9 +12,6 @@ using Android.Views;
 using Android.Widget;
 
 using AldeTro.Composites;
-using AldeTro.DataModel;
-using AldeTro.DataModel.Composites;
-using AldeTro.DataModel.Messages;
 using AldeTro.UI.HorseList;
 using AldeTro.UI.ListTemplate;
 

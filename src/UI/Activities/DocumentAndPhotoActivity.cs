@@ -11,6 +11,7 @@ using Android.Content.PM;
 using Android.Graphics;
 using Android.Net;
 using Android.OS;
+using Environment = System.Environment;
 using Android.Provider;
 using Android.Runtime;
 using Android.Views;

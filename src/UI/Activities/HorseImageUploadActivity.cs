@@ -11,7 +11,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Support.V4.App;
-using AldeTro.LocalData;
 using Environment = Android.OS.Environment;
 using AldeTro.UI.ListTemplate;
 
@@ -170,8 +169,8 @@ namespace AldeTro.UI.Activities
                                     horse.Name + " - " + horseImage.CaptureDate.ToShortDateString(),
                                     horseImage.FileName,
                                     App.Settings.BusinessID,
-                                    horseImage.Width,
-                                    horseImage.Height,
+                                    (int)horseImage.Width,
+                                    (int)horseImage.Height,
                                     Convert.ToBase64String(imageData),
                                     App.ClientVersion
                                 );

@@ -1,5 +1,4 @@
 using AldeTro.UI.ListTemplate;
-using AldeTro.LocalData;
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;

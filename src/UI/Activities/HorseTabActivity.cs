@@ -16,9 +16,6 @@ using Path = System.IO.Path;
 using Resource = AldeTro.Resource;
 using Stream = System.IO.Stream;
 using MemoryStream = System.IO.MemoryStream;
-using DataType = AldeTro.Data.DataType;
-using ModifyProcedureType = AldeTro.Data.ModifyProcedureType;
-using ProcedureStatus = AldeTro.Data.ProcedureStatus;
 using System;
 using System.Linq;
 using System.Linq.Expressions;
@@ -32,12 +29,8 @@ using Android.Views.InputMethods;
 using Talroto;
 using Talroto.Collections;
 using Talroto.Collections.Generic;
-using Talroto.ComponentModel;
-using Talroto.Data;
-using Talroto.Data.Reflection;
 using Talroto.Threading;
 using Talroto.Threading.Tasks;
-using Infragistics.Controls.Grids;
 using Guid = System.Guid;
 using Intent = Android.Content.Intent;
 using Variant = Talroto.Variant;
@@ -47,7 +40,6 @@ using Debug = System.Diagnostics.Debug;
 using Android.Media;
 using Newtonsoft.Json;
 using Xamarin.Forms.Platform.Android;
-using AldeTro.UI.Forms.Pages.Dialogues.Toast.Horses;
 using Android.Graphics.Drawables;
 using Android.Net;
 
@@ -316,7 +308,7 @@ namespace AldeTro.UI.Activities
 					FormsUtil.StartActivity(new Xamarin.Forms.NavigationPage(new LamenessPage(HorseID, 0, 0)));
 					return true;
 				case Resource.Id.menu_voice_note:
-					RecordVoiceNotesActivity.Start(this, HorseID, VoiceNoteType.Progress);
+					RecordVoiceNotesActivity.Start(this, HorseID, VoiceNoteType.Progress, 0);
 					return true;
 				case Resource.Id.take_photo:
 					var takePhotoOrVideoEvent = new Android.Content.Intent();

@@ -9,7 +9,6 @@ using Android.Widget;
 using Android.Database;
 using AldeTro.UI;
 using AldeTro.UI.ListTemplate;
-using AldeTro.LocalData;
 
 namespace AldeTro.UI.Activities
 {

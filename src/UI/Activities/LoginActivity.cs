@@ -13,11 +13,9 @@ using Talroto.Threading.Tasks;
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using AppSql = AldeTro.Data.AppSql;
 using StringComparison = System.StringComparison;
 using AldeTro.Util;
 using Talroto.Collections.Generic;
-using DataType = AldeTro.Data.DataType;
 using AldeTro.UI.Forms;
 
 namespace AldeTro.UI.Activities

@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
+using Environment = System.Environment;
 using Android.Views;
 using Android.Widget;
 using Talroto;

@@ -8,14 +8,9 @@ using Android.App;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
-using Talroto.Android.Logging;
-using Talroto.Collections.Generic.Enumerators;
 using Talroto.Linq.Expressions;
 using AldeTro.Data;
 using AldeTro.Data.Tables;
-using AldeTro.Helpers;
-using AldeTro.Reporting;
-using AldeTro.Search;
 using AldeTro.UI.Dialogues;
 using AldeTro.UI.Forms;
 using AldeTro.UI.Forms.Pages;
@@ -29,7 +24,6 @@ using AldeTro.UI.PersonList;
 using AldeTro.Bluetooth;
 using Android.Support.V4.Content;
 using Android.Support.V4.App;
-using PopUpDialog = AldeTro.UI.ListTemplate.PopUpDialog;
 
 namespace AldeTro.UI.Activities
 {
@@ -819,7 +813,7 @@ namespace AldeTro.UI.Activities
                 root.Add(procTable);
 
             // Media
-            var mediaTable = new TableSection(name: "Media");
+            var mediaTable = new TableSection(caption: "Media");
             // Recent Media and video upload are hidden when sales is supported, even if documents
             // and photos are enabled.
             if(App.Data.Config.HorseScreenShowDocumentsAndPhotos && !AldeTroConfigExtensions.SalesSupported(App.Data.Config))

@@ -1,10 +1,10 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Environment = System.Environment;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using AldeTro.DataDomain;
 using AldeTro.Services.RacingData;
 using AldeTro.UI.ListTemplate;
 using System;
@@ -104,7 +104,7 @@ namespace AldeTro.UI.Activities
 			};
 			switch (SubType)
 			{
-				case NoteSubType.None:
+				case NoteSubType.Progress:
 					Note.NotesSubject = Note.SubType = "Horse progress";
 					break;
 				case NoteSubType.PreRace:
@@ -126,7 +126,7 @@ namespace AldeTro.UI.Activities
 			var dateSelectItem = new TextCell("Date", DateTime.Today.ToShortDateString());
 			// Only progress notes let the user change the date; pre- and post-race notes stay on
 			// today's date.
-			if (SubType == NoteSubType.None)
+			if (SubType == NoteSubType.Progress)
 			{
 				dateSelectItem.Tapped += () =>
 				{

@@ -10,7 +10,6 @@ using AldeTro.Data.Tables;
 using AldeTro.Data;
 using System.Threading.Tasks;
 using AldeTro.UI.ListTemplate;
-using AldeTro.UI.Enums;
 using AldeTro.Composites;
 using System.Net.Mail;
 
@@ -650,7 +649,7 @@ namespace AldeTro.UI.Activities
             person.EmailPreference = _emailPreference;
             // A new primary address is built from the form on every save. Empty fields are sent as
             // they are.
-            var address = new Data.Tables.Address ();
+            var address = new Address ();
 
             address.Address1 = _address_line1;
             address.Address2 = _address_line2;

@@ -4,6 +4,7 @@ using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Environment = System.Environment;
 
 using AldeTro.UI.ListTemplate;
 

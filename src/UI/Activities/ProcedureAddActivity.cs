@@ -11,7 +11,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Talroto;
-using Talroto.Sql;
 using AldeTro.Models.Breeding;
 
 namespace AldeTro.UI.Activities

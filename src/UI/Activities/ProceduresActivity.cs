@@ -7,12 +7,9 @@ using Android.App;
 using Android.Content.PM;
 using Android.OS;
 using Android.Widget;
-using TalrotoMVVM;
-using AldeTro.UI.FormModel;
 using AldeTro.UI.ListTemplate;
 using Android.Views;
 using Talroto;
-using Talroto.Extensions;
 
 namespace AldeTro.UI.Activities
 {
@@ -133,7 +130,7 @@ namespace AldeTro.UI.Activities
                                         }),
                                         new PopUpDialogButton("Copy", delegate
                                         {
-                                            ProcedureAddActivity.Start(ppCopy.ProcedurePendingID, isCopy: true);
+                                            ProcedureAddActivity.Start(ppCopy.ProcedurePendingID, copy: true);
                                         }),
                                         new PopUpDialogButton("New procedure for this horse", delegate
                                         {
@@ -186,7 +183,7 @@ namespace AldeTro.UI.Activities
                                         }),
                                         new PopUpDialogButton("Copy", delegate
                                         {
-                                            ProcedureAddActivity.Start(ppCopy.ProcedurePendingID, isCopy: true);
+                                            ProcedureAddActivity.Start(ppCopy.ProcedurePendingID, copy: true);
                                         }),
                                         new PopUpDialogButton("New procedure for this client", delegate
                                         {

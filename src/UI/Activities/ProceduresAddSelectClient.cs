@@ -7,11 +7,11 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
+using Environment = System.Environment;
 using Android.Views;
 using Android.Widget;
 
 using Talroto;
-using AldeTro.Local.Data;
 using AldeTro.UI.ListTemplate;
 
 namespace AldeTro.UI.Activities

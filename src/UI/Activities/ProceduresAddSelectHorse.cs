@@ -5,6 +5,7 @@ using System.Linq;
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
+using Environment = System.Environment;
 using Android.Views;
 using Android.Widget;
 using AldeTro.UI.ListTemplate;
@@ -267,7 +268,7 @@ namespace AldeTro.UI.Activities
                 }
 
                 line.Append(Environment.NewLine);
-                line.Append(horse.GetAgeColourSex(shorten: false));
+                line.Append(horse.GetAgeColourSex(showDob: false));
 
                 if (!string.IsNullOrEmpty(horse.RedFlag))
                 {

@@ -7,6 +7,7 @@ using Android.App;
 using Android.Content;
 using Android.Net;
 using Android.OS;
+using Environment = System.Environment;
 using Android.Runtime;
 using Android.Widget;
 using Android.Views;
@@ -16,7 +17,6 @@ using Android.Content.PM;
 using Android.Graphics;
 using Talroto.Threading;
 using System.Threading;
-using AldeTro.UI.ListTemplate.Extensions;
 
 namespace AldeTro.UI.Activities
 {

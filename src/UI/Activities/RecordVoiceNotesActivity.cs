@@ -13,8 +13,6 @@ using Android.Views;
 using Android.Widget;
 
 using AldeTro.Composites;
-using AldeTro.DataModel;
-using AldeTro.DataModel.Composites;
 
 namespace AldeTro.UI.Activities
 {

@@ -4,6 +4,7 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
 using Android.OS;
+using Environment = System.Environment;
 using Android.Views;
 using Android.Widget;
 using AldeTro.Models.Filters.Horses;

@@ -10,9 +10,7 @@ using Android.Util;
 using Android.Content;
 using System.Data;
 using AldeTro.UI.TreatmentList;
-using AldeTro.UI.FormBuilder;
 using AldeTro.UI.ListTemplate;
-using AldeTro.Diagnostics;
 using AldeTro.Services.Treatments;
 using Talroto.Threading;
 

@@ -298,7 +298,7 @@ namespace AldeTro.UI.Activities
                         newStubs = this.Stubs;
 
                     if (newStubs == null)
-                        newStubs = viewBy.GetAllScrollListItems(token).ToArray();
+                        newStubs = viewBy.GetAllScrollListItems(token, null).ToArray();
 
                     //sorting can be heavy, so it runs here on the background thread
                     newStubs = newStubs.OrderBy(i => i, orderBy.Comparer).ToArray();

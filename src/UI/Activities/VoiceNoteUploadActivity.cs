@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Views;
-using AldeTro.ObjectModel;
 using AldeTro.Services.VoiceNotes;
 using AldeTro.UI.ListTemplate;
 using Talroto;

@@ -10,11 +10,8 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using AldeTro.Models.ListAdapters;
 using AldeTro.UI.ListTemplate;
 using Talroto;
-using Talroto.Horse;
-using Talroto.Procedures;
 using AldeTro.Models.Procedures.Trackwork;
 
 namespace AldeTro.UI.Activities
@@ -186,7 +183,7 @@ namespace AldeTro.UI.Activities
         /// </summary>
         async void TryInsertProceduresAsync(ProcedurePending pp, TableRoot adapter, TableSection tempAdapter, TextCell item)
         {
-            IDeviceConfig config = App.Data.Config;
+            var config = App.Data.Config;
 
             using (ProgressDialog progress = new ProgressDialog(this))
             {
@@ -492,7 +489,7 @@ namespace AldeTro.UI.Activities
 
         async void TryUpdateProcedureAsync(ProcedurePending pp)
         {
-            IDeviceConfig config = App.Data.Config;
+            var config = App.Data.Config;
 
             using (ProgressDialog progress = new ProgressDialog(this))
             {

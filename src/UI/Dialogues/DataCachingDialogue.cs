@@ -8,7 +8,6 @@ using Android.Views;
 using AldeTro.Composites;
 using AldeTro.Data;
 using AldeTro.Data.Refresh;
-using AldeTro.Utility;
 
 namespace AldeTro.UI.Dialogues
 {

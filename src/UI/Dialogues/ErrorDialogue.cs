@@ -45,7 +45,7 @@ namespace AldeTro.UI.Dialogues
                 // press would leave it waiting forever.
                 alert.SetCancelable(false);
 
-                if (Buttons == ErrorDialogueButtons.Ok)
+                if (Buttons == ErrorDialogueButtons.OK)
                     alert.SetNegativeButton("Ok", (s, e) => retryTCS.SetResult(ErrorDialogueResult.OK));
                 else if (Buttons == ErrorDialogueButtons.YesNo)
                 {

@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AldeTro.Models.Reports;
-using AldeTro.Utility;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using System;

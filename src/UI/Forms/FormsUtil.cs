@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
-using AldeTro.Forms.Barcode;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -181,7 +180,7 @@ namespace AldeTro.UI.Forms
 			Starter.StartActivity(page);
 		}
 
-		public static void StartActivityWithNavigation(XPage page)
+		public static void StartActivityWithNavigation(this XPage page)
 		{
 			Starter.StartActivity(new XNavigationPage(page));
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Talroto.Percentages;
 
 namespace AldeTro.UI.HorseList
 {

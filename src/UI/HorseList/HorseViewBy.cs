@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AldeTro.Models.Data;
-using AldeTro.UI.HorseList.Popups;
 using AldeTro.UI.HorseList.ViewBys;
 using AldeTro.UI.ViewBy;
 using Talroto.Collections.Generic;
@@ -10,10 +8,7 @@ using Xamarin.Forms;
 
 namespace AldeTro.UI.HorseList
 {
-    using Linq;
-    using Models.Data.TalrotoSql;
     using Models.Filters.Horses;
-    using Popups;
     using ViewBys;
 
     /// <summary>

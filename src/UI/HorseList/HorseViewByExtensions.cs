@@ -1,6 +1,5 @@
 using System;
 using AldeTro.Models;
-using AldeTro.Models.Data;
 
 namespace AldeTro.UI.HorseList
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Talroto.WebServices;
 using AldeTro.Data.DataContext;
 using AldeTro.Composites;
 using AldeTro.Sync;

@@ -1,9 +1,7 @@
-using Talroto.Data;
 using Talroto.Linq;
 using AldeTro.Data;
 using AldeTro.Models.Filters.Bookings;
 using AldeTro.Settings;
-using Talroto.Linq.Extensions;
 using System.Linq.Expressions;
 using System;
 using System.Collections.Generic;
@@ -314,6 +312,8 @@ namespace AldeTro.Models.Filters.Horses
 
         private readonly HashSet<int> LocationIDs;
 
+        public LedgerFilter(TalrotoSqlEntityContext talrotoSql, int ledgerID) { throw new NotImplementedException(); } // SCAFFOLD
+
         public IEnumerable<Horse> Filter(IEnumerable<Horse> entities)
         {
             // Horses with location 0 always pass. Any other horse passes only if its location is
@@ -334,6 +334,7 @@ namespace AldeTro.Models.Filters.Horses
             TalrotoSql = talrotoSql;
             MeetingID = meetingID;
         }
+        public IEnumerable<Horse> Filter(IEnumerable<Horse> entities) => throw new NotImplementedException(); // SCAFFOLD
     }
 
 
@@ -380,6 +381,7 @@ namespace AldeTro.Models.Filters.Horses
         {
             TalrotoSql = talrotoSql;
         }
+        public IEnumerable<Horse> Filter(IEnumerable<Horse> entities) => throw new NotImplementedException(); // SCAFFOLD
     }
 
         internal class PaddockFilter : ICollectionFilter<Horse>
@@ -392,6 +394,7 @@ namespace AldeTro.Models.Filters.Horses
                 TalrotoSql = talrotoSql;
                 PaddockIdsString = paddockString;
             }
+        public IEnumerable<Horse> Filter(IEnumerable<Horse> entities) => throw new NotImplementedException(); // SCAFFOLD
         }
 
     public sealed class PractitionerFilter : ICollectionFilter<Horse>

@@ -1,6 +1,4 @@
 using Talroto;
-using Talroto.Data.Serializers;
-using Talroto.Net.IO;
 using AldeTro.Services;
 using AldeTro.Settings;
 using System;

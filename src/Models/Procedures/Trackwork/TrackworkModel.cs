@@ -1,7 +1,5 @@
 using Talroto.Linq;
-using TalrotoCore.Models.Procedures;
 using AldeTro.Models.Filters.Horses;
-using AldeTro.Models.Hardware.RFID;
 using AldeTro.Models;
 using Plugin.Media.Abstractions;
 using SQLite;
@@ -205,7 +203,7 @@ namespace AldeTro.Models.Procedures.Trackwork
             // The history query runs on a worker thread while the pending query below runs on this
             // thread. Both read the same data source at once.
             var completedHistoryTask = Task.Run(() => {
-                return (from h in App.Data.TalrotoSql.ProcedureHistories
+                return (from h in App.Data.TalrotoSql.ProcedureHistory
                     where (horseID == 0 || h.HorseID == horseID) &&
                           (nominationID == 0 || h.NominationID == nominationID) &&
                           (saleID == 0 || h.SaleID == saleID) &&

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using AldeTro.Core.Tables;
 using AldeTro.Composites;
 
 namespace AldeTro.UI.Forms.Pages

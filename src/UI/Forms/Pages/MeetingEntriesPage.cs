@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using AldeTro.Models.Meetings;
 using AldeTro.Models.Vetting;
-using AldeTro.Mom.ObjectModel;
 using AldeTro.UI.Activities;
 using Talroto.Threading;
 using Xamarin.Forms;
@@ -306,10 +305,7 @@ namespace AldeTro.UI.Forms.Pages
             void ShowNewProcedureScreen(RaceRunner runner, bool unfitToRaceOnly)
             {
                 ProcedureAddActivity.Start(
-                    bookingID: 0,
                     horseID: runner.Horse.HorseID,
-                    nominationType: 0,
-                    onsetInjury: false,
                     nominationID: runner.Nomination.NominationID,
                     unfitToRaceOnly: unfitToRaceOnly
                 );

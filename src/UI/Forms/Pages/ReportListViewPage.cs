@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 
 using Xamarin.Forms;
-using AldeTro.Localisation;
 using AldeTro.Composites;
-using AldeTro.Composites.Reports;
 using System.Collections.ObjectModel;
 
 namespace AldeTro.UI.Forms.Pages

@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using SQLite;
 using AldeTro.UI.Dialogues;
 using System.Globalization;
-using AldeTro.UI.Forms.StatementReports;
 
 namespace AldeTro.UI.Forms.Pages
 {

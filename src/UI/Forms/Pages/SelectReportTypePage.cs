@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Talroto;
-using Talroto.Sql.PremierCheck;
 using Xamarin.Forms;
 
 namespace AldeTro.UI.Forms.Pages

@@ -4,13 +4,11 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
-using Talroto.Data;
 using Talroto.Text;
 using AldeTro.Composites;
 using AldeTro.Models.Procedures;
 using AldeTro.Models.Procedures.Trackwork;
 using AldeTro.UI.Activities;
-using AldeTro.UI.Forms.Elements;
 using AldeTro.UI.Forms.Trackwork;
 using Xamarin.Forms;
 using ButtonView = AldeTro.UI.Forms.Trackwork.ButtonView;
@@ -212,8 +210,8 @@ namespace AldeTro.UI.Forms.Pages
                 var buttonView = new ButtonViewElement();
                 // With a nomination, work is looked up by the nomination rather than by the date.
                 var work = NominationID == 0
-                    ? AldeTro.Models.Procedures.Trackwork.TrackworkModel.ScheduledWork(horse, procedureDate, 0, true, ignoreReviews: true)
-                    : TrackworkModel.ScheduledWork(horse, NominationID: NominationID, ignoreReviews: true);
+                    ? AldeTro.Models.Procedures.Trackwork.TrackworkModel.ScheduledWork(horse, procedureDate, 0, true)
+                    : TrackworkModel.ScheduledWork(horse, DateTime.MinValue, NominationID);
 
                 // The list is materialised once, so the buttons and the Clear action work on the
                 // same snapshot.
@@ -312,7 +310,7 @@ namespace AldeTro.UI.Forms.Pages
                 var pastSection = new TableSection("Last 14 days");
 
                 // Groups are ordered newest date first, so the most recent work sits at the top.
-                foreach (var workDate in TrackworkModel.ScheduledWork(horse: horse, ignoreReviews: true).GroupBy(w => w.ProcedureItem.ProcedureDate).OrderByDescending(g => g.Key))
+                foreach (var workDate in TrackworkModel.ScheduledWork(horse, DateTime.MinValue).GroupBy(w => w.ProcedureItem.ProcedureDate).OrderByDescending(g => g.Key))
                 {
                     var date = workDate.Key;
 

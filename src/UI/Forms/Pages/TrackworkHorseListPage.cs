@@ -1,10 +1,8 @@
 using Talroto;
-using Talroto.Collections.Generic.Enumerators;
 using Talroto.Linq;
 using Talroto.Text;
 using Talroto.Threading;
 using AldeTro.Models;
-using AldeTro.Models.Control.Trackwork;
 using AldeTro.Models.Filters.Horses;
 using AldeTro.Models.Procedures;
 using AldeTro.Models.Procedures.Trackwork;

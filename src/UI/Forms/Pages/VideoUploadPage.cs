@@ -1,12 +1,8 @@
 using Android.Content;
 using AldeTro.Bundling.Handlers;
-using AldeTro.Bundling.Messages;
 using AldeTro.Composites;
-using AldeTro.Composites.Extensions;
 using AldeTro.Services.CloudStorage;
 using Talroto;
-using Talroto.Data;
-using Talroto.IO;
 using Talroto.Threading;
 using System;
 using System.Collections.Generic;
@@ -441,15 +437,16 @@ namespace AldeTro.UI.Forms.Pages
                         var photo = await Task.Run(() =>
                             App.Data.WebApi.UploadPhoto(
                                 App.Data.Config.UserID, App.Data.Config.Password,
-                                ObjectID: horse.ODBCID, ObjectType: "Horse",
-                                DateForPhoto: pendingVideo.Video.Date,
-                                PhotoExtn: ".mp4",
-                                CategoryID: "Video",
-                                PhotoDescription: pendingVideo.Video.Title ?? "",
-                                OriginalFilename: DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".mp4",
-                                SourceID: App.Settings.BusinessID,
-                                ContentImage: cloudStorageInfo.Enabled ? null : Convert.ToBase64String(File.ReadAllBytes(tempVideoPath)),
-                                ClientVersion: App.ClientVersion)
+                                entityID: horse.HorseID, entityType: "Horse",
+                                photoDate: pendingVideo.Video.Date,
+                                extension: ".mp4",
+                                fileType: "Video",
+                                title: pendingVideo.Video.Title ?? "",
+                                originalFileName: DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".mp4",
+                                fromID: App.Settings.BusinessID,
+                                width: null, height: null,
+                                fileContents: cloudStorageInfo.Enabled ? null : Convert.ToBase64String(File.ReadAllBytes(tempVideoPath)),
+                                clientVersion: App.ClientVersion, saleID: null)
                             );
 
                         // Upload video to cloud.

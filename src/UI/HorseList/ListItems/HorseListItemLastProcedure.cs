@@ -2,7 +2,6 @@ using System;
 
 using Talroto;
 
-using AldeTro.UI.ProcedureList;
 
 namespace AldeTro.UI.HorseList.ListItems
 {

@@ -1,7 +1,6 @@
 using System;
 
 using Talroto;
-using AldeTro.Data.Updaters;
 
 namespace AldeTro.UI.HorseList.ListItems
 {

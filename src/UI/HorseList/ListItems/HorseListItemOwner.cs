@@ -1,7 +1,6 @@
 using Talroto;
 
 using AldeTro.Data.DataContext;
-using AldeTro.UI.ListItems;
 using AldeTro.Util;
 
 namespace AldeTro.UI.HorseList.ListItems

@@ -29,7 +29,7 @@ namespace AldeTro.UI.HorseList.ViewBys
             HorseOrderBy.Age
         };
 
-        public override HorseListItemTemplate CreateScrollListItem(Models.Data.Horse horse)
+        public override HorseListItemTemplate CreateScrollListItem(Horse horse)
         {
             return new HorseListItemBrands(horse);
         }
@@ -55,7 +55,7 @@ namespace AldeTro.UI.HorseList.ViewBys
                     Role.RoleDescription = 'our property' COLLATE NOCASE";
 
             // Materialised first so the total needed for progress is known before the loop.
-            var theHorses = Context.Query<Models.Data.TalrotoSql.Horse>(sql).ToArray();
+            var theHorses = Context.Query<Horse>(sql).ToArray();
 
             int count = 0;
             int total = theHorses.Length;

@@ -48,7 +48,7 @@ namespace AldeTro.UI.HorseList.ViewBys
                 HorseOrderBy.Age
             };
 
-        public override HorseListItemTemplate CreateScrollListItem(Models.Data.Horse horse)
+        public override HorseListItemTemplate CreateScrollListItem(Horse horse)
         {
             var mo = Context.People.Find(horse.ManagingOwnerID);
             return new HorseListItemOwner(horse, mo);

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 
 namespace AldeTro.UI.HorseList.ViewBys
 {
-    using Models.Data.TalrotoSql;
 
     /// <summary>
     /// Lists broodmares that have an active booking in the current season, along with their matings
@@ -35,7 +34,7 @@ namespace AldeTro.UI.HorseList.ViewBys
             HorseOrderBy.Stallion
         };
 
-        public override bool TestEntity(Models.Data.Horse horse)
+        public override bool TestEntity(Horse horse)
         {
             if (!base.TestEntity(horse))
             {
@@ -47,7 +46,7 @@ namespace AldeTro.UI.HorseList.ViewBys
                 || string.Equals(horse.TypeOfHorse, "Broodmare"   , System.StringComparison.InvariantCultureIgnoreCase);
         }
 
-        public override HorseListItemTemplate CreateScrollListItem(Models.Data.Horse horse)
+        public override HorseListItemTemplate CreateScrollListItem(Horse horse)
         {
             // The season is the first non-zero Season in Parms; it stays 0 when none is set, and
             // then only bookings with season 0 match.
@@ -93,7 +92,7 @@ namespace AldeTro.UI.HorseList.ViewBys
             ServiceDetail lastMating = null;
             ServiceDetail previousMating = null;
 
-            Models.Data.TalrotoSql.Horse stallion = null;
+            Horse stallion = null;
 
             // Only the most recent, dated and unexpired services count. When several match a
             // season, the last one enumerated wins.

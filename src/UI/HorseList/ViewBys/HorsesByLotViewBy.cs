@@ -28,10 +28,10 @@ namespace AldeTro.UI.HorseList.ViewBys
                 HorseOrderBy.Age
             };
 
-        public override HorseListItemTemplate CreateScrollListItem(Models.Data.Horse horse)
+        public override HorseListItemTemplate CreateScrollListItem(Horse horse)
         {
             var hsEntity = Context.HorseSales.FirstOrDefault(
-                (AldeTro.Models.Data.TalrotoSql.HorseSale hs) => hs.HorseID == horse.HorseID &&
+                (HorseSale hs) => hs.HorseID == horse.HorseID &&
                                            hs.LotNumber > 0);
 
             return new HorseListItemLot(horse, hsEntity);

@@ -1,16 +1,12 @@
 using System;
 using System.Linq;
 using AldeTro.UI.HorseList.ListItems;
-using AldeTro.UI.HorseList.Popups;
 using Xamarin.Forms;
 
 namespace AldeTro.UI.HorseList.ViewBys
 {
-    using Controls;
 
-    using Linq;
 
-    using Models.Data.TalrotoSql;
 
     /// <summary>
     /// Lists horses whose location status is "training", optionally limited to the selected
@@ -66,7 +62,7 @@ namespace AldeTro.UI.HorseList.ViewBys
             HorseOrderBy.Age
         };
 
-        public override HorseListItemTemplate CreateScrollListItem(Models.Data.Horse horse)
+        public override HorseListItemTemplate CreateScrollListItem(Horse horse)
         {
             var location = Context.Locations.FirstOrDefault(l => l.LocationID == horse.CurrentLocationID);
             if (location == null)
@@ -98,7 +94,7 @@ namespace AldeTro.UI.HorseList.ViewBys
                 }
             }
             
-            Models.Data.TalrotoSql.Person property = null;
+            Person property = null;
             if (location.PersonID != 0)
             {
                 foreach (var p in Context.People)

@@ -5,8 +5,6 @@ namespace AldeTro.UI.HorseList.ViewBys
 {
     using Talroto.Collections.Generic;
 
-    using Models.Data;
-    using Models.Data.TalrotoSql;
 
     /// <summary>
     /// Shows each horse with its latest procedure; horses with no procedure still appear with empty

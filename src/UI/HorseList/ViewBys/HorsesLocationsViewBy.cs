@@ -1,6 +1,5 @@
 using System.Linq;
 using AldeTro.Models;
-using AldeTro.Models.Data.TalrotoSql;
 using AldeTro.UI.HorseList.ListItems;
 
 namespace AldeTro.UI.HorseList.ViewBys
@@ -58,7 +57,7 @@ namespace AldeTro.UI.HorseList.ViewBys
             HorseOrderBy.Age
         };
 
-        public override HorseListItemTemplate CreateScrollListItem(Models.Data.Horse horse)
+        public override HorseListItemTemplate CreateScrollListItem(Horse horse)
         {
             var location = Context.Locations.FirstOrDefault(l => l.LocationID == horse.CurrentLocationID);
 

@@ -29,7 +29,7 @@ namespace AldeTro.UI.HorseList.ViewBys
             HorseOrderBy.Age
         };
 
-        public override HorseListItemTemplate CreateScrollListItem(Models.Data.Horse horse)
+        public override HorseListItemTemplate CreateScrollListItem(Horse horse)
         {
             return new HorseListItemNickname(horse);
         }

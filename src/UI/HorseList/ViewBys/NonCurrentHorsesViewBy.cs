@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Talroto;
 using Talroto.Linq;
-using AldeTro.Models.Data;
 using Xamarin.Forms;
 using System.Threading;
 
@@ -10,7 +9,6 @@ namespace AldeTro.UI.HorseList.ViewBys
 {
     using HorseList.ListItems;
 
-    using Models.Data.TalrotoSql;
     using Models.Filters.Horses;
 
     /// <summary>

@@ -2,7 +2,6 @@ using Talroto;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Talroto.Collections.Generic.Enumerators;
 using System.Threading;
 
 namespace AldeTro.UI.PersonList.ViewBys
