@@ -69,6 +69,8 @@ namespace AldeTro.Sync.SyncStubs
 
         public int NominationID { get; set; }
 
+        public int SaleID { get; set; }
+
         /// <summary>
         /// Links this history record to a pending procedure. The value is copied as-is and is not
         /// remapped when local IDs are assigned.

@@ -33,7 +33,6 @@ using Talroto.Threading;
 using Talroto.Threading.Tasks;
 using Guid = System.Guid;
 using Intent = Android.Content.Intent;
-using Variant = Talroto.Variant;
 using StringComparison = System.StringComparison;
 using Uri = System.Uri;
 using Debug = System.Diagnostics.Debug;

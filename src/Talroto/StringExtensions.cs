@@ -1,0 +1,16 @@
+namespace Talroto
+{
+	/// <summary>
+	/// Helpers for strings.
+	/// </summary>
+	public static class StringExtensions
+	{
+		/// <summary>
+		/// The value, or the fallback when the value is null or empty.
+		/// </summary>
+		public static string IfEmpty(this string value, string fallback)
+		{
+			return string.IsNullOrEmpty(value) ? fallback : value;
+		}
+	}
+}
