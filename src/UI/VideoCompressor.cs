@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -17,7 +18,16 @@ namespace AldeTro.UI
     public sealed class VideoCompressor
     {
         public string FilePath { get; }
-        public static System.Collections.Generic.Dictionary<VideoQuality, string> VideoQualityMap; // SCAFFOLD
+
+        /// <summary>
+        /// The quality the compressor works at for each quality a pending video can hold.
+        /// </summary>
+        public static IReadOnlyDictionary<VideoQuality, VideoQuality> VideoQualityMap { get; } = new Dictionary<VideoQuality, VideoQuality>
+        {
+            { VideoQuality.Low, VideoQuality.Low },
+            { VideoQuality.High, VideoQuality.High },
+            { VideoQuality.Original, VideoQuality.Original },
+        };
 
         public VideoCompressor(string filePath)
         {
@@ -71,6 +81,15 @@ namespace AldeTro.UI
             maxWidthKbps *= 1000;
 
             return this.FilePath;
+        }
+
+        /// <summary>
+        /// Writes the video at the given quality to outPath, as CompressVideoAsync produces it.
+        /// </summary>
+        public async Task CompressAsync(string outPath, VideoQuality quality)
+        {
+            var compressedPath = await CompressVideoAsync(quality, CancellationToken.None);
+            File.Copy(compressedPath, outPath, true);
         }
 
         [Serializable]

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using AldeTro.Data.Tables;
 using AldeTro.Entities;
 using SQLite;
@@ -401,5 +403,21 @@ namespace AldeTro.Data.DataContext
         }
 
         #endregion
+
+        /// <summary>
+        /// The horse's current owners: the unexpired people holding a share in it that is not
+        /// sold (DOS unset), largest share first, leaving out the business itself.
+        /// </summary>
+        public Composites.OwnerFields GetOwnerFields(int horseID, int parentBusinessID)
+        {
+            var owners = Shares.Where(s => s.HID == horseID && s.DOS == DateTime.MinValue)
+                .OrderByDescending(s => s.TheShare)
+                .Select(s => People.TryFind(s.OID, out var person) ? person : null)
+                .Where(p => p != null && !p.Expired && p.PersonID != parentBusinessID)
+                .Distinct()
+                .ToArray();
+
+            return new Composites.OwnerFields { Owners = owners };
+        }
     }
 }

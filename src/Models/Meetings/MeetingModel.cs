@@ -42,6 +42,32 @@ namespace AldeTro.Models.Meetings
                 (m, p) => new MeetingInfo(m, p)
             ); 
         }
+
+        /// <summary>
+        /// Returns one runner for each unexpired nomination in the meeting's races whose horse is
+        /// current and unexpired, the same entries GetMeetings counts.
+        /// </summary>
+        public IEnumerable<RaceRunner> GetRunners(int meetingID)
+        {
+            var races = Data.TalrotoSql.Races.Where(r => r.MeetingID == meetingID).ToDictionary(r => r.RaceID);
+
+            var nominations = Data.TalrotoSql.Query<Nomination>(@"SELECT Noms.*
+                    FROM Noms
+                    JOIN Race ON Noms.RaceID = Race.RaceID
+                    JOIN Horse ON Noms.HorseID = Horse.HorseID
+                   WHERE Race.MeetingID = ?
+                     AND Noms.Expired = 0
+                     AND Horse.Expired = 0
+                     AND Horse.CurrentHorse = 1", meetingID);
+
+            foreach (var nomination in nominations)
+            {
+                if (races.TryGetValue(nomination.RaceID, out var race) && Data.TalrotoSql.Horses.TryFind(nomination.HorseID, out var horse))
+                {
+                    yield return new RaceRunner(race, nomination, horse);
+                }
+            }
+        }
     }
 
     public class RaceRunner : Runner

@@ -181,8 +181,7 @@ namespace AldeTro.Models.Filters.Horses
         }
 
         /// <summary>
-        /// Stages are yielded in a fixed order. The MeetingFilter, SecurityFilter and PaddockFilter
-        /// types show no Filter method of their own here.
+        /// Stages are yielded in a fixed order.
         /// </summary>
         private IEnumerable<ICollectionFilter<Horse>> EnumerateFilterStages()
         {
@@ -312,7 +311,16 @@ namespace AldeTro.Models.Filters.Horses
 
         private readonly HashSet<int> LocationIDs;
 
-        public LedgerFilter(TalrotoSqlEntityContext talrotoSql, int ledgerID) { throw new NotImplementedException(); } // SCAFFOLD
+        /// <summary>
+        /// Takes the locations this ledger (business) recorded; a horse whose current location is
+        /// one of them is the ledger's horse.
+        /// </summary>
+        public LedgerFilter(TalrotoSqlEntityContext talrotoSql, int ledgerID)
+        {
+            TalrotoSql = talrotoSql;
+            LedgerID = ledgerID;
+            LocationIDs = new HashSet<int>(talrotoSql.Locations.Where(l => l.FromID == ledgerID).Select(l => l.LocationID));
+        }
 
         public IEnumerable<Horse> Filter(IEnumerable<Horse> entities)
         {
@@ -334,7 +342,16 @@ namespace AldeTro.Models.Filters.Horses
             TalrotoSql = talrotoSql;
             MeetingID = meetingID;
         }
-        public IEnumerable<Horse> Filter(IEnumerable<Horse> entities) => throw new NotImplementedException(); // SCAFFOLD
+
+        /// <summary>
+        /// Keeps the horses with an unexpired nomination in one of the meeting's races.
+        /// </summary>
+        public IEnumerable<Horse> Filter(IEnumerable<Horse> entities)
+        {
+            var raceIDs = new HashSet<int>(TalrotoSql.Races.Where(r => r.MeetingID == MeetingID).Select(r => r.RaceID));
+            var horseIDs = new HashSet<int>(TalrotoSql.Nominations.Where(n => !n.Expired).Where(n => raceIDs.Contains(n.RaceID)).Select(n => n.HorseID));
+            return entities.Where(h => horseIDs.Contains(h.HorseID));
+        }
     }
 
 
@@ -381,7 +398,46 @@ namespace AldeTro.Models.Filters.Horses
         {
             TalrotoSql = talrotoSql;
         }
-        public IEnumerable<Horse> Filter(IEnumerable<Horse> entities) => throw new NotImplementedException(); // SCAFFOLD
+
+        /// <summary>
+        /// Applies each allowed list of the user's settings; an empty list lets every horse
+        /// through. Barns are paddocks, ages are age band titles as in AgeFilter, and sexes,
+        /// breeds and types match ignoring case.
+        /// </summary>
+        public IEnumerable<Horse> Filter(IEnumerable<Horse> entities)
+        {
+            var config = App.Config;
+
+            if (config.AllowedBarnIDs.Length > 0)
+            {
+                var barnIDs = new HashSet<int>(config.AllowedBarnIDs);
+                var horseIDs = new HashSet<int>(TalrotoSql.HorsePaddocks.ToArray().Where(hp => barnIDs.Contains(hp.PaddockID)).Select(hp => hp.HorseID));
+                entities = entities.Where(h => horseIDs.Contains(h.HorseID));
+            }
+
+            if (config.AllowedHorseAges.Length > 0)
+            {
+                var ageFilters = config.AllowedHorseAges.Select(AgeFilter.Resolve).Where(f => f != null).ToArray();
+                entities = entities.Where(h => ageFilters.Any(f => f.Filter(new[] { h }).Any()));
+            }
+
+            if (config.AllowedHorseSexes.Length > 0)
+            {
+                entities = entities.Where(h => config.AllowedHorseSexes.Contains(h.Sex, StringComparer.OrdinalIgnoreCase));
+            }
+
+            if (config.AllowedHorseBreeds.Length > 0)
+            {
+                entities = entities.Where(h => config.AllowedHorseBreeds.Contains(h.Breed, StringComparer.OrdinalIgnoreCase));
+            }
+
+            if (config.AllowedHorseTypes.Length > 0)
+            {
+                entities = entities.Where(h => config.AllowedHorseTypes.Contains(h.TypeOfHorse, StringComparer.OrdinalIgnoreCase));
+            }
+
+            return entities;
+        }
     }
 
         internal class PaddockFilter : ICollectionFilter<Horse>
@@ -394,7 +450,17 @@ namespace AldeTro.Models.Filters.Horses
                 TalrotoSql = talrotoSql;
                 PaddockIdsString = paddockString;
             }
-        public IEnumerable<Horse> Filter(IEnumerable<Horse> entities) => throw new NotImplementedException(); // SCAFFOLD
+
+            /// <summary>
+            /// Keeps the horses in one of the paddocks whose IDs the string lists, separated by
+            /// commas.
+            /// </summary>
+            public IEnumerable<Horse> Filter(IEnumerable<Horse> entities)
+            {
+                var paddockIDs = new HashSet<int>(PaddockIdsString.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).Select(int.Parse));
+                var horseIDs = new HashSet<int>(TalrotoSql.HorsePaddocks.ToArray().Where(hp => paddockIDs.Contains(hp.PaddockID)).Select(hp => hp.HorseID));
+                return entities.Where(h => horseIDs.Contains(h.HorseID));
+            }
         }
 
     public sealed class PractitionerFilter : ICollectionFilter<Horse>
