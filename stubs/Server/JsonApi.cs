@@ -136,7 +136,7 @@ namespace AldeTro.Server
 			var password = Wire.Str(Wire.Get(body, "NewPassword"));
 			if (string.IsNullOrEmpty(password))
 				throw new ApiException(400, "The new password cannot be empty.");
-			session.User["Password"] = password;
+			session.Login["Password"] = password;
 		}
 
 		#endregion
@@ -397,6 +397,8 @@ namespace AldeTro.Server
 			if (existing == null)
 				return Insert(c, table, row);
 			row[key] = Wire.Int(existing[key]);
+			if (string.IsNullOrEmpty(guid) && existing["EntityGuid"] != null)
+				row["EntityGuid"] = existing["EntityGuid"].DeepClone();
 			return c.Session.Provider.Put(table, row);
 		}
 

@@ -4,21 +4,25 @@ using System.Globalization;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
+using System.Xml.Serialization;
 
 namespace AldeTro.Server
 {
 	/// <summary>
 	/// SOAP 1.1 services, answered on any path (the clients choose it) for a POST with
-	/// Content-Type text/xml. Both services use the namespace of src/Services/RacingData/SqlDbType.cs.
+	/// Content-Type text/xml. Both services use the namespace of src/Services/RacingData/SqlDbType.cs,
+	/// and answer a DataSet or DataTable the way .NET web services do: its IXmlSerializable.WriteXml
+	/// (an inline xs:schema, then a diffgr:diffgram of the rows) inside the result element, read back
+	/// with IXmlSerializable.ReadXml on that element (src/Services/SoapHttpClient.cs). Line breaks in
+	/// values are written as character references, so a "\r" survives.
 	///
 	/// Request (SOAPAction "http://vendor.example/GetMobileFieldsDS"):
 	///   &lt;soap:Envelope xmlns:soap="http://schemas.xmlsoap.org/soap/envelope/"&gt;&lt;soap:Body&gt;
 	///     &lt;GetMobileFieldsDS xmlns="http://vendor.example/"&gt;&lt;raceID&gt;int&lt;/raceID&gt;&lt;serviceProviderID&gt;int&lt;/serviceProviderID&gt;&lt;/GetMobileFieldsDS&gt;
 	///   &lt;/soap:Body&gt;&lt;/soap:Envelope&gt;
 	/// Response: &lt;soap:Body&gt;&lt;GetMobileFieldsDSResponse xmlns="http://vendor.example/"&gt;&lt;GetMobileFieldsDSResult&gt;
-	///   (DataSet "MobileFields" written by DataSet.WriteXml(writer, XmlWriteMode.WriteSchema): root
-	///   &lt;MobileFields xmlns=""&gt; with its inline xs:schema, then the rows of table "Race" (RaceName,
-	///   PrizeMoney: string) and table "Runners" (Caption, Text: string; RaceEntryCode: int))
+	///   DataSet "MobileFields": table "Race" (RaceName, PrizeMoney: string; one row) and table "Runners"
+	///   (Caption, Text: string, lines separated by "\r\n"; RaceEntryCode: int, the NominationID)
 	///   &lt;/GetMobileFieldsDSResult&gt;&lt;/GetMobileFieldsDSResponse&gt;&lt;/soap:Body&gt;
 	///
 	/// Request (SOAPAction "http://vendor.example/TreatmentsForGridExternalRange"):
@@ -26,14 +30,12 @@ namespace AldeTro.Server
 	///   &lt;from&gt;xs:dateTime&lt;/from&gt;&lt;to&gt;xs:dateTime&lt;/to&gt;&lt;treatmentType&gt;int (1 warnings, 2 not cleared,
 	///   3 procedures, 4 worksheet)&lt;/treatmentType&gt;&lt;/TreatmentsForGridExternalRange&gt;
 	/// Response: &lt;TreatmentsForGridExternalRangeResponse xmlns="http://vendor.example/"&gt;&lt;TreatmentsForGridExternalRangeResult&gt;
-	///   (DataTable "Treatments" written by DataTable.WriteXml(writer, XmlWriteMode.WriteSchema): root
-	///   &lt;NewDataSet xmlns=""&gt; with its inline xs:schema, then one "Treatments" element per row with
-	///   Provider, Name, Microchip, WorksheetMessage, Comments, ProcedureDescription, ProcedureTypeName,
-	///   Practitioner (string) and ProcedureDate, DateClear (dateTime without offset); a missing element is DBNull)
+	///   DataTable "Treatments": Provider, Name, Microchip, WorksheetMessage, Comments, ProcedureDescription,
+	///   ProcedureTypeName, Practitioner (string) and ProcedureDate, DateClear (dateTime, no offset); a
+	///   missing value is DBNull
 	///   &lt;/TreatmentsForGridExternalRangeResult&gt;&lt;/TreatmentsForGridExternalRangeResponse&gt;
 	///
-	/// The result element holds exactly one element, which DataSet.ReadXml(XmlReader) reads back
-	/// (for the treatments, its Tables[0]). Errors are answered 500 with a soap:Fault.
+	/// Errors are answered 500 with a soap:Fault whose faultstring is the message.
 	/// </summary>
 	sealed class Soap
 	{
@@ -82,7 +84,7 @@ namespace AldeTro.Server
 					return Store.Providers.TryGetValue(Math.Abs(id), out var p) ? p : throw new ApiException(400, "Unknown service provider " + id + ".");
 				}
 
-				using var w = XmlWriter.Create(buffer, new XmlWriterSettings { Encoding = new UTF8Encoding(false) });
+				using var w = XmlWriter.Create(buffer, new XmlWriterSettings { Encoding = new UTF8Encoding(false), NewLineHandling = NewLineHandling.Entitize });
 				w.WriteStartDocument();
 				w.WriteStartElement("soap", "Envelope", Envelope);
 				w.WriteStartElement("soap", "Body", Envelope);
@@ -93,12 +95,12 @@ namespace AldeTro.Server
 					switch (operation)
 					{
 						case "GetMobileFieldsDS":
-							Racing.Fields(ProviderArg(), int.Parse(Arg("raceID"), CultureInfo.InvariantCulture)).WriteXml(w, XmlWriteMode.WriteSchema);
+							((IXmlSerializable)Racing.Fields(ProviderArg(), int.Parse(Arg("raceID"), CultureInfo.InvariantCulture))).WriteXml(w);
 							break;
 						case "TreatmentsForGridExternalRange":
-							Treatments(ProviderArg(), XmlConvert.ToDateTime(Arg("from"), XmlDateTimeSerializationMode.Unspecified),
+							((IXmlSerializable)Treatments(ProviderArg(), XmlConvert.ToDateTime(Arg("from"), XmlDateTimeSerializationMode.Unspecified),
 								XmlConvert.ToDateTime(Arg("to"), XmlDateTimeSerializationMode.Unspecified),
-								int.Parse(Arg("treatmentType"), CultureInfo.InvariantCulture)).WriteXml(w, XmlWriteMode.WriteSchema);
+								int.Parse(Arg("treatmentType"), CultureInfo.InvariantCulture))).WriteXml(w);
 							break;
 						default:
 							throw new ApiException(400, "Unknown operation " + operation + ".");

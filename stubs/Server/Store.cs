@@ -166,7 +166,7 @@ namespace AldeTro.Server
 			var name = (userName ?? string.Empty).Trim();
 			var user = FindUser(name);
 			if (user != null && user["ServiceProviderID"] != null && (string)user["Password"] == password)
-				return new Session(this, user, name);
+				return new Session(this, user, user, name);
 			var colon = name.IndexOf(':');
 			if (user == null && colon > 0)
 			{
@@ -176,7 +176,7 @@ namespace AldeTro.Server
 					var emulatee = FindUser(name.Substring(colon + 1));
 					if (emulatee == null || emulatee["ServiceProviderID"] == null)
 						throw new ApiException(400, "Emulatee userID does not exist.");
-					return new Session(this, emulatee, name);
+					return new Session(this, emulatee, staff, name);
 				}
 			}
 			throw new ApiException(400, "Log in failure. Please check UserID and Password.");
@@ -255,11 +255,12 @@ namespace AldeTro.Server
 	sealed class Session
 	{
 		/// <summary>
-		/// Creates the session of a user, logged in under the given name.
+		/// Creates the session of a user, logged in under the given name with the password of login.
 		/// </summary>
-		public Session(Store store, JsonObject user, string userID)
+		public Session(Store store, JsonObject user, JsonObject login, string userID)
 		{
 			User = user;
+			Login = login;
 			UserID = userID;
 			Provider = store.Providers[Wire.Int(user["ServiceProviderID"])];
 		}
@@ -268,6 +269,11 @@ namespace AldeTro.Server
 		/// The seeded user row.
 		/// </summary>
 		public JsonObject User { get; }
+
+		/// <summary>
+		/// The user whose password was given: the user, or the staff member who emulates them.
+		/// </summary>
+		public JsonObject Login { get; }
 
 		/// <summary>
 		/// The name logged in with (for an emulation, "staff:user").
