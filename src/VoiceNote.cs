@@ -25,7 +25,7 @@ namespace AldeTro
         public DateTime MediaDate { get; set; }
 
         [DataMember(EmitDefaultValue = false)]
-        public VoiceNoteType VoiceNoteType { get; set; }
+        public UI.Activities.NoteSubType VoiceNoteType { get; set; }
 
         [DataMember(EmitDefaultValue = false)]
         public int HorseID { get; set; }

@@ -308,7 +308,7 @@ namespace AldeTro.UI.Activities
 					FormsUtil.StartActivity(new Xamarin.Forms.NavigationPage(new LamenessPage(HorseID, 0, 0)));
 					return true;
 				case Resource.Id.menu_voice_note:
-					RecordVoiceNotesActivity.Start(this, HorseID, VoiceNoteType.Progress, 0);
+					RecordVoiceNotesActivity.Start(this, HorseID, NoteSubType.Progress, 0);
 					return true;
 				case Resource.Id.take_photo:
 					var takePhotoOrVideoEvent = new Android.Content.Intent();

@@ -141,7 +141,7 @@ namespace AldeTro.UI.Activities
 			// Voice notes require both FTP credentials, matching the voice-note menu rule on the
 			// horse record.
 			if (!string.IsNullOrEmpty(App.Data.Config.FtpUserName) && !string.IsNullOrEmpty(App.Data.Config.FtpPassword))
-				popUp.Buttons.Add("Progress Voice Note", () => RecordVoiceNotesActivity.Start(AldeTroApplication.TopLevelActivity, horse.HorseID, VoiceNoteType.Progress, horseIds));
+				popUp.Buttons.Add("Progress Voice Note", () => RecordVoiceNotesActivity.Start(AldeTroApplication.TopLevelActivity, horse.HorseID, NoteSubType.Progress, horseIds));
 
 			if (App.Data.Config.NoteEntryAllowed)
 				popUp.Buttons.Add("Progress Text Note", () => NoteEntryActivity.Start(AldeTroApplication.TopLevelActivity, horse.HorseID, NoteSubType.Progress));

@@ -51,7 +51,7 @@ namespace AldeTro.UI.Activities
 
         private Horse Horse = null;
         int NominationID { get; set; }
-        VoiceNoteType NoteType = VoiceNoteType.Progress;
+        NoteSubType NoteType = NoteSubType.Progress;
         string FileLocation;
         string TempFileName;
         int[] PrevAndNextHorseIds;
@@ -81,7 +81,7 @@ namespace AldeTro.UI.Activities
         /// Single-horse entry point with a nomination; no previous/next list, so both navigation
         /// buttons stay hidden.
         /// </summary>
-        public static void Start(Context context, int horseId, VoiceNoteType voiceNoteType, int NominationID)
+        public static void Start(Context context, int horseId, NoteSubType voiceNoteType, int NominationID)
         {
             Start(context, horseId, voiceNoteType, NominationID, null, null);
         }
@@ -90,7 +90,7 @@ namespace AldeTro.UI.Activities
         /// List entry point keyed by horse ids; the nomination id is 0, so navigation matches on
         /// HorseID.
         /// </summary>
-        public static void Start(Context context, int horseId, VoiceNoteType voiceNoteType, int[] prevAndNextHorseIds)
+        public static void Start(Context context, int horseId, NoteSubType voiceNoteType, int[] prevAndNextHorseIds)
         {
             Start(context, horseId, voiceNoteType, 0, prevAndNextHorseIds, null);
         }
@@ -99,7 +99,7 @@ namespace AldeTro.UI.Activities
         /// When prevAndNextNominationIds is given it must be the same length and order as
         /// prevAndNextHorseIds, because the index found in one array is used to read the other.
         /// </summary>
-        public static void Start(Context context, int horseId, VoiceNoteType voiceNoteType, int NominationID, int[] prevAndNextHorseIds, int[] prevAndNextNominationIds)
+        public static void Start(Context context, int horseId, NoteSubType voiceNoteType, int NominationID, int[] prevAndNextHorseIds, int[] prevAndNextNominationIds)
         {
             Intent intent = new Intent(context, typeof(RecordVoiceNotesActivity));
             intent.PutExtra("HorseId", horseId);
@@ -122,19 +122,19 @@ namespace AldeTro.UI.Activities
             NominationID = Intent.GetIntExtra(Args.NominationID, 0);
             // The enum travels as an int, so an undefined value reaches the else branch below and
             // throws.
-            NoteType = (VoiceNoteType)Intent.GetIntExtra(Args.VoiceNoteType, 0);
+            NoteType = (NoteSubType)Intent.GetIntExtra(Args.VoiceNoteType, 0);
             PrevAndNextHorseIds = Intent.GetIntArrayExtra(Args.PrevAndNextHorseIds);
             PrevAndNextNomIds = Intent.GetIntArrayExtra(Args.PrevAndNextNomIds);
 
-            if (NoteType == VoiceNoteType.Progress)
+            if (NoteType == NoteSubType.Progress)
             {
                 Title = "Progress Voice Note";
             }
-            else if (NoteType == VoiceNoteType.PreRace)
+            else if (NoteType == NoteSubType.PreRace)
             {
                 Title = "Pre-Race Voice Note";
             }
-            else if (NoteType == VoiceNoteType.PostRace)
+            else if (NoteType == NoteSubType.PostRace)
             {
                 Title = "Post-Race Voice Note";
             }

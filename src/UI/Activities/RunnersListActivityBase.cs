@@ -172,17 +172,17 @@ namespace AldeTro.UI.Activities {
                                         break;
 
                                     case int _ when (e.Which == preRaceVoiceNoteIndex):
-                                        RecordVoiceNotesActivity.Start(this, runner.HorseID, VoiceNoteType.PreRace
+                                        RecordVoiceNotesActivity.Start(this, runner.HorseID, NoteSubType.PreRace
                                             , runner.NominationID, prevAndNextHorseIds, prevAndNextNomIds);
                                         break;
 
                                     case int _ when (e.Which == postRaceVoiceNoteIndex):
-                                        RecordVoiceNotesActivity.Start(this, runner.HorseID, VoiceNoteType.PostRace
+                                        RecordVoiceNotesActivity.Start(this, runner.HorseID, NoteSubType.PostRace
                                             , runner.NominationID,  prevAndNextHorseIds, prevAndNextNomIds);
                                         break;
 
                                     case int _ when (e.Which == progressVoiceNoteIndex):
-                                        RecordVoiceNotesActivity.Start(this, runner.HorseID, VoiceNoteType.Progress
+                                        RecordVoiceNotesActivity.Start(this, runner.HorseID, NoteSubType.Progress
                                             , runner.NominationID,  prevAndNextHorseIds, prevAndNextNomIds);
                                         break;
 

@@ -26,10 +26,10 @@ namespace AldeTro.UI.Activities {
         /// Gives the label for each type; a type missing here makes the lookup in RefreshNoteList
         /// throw.
         /// </summary>
-        private static readonly Dictionary<VoiceNoteType, string> VOICE_NOTE_TYPES = new Dictionary<VoiceNoteType, string> {
-            { VoiceNoteType.Progress, "Progress" },
-            { VoiceNoteType.PreRace, "Pre-race" },
-            { VoiceNoteType.PostRace, "Post-race" },
+        private static readonly Dictionary<NoteSubType, string> VOICE_NOTE_TYPES = new Dictionary<NoteSubType, string> {
+            { NoteSubType.Progress, "Progress" },
+            { NoteSubType.PreRace, "Pre-race" },
+            { NoteSubType.PostRace, "Post-race" },
         };
 
         private class VoiceNoteItem : ImageTextCell {
@@ -236,15 +236,15 @@ namespace AldeTro.UI.Activities {
                                 };
 
                                 switch (voiceNote.VoiceNoteType) {
-                                    case VoiceNoteType.PreRace:
+                                    case NoteSubType.PreRace:
                                         // The date sent is the upload day, not the note's
                                         // MediaDate.
                                         await Task.Run(() => voiceNoteClient.PublishPreRaceVoiceNote(voiceNote.NominationID, voiceNote.FileName, stream, DateTime.Now.Date, App.Data.Config.SignatureID, true));
                                         break;
-                                    case VoiceNoteType.PostRace:
+                                    case NoteSubType.PostRace:
                                          await Task.Run(() => voiceNoteClient.PublishPostRaceVoiceNote(voiceNote.NominationID, voiceNote.FileName, stream, DateTime.Now.Date, App.Data.Config.SignatureID, true));
                                         break;
-                                    case VoiceNoteType.Progress:
+                                    case NoteSubType.Progress:
                                         // Progress notes are keyed by horse, pre- and post-race
                                         // notes by nomination.
                                         await Task.Run(() => voiceNoteClient.PublishProgressVoiceNote(voiceNote.HorseID, voiceNote.FileName, stream, DateTime.Now.Date, App.Data.Config.SignatureID, true));

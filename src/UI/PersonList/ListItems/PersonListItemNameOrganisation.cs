@@ -46,7 +46,7 @@ namespace AldeTro.UI.PersonList.ListItems
                 }
             }
 
-            if (App.Config.ServiceProviderID == (int)ServiceProviderIds.EvlaRia)
+            if (App.Config.ServiceProviderID == (int)ServiceProviderType.EvlaRia)
             {
                 // Shares are summed across all current rows for this person, so an investor
                 // holding 12.5 and 7.25 shows as " 19.75%"; format 0.### keeps at most three

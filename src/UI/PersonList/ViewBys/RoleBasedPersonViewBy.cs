@@ -64,7 +64,7 @@ namespace AldeTro.UI.PersonList.ViewBys
                 {
                     // Only for this provider are the shares passed through, so only then can a
                     // list item show a share percentage.
-                    if (App.Data.Config.ServiceProviderID == (int)ServiceProviderIds.EvlaRia)
+                    if (App.Data.Config.ServiceProviderID == (int)ServiceProviderType.EvlaRia)
                     {
                         var newItem = base.CreateScrollListItem(person, currentShares);
                         // CreateScrollListItem may return null for a person, and those people are
