@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using AldeTro.Api.Client;
 using AldeTro.Composites;
 using AldeTro.Data;
@@ -18,8 +19,9 @@ namespace AldeTro.Tests.Data
     /// </summary>
     public class DataRefreshTests : IDisposable
     {
-        // A provider in Immediate mode, so the refresh opens no sync database.
-        const int ServiceProviderID = (int)ServiceProviderType.VJ;
+        // A provider that starts in Deferred mode: the Immediate procedure-pending service reads
+        // App.Data, which only the Android host can build.
+        const int ServiceProviderID = 55;
 
         readonly string Root = Path.Combine(Path.GetTempPath(), "aldetro-refresh-" + Guid.NewGuid().ToString("N"));
         AldeTroData Data;
@@ -36,7 +38,7 @@ namespace AldeTro.Tests.Data
                 Directory.Delete(Root, true);
         }
 
-        AldeTroData Refresh(Action<TalrotoSqlEntityContext> store)
+        async Task<AldeTroData> RefreshAsync(Action<TalrotoSqlEntityContext> store)
         {
             var paths = new AldeTroDataPaths(Root);
             using (var context = new TalrotoSqlEntityContext(paths.MainDatabase(ServiceProviderID)))
@@ -44,14 +46,14 @@ namespace AldeTro.Tests.Data
 
             Data = new AldeTroData(paths, new AldeTroJsonApiClient("https://www.vendor.example/mobilewebapi/1.1/json.svc", "tests"), null);
             Data.Config = new AldeTroUserSettings { ServiceProviderID = ServiceProviderID, UserID = "user" };
-            Data.RefreshAsync(DataRefreshSource.Local).GetAwaiter().GetResult();
+            await Data.RefreshAsync(DataRefreshSource.Local);
             return Data;
         }
 
         [Fact]
-        public void LocalRefreshLoadsTheCachedTablesTheWebRefreshStored()
+        public async Task LocalRefreshLoadsTheCachedTablesTheWebRefreshStored()
         {
-            var data = Refresh(context =>
+            var data = await RefreshAsync(context =>
             {
                 context.People.Cache.SetDatabaseAndMemory(new[] { new Person { PersonID = 7, DisplayName = "Lee, Ann", PreferredCommID = 2, CurrentPerson = true } });
                 context.Parms.Cache.SetDatabaseAndMemory(new[] { new Parm { PersonID = 7, Season = 2024, SouthernHemisphere = true, AppVersion = "5.1" } });
@@ -76,10 +78,10 @@ namespace AldeTro.Tests.Data
         }
 
         [Fact]
-        public void MeetingsAreThoseFromTheStartDateWithALiveNominationOfACurrentHorseAtARisaTrack()
+        public async Task MeetingsAreThoseFromTheStartDateWithALiveNominationOfACurrentHorseAtARisaTrack()
         {
             var start = new DateTime(2025, 3, 1);
-            var data = Refresh(context =>
+            var data = await RefreshAsync(context =>
             {
                 context.Horses.Cache.SetDatabaseAndMemory(new[]
                 {
@@ -123,9 +125,9 @@ namespace AldeTro.Tests.Data
         }
 
         [Fact]
-        public void PersonFilterKeepsCurrentUnexpiredClientsOfTheAccountManager()
+        public async Task PersonFilterKeepsCurrentUnexpiredClientsOfTheAccountManager()
         {
-            var data = Refresh(context =>
+            var data = await RefreshAsync(context =>
             {
                 context.AccountManagerClients.InsertAll(new[]
                 {
