@@ -25,9 +25,9 @@ namespace AldeTro.Models.Procedures
         }
 
         /// <summary>
-        /// A Completed pending row for the same horse, procedure, date, nomination, sale and person,
-        /// carrying the record's quantity, weight and comments. ProcedureHistory.Weight is a double, so it is
-        /// converted to the pending row's decimal.
+        /// A Completed pending row for the same horse, procedure, date, nomination, sale and
+        /// person, carrying the record's quantity, weight and comments. ProcedureHistory.Weight is
+        /// a double, so it is converted to the pending row's decimal.
         /// </summary>
         public override ProcedurePending ToProcedurePending()
         {
