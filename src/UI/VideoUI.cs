@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.OS;
-using Android.Text.Format;
 using AldeTro.Composites;
 using AldeTro.Data;
 using AldeTro.Data.Tables;

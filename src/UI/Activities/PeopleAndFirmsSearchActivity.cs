@@ -10,9 +10,7 @@ using Android.Widget;
 
 using AldeTro.UI.ListTemplate;
 using Android.Graphics;
-using Android.Speech;
 using Android;
-using Android.Locations;
 using Android.Text;
 
 namespace AldeTro.UI.Activities {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Android.OS;
 using Android.App;
 using Android.Views;
-using Android.Util;
 using Android.Content;
 using System.Data;
 using AldeTro.UI.TreatmentList;
