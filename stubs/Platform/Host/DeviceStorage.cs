@@ -27,17 +27,19 @@ namespace AndroidHost
 		public static string ExternalFilesDirectory => Path.Combine(ExternalStorageDirectory, "Android", "data", AppResources.PackageName, "files");
 
 		/// <summary>
-		/// Sets the data folder and points HOME (MyDocuments) at its files folder. Called once,
-		/// before the app runs.
+		/// Sets the data folder and points HOME and MyDocuments at its files folder, as the app's
+		/// private folder is on Android. Called once, before the app runs.
 		/// </summary>
 		public static void Use(string dataDirectory)
 		{
 			Root = Path.GetFullPath(dataDirectory);
 			Directory.CreateDirectory(FilesDirectory);
 			Directory.CreateDirectory(ExternalStorageDirectory);
+			var config = Path.Combine(FilesDirectory, ".config");
+			Directory.CreateDirectory(config);
+			File.WriteAllText(Path.Combine(config, "user-dirs.dirs"), "XDG_DOCUMENTS_DIR=\"" + FilesDirectory + "\"\n");
 			Environment.SetEnvironmentVariable("HOME", FilesDirectory);
-			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(FilesDirectory, ".local", "share"));
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(FilesDirectory, ".config"));
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
 		}
 
 		/// <summary>
