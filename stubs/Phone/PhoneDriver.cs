@@ -39,24 +39,22 @@ namespace AldeTro.Phone
 
 		/// <summary>
 		/// Waits until the UI thread has nothing due, no request is in flight, no progress dialog
-		/// is open and the thread pool is idle, all for the quiet time; or until the timeout.
+		/// is open and no thread-pool work is queued, all for the quiet time; or until the timeout.
+		/// Background work that runs without a request or a progress dialog may outlast it: the
+		/// wait command gives it longer.
 		/// </summary>
 		public void Settle()
 		{
 			var deadline = DateTime.UtcNow + SettleTimeout;
 			var quietSince = DateTime.MaxValue;
-			var completed = ThreadPool.CompletedWorkItemCount;
 			while (DateTime.UtcNow < deadline)
 			{
 				Thread.Sleep(20);
-				var nowCompleted = ThreadPool.CompletedWorkItemCount;
 				var busy = MainThread.IsBusy
 					|| MainThread.NextDue < Quiet
 					|| HttpWatch.InFlight > 0
 					|| ThreadPool.PendingWorkItemCount > 0
-					|| nowCompleted != completed
 					|| Screen.Dialogs.Any(d => d is Android.App.ProgressDialog);
-				completed = nowCompleted;
 				if (busy)
 				{
 					quietSince = DateTime.MaxValue;

@@ -2,7 +2,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -60,21 +59,6 @@ namespace AndroidHost
 				return false;
 			picker.Answer(Path.GetFullPath(path));
 			return true;
-		}
-
-		/// <summary>
-		/// Opens the file picker for the MIME type on top of the app and completes with the path
-		/// picked, or null when the user goes back.
-		/// </summary>
-		public static Task<string> PickFileAsync(string mimeType)
-		{
-			var done = new TaskCompletionSource<string>();
-			var intent = new Intent(Intent.ActionGetContent).SetType(mimeType);
-			MainThread.Post(() =>
-			{
-				ActivityManager.Launch(new Picker { Intent = intent, Done = done });
-			});
-			return done.Task;
 		}
 
 		/// <summary>
@@ -161,20 +145,12 @@ namespace AndroidHost
 		/// </summary>
 		internal sealed class Picker : OutsideActivity
 		{
-			internal TaskCompletionSource<string> Done;
-
 			protected override string Name => Intent.Action == Intent.ActionGetContent ? "Files" : "Camera";
 
 			protected override string[] Lines => new[] { "Waiting for a file" + (Intent.MimeType != null ? " (" + Intent.MimeType + ")" : "") + ": pick FILE" };
 
 			internal void Answer(string path)
 			{
-				if (Done != null)
-				{
-					Done.TrySetResult(path);
-					Finish();
-					return;
-				}
 				var output = Intent.GetExtra(ExtraOutput) as Android.Net.Uri;
 				if (output != null)
 				{
@@ -188,11 +164,6 @@ namespace AndroidHost
 					SetResult(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(path))));
 				}
 				Finish();
-			}
-
-			protected override void OnDestroy()
-			{
-				Done?.TrySetResult(null);
 			}
 		}
 	}
