@@ -177,13 +177,14 @@ namespace AldeTro.Phone
 			{
 				var row = adapter.GetView(position, null, list);
 				var text = RowText(row);
-				if (!adapter.IsEnabled(position))
+				var enabled = adapter.IsEnabled(position);
+				if (!enabled && row is TextView)
 				{
 					Line(depth + 1, "-- " + text + " --");
 					continue;
 				}
 				var n = Rows++;
-				Line(depth + 1, "#" + n + " " + text);
+				Line(depth + 1, "#" + n + " " + text + (enabled ? "" : " (disabled)"));
 				if (!targets)
 					continue;
 				var p = position;
@@ -192,8 +193,8 @@ namespace AldeTro.Phone
 				{
 					Row = n,
 					Text = text,
-					Tap = () => list.RaiseItemClick(row, p, itemId),
-					Hold = () => list.RaiseItemLongClick(row, p, itemId)
+					Tap = () => { if (adapter.IsEnabled(p)) list.RaiseItemClick(row, p, itemId); },
+					Hold = () => { if (adapter.IsEnabled(p)) list.RaiseItemLongClick(row, p, itemId); }
 				});
 			}
 		}

@@ -128,22 +128,29 @@ namespace AndroidHost
 			}
 		}
 
-		static int AppId(string name)
+		/// <summary>
+		/// The id of the name, from the Resource class of the layout's assembly first.
+		/// </summary>
+		static int AppId(Assembly assembly, string name)
 		{
-			var found = Kind("Id").FirstOrDefault(e => e.Value.Item2 == name);
+			var ids = Kind("Id").Where(e => e.Value.Item2 == name).ToList();
+			var found = ids.FirstOrDefault(e => e.Value.Item1 == assembly);
+			if (found.Value == null)
+				found = ids.FirstOrDefault();
 			return found.Value != null ? found.Key : ExtraId(name, name);
 		}
 
-		static XDocument Load(string kind, int id)
+		static XElement Load(string kind, int id, out Assembly assembly)
 		{
 			if (!Kind(kind).TryGetValue(id, out var entry))
 				throw new InvalidOperationException(string.Format("Resource ID #0x{0:x} is not a {1} resource.", id, kind.ToLowerInvariant()));
+			assembly = entry.Item1;
 			var path = "Resources/" + kind.ToLowerInvariant() + "/" + entry.Item2 + ".xml";
-			using (var stream = entry.Item1.GetManifestResourceStream(path))
+			using (var stream = assembly.GetManifestResourceStream(path))
 			{
 				if (stream == null)
 					throw new InvalidOperationException("Resource not found: " + path);
-				return XDocument.Load(stream);
+				return XDocument.Load(stream).Root;
 			}
 		}
 
@@ -187,9 +194,9 @@ namespace AndroidHost
 		/// </summary>
 		internal static void InflateMenu(int menuRes, Menu menu)
 		{
-			foreach (var item in Load("Menu", menuRes).Root.Descendants("item"))
+			foreach (var item in Load("Menu", menuRes, out var assembly).Descendants("item"))
 			{
-				var added = (MenuItem)menu.Add(0, ParseId((string)item.Attribute(AndroidNs + "id")), (int?)item.Attribute(AndroidNs + "orderInCategory") ?? 0, (string)item.Attribute(AndroidNs + "title"));
+				var added = (MenuItem)menu.Add(0, ParseId(assembly, (string)item.Attribute(AndroidNs + "id")), (int?)item.Attribute(AndroidNs + "orderInCategory") ?? 0, (string)item.Attribute(AndroidNs + "title"));
 				added.Visible = (string)item.Attribute(AndroidNs + "visible") != "false";
 			}
 		}
@@ -198,14 +205,14 @@ namespace AndroidHost
 
 		#region Layouts
 
-		static int ParseId(string value)
+		static int ParseId(Assembly assembly, string value)
 		{
 			if (string.IsNullOrEmpty(value))
 				return 0;
 			if (value.StartsWith("@android:id/"))
 				return FrameworkId(value.Substring("@android:id/".Length));
 			var slash = value.IndexOf('/');
-			return AppId(slash >= 0 ? value.Substring(slash + 1) : value);
+			return AppId(assembly, slash >= 0 ? value.Substring(slash + 1) : value);
 		}
 
 		/// <summary>
@@ -213,19 +220,19 @@ namespace AndroidHost
 		/// </summary>
 		public static View Inflate(Context context, int layoutId, ViewGroup root)
 		{
-			var element = Load("Layout", layoutId).Root;
+			var element = Load("Layout", layoutId, out var assembly);
 			if (element.Name.LocalName == "merge")
 			{
 				foreach (var child in element.Elements())
-					root.AddView(Build(context, child));
+					root.AddView(Build(context, assembly, child));
 				return root;
 			}
-			var view = Build(context, element);
+			var view = Build(context, assembly, element);
 			root?.AddView(view);
 			return view;
 		}
 
-		static View Build(Context context, XElement element)
+		static View Build(Context context, Assembly assembly, XElement element)
 		{
 			if (element.Name.LocalName == "include")
 			{
@@ -234,16 +241,16 @@ namespace AndroidHost
 				var included = Inflate(context, id, null);
 				var includeId = (string)element.Attribute(AndroidNs + "id");
 				if (includeId != null)
-					included.Id = ParseId(includeId);
+					included.Id = ParseId(assembly, includeId);
 				return included;
 			}
 			var view = Create(context, element);
-			view.Id = ParseId((string)element.Attribute(AndroidNs + "id"));
+			view.Id = ParseId(assembly, (string)element.Attribute(AndroidNs + "id"));
 			Apply(view, element);
 			if (view is ViewGroup group)
 			{
 				foreach (var child in element.Elements().Where(e => e.Name.LocalName != "requestFocus"))
-					group.AddView(Build(context, child));
+					group.AddView(Build(context, assembly, child));
 			}
 			return view;
 		}

@@ -100,12 +100,14 @@ namespace Xamarin.Forms.Platform.Android
 		}
 
 		/// <summary>
-		/// Follows the pushes and pops of every navigation page in the tree.
+		/// Marks every page in the tree as rendered, which lets it show alerts, and follows the
+		/// pushes and pops of every navigation page.
 		/// </summary>
 		static void Hook(Page page)
 		{
 			if (page == null)
 				return;
+			page.IsPlatformEnabled = true;
 			if (page is NavigationPage nav && Hooked.Add(nav))
 			{
 				nav.Pushed += (s, e) =>
