@@ -1,7 +1,5 @@
-using System.IO;
 using Android.App;
 using Android.Content;
-using AldeTro.Phone;
 using AndroidHost;
 using Xunit;
 
@@ -16,17 +14,15 @@ namespace AldeTro.Tests.Host
 
         public class SecondActivity : Activity { }
 
-        static readonly PhoneDriver Phone = new PhoneDriver();
-
         static TopLevelActivityTests()
         {
-            AppHost.Boot(typeof(AldeTroApplication), Path.Combine(Path.GetTempPath(), "aldetro-tests", Path.GetRandomFileName()));
+            TestDevice.Boot();
         }
 
         static void Run(System.Action action)
         {
             MainThread.Invoke(action);
-            Phone.Settle();
+            TestDevice.Phone.Settle();
         }
 
         static void StartFromApp<T>() where T : Activity
