@@ -78,21 +78,43 @@ namespace AldeTro.Phone
 		/// </summary>
 		public string Show()
 		{
-			var text = new StringBuilder(Read().ToString());
+			var text = new StringBuilder();
+			try
+			{
+				text.Append(Read());
+			}
+			catch (Exception ex)
+			{
+				text.AppendLine(Crash(ex));
+			}
 			foreach (var toast in Screen.TakeToasts())
 				text.AppendLine("Toast: " + toast);
 			foreach (var e in Screen.TakeEvents())
 				text.AppendLine("Device: " + e);
 			foreach (var crash in MainThread.TakeCrashes())
-				text.AppendLine("The app crashed: " + string.Join(Environment.NewLine + "  ", crash.ToString().Split('\n').Take(20).Select(l => l.TrimEnd())));
+				text.AppendLine(Crash(crash));
 			return text.ToString();
 		}
+
+		static string Crash(Exception ex) => "The app crashed: " + string.Join(Environment.NewLine + "  ", ex.ToString().Split('\n').Take(20).Select(l => l.TrimEnd()));
 
 		/// <summary>
 		/// Runs one command line and returns what the Phone prints after it: the screen, or a
 		/// message when the command cannot be done. Blank lines and # comments print nothing.
 		/// </summary>
 		public string Execute(string line)
+		{
+			try
+			{
+				return Run(line);
+			}
+			catch (Exception ex)
+			{
+				return Crash(ex) + Environment.NewLine;
+			}
+		}
+
+		string Run(string line)
 		{
 			line = line.Trim();
 			if (line.Length == 0 || line.StartsWith("#"))
@@ -122,11 +144,17 @@ namespace AldeTro.Phone
 				case "menu":
 					return Menu(rest);
 				case "back":
-					MainThread.Invoke(ActivityManager.Back);
+					MainThread.Post(ActivityManager.Back);
 					error = null;
 					break;
 				case "pick":
-					error = MainThread.Invoke(() => OutsideApps.Pick(rest)) ? null : "No file picker or camera is waiting for a file.";
+					if (MainThread.Invoke(() => OutsideApps.IsPicking))
+					{
+						MainThread.Post(() => OutsideApps.Pick(rest));
+						error = null;
+					}
+					else
+						error = "No file picker or camera is waiting for a file.";
 					break;
 				case "scan":
 					error = MicrochipScannerDevice.Scan(rest) ? null : "The microchip scanner is not connected.";
@@ -162,8 +190,8 @@ namespace AldeTro.Phone
 		}
 
 		/// <summary>
-		/// Finds the target on the UI thread and does the action; returns a message when there
-		/// is no such target or it cannot take the action.
+		/// Finds the target on the UI thread and queues the action there, as a touch is queued;
+		/// returns a message when there is no such target or it cannot take the action.
 		/// </summary>
 		string OnTarget<T>(string name, Func<Target, T> action, Action<Target, T> run) where T : class
 		{
@@ -174,7 +202,8 @@ namespace AldeTro.Phone
 				var found = Find(screen.Targets.Where(t => action(t) != null).ToList(), name);
 				if (found == null)
 					return (Find(screen.Targets, name) != null ? "That cannot be done to " : "Nothing on screen matches ") + "\"" + name + "\".";
-				run(found, action(found));
+				var chosen = action(found);
+				MainThread.Post(() => run(found, chosen));
 				return null;
 			});
 		}
@@ -222,7 +251,7 @@ namespace AldeTro.Phone
 				.Select(i => (KeyValuePair<int, string>?)i).FirstOrDefault();
 			if (chosen == null)
 				return "The menu has no item \"" + name + "\"." + Environment.NewLine;
-			MainThread.Invoke(() => ActivityManager.SelectMenuItem(chosen.Value.Key, chosen.Value.Value));
+			MainThread.Post(() => ActivityManager.SelectMenuItem(chosen.Value.Key, chosen.Value.Value));
 			Settle();
 			return Show();
 		}

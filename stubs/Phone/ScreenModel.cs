@@ -392,6 +392,8 @@ namespace AldeTro.Phone
 					ReadTable(table, depth);
 					return;
 			}
+			if (ReadGrid(element, depth))
+				return;
 			if (element is XF.View view)
 				AddGestures(view, name, FirstText(view));
 			string lastLabel = null;
@@ -400,6 +402,31 @@ namespace AldeTro.Phone
 				ReadElement(child, depth, lastLabel);
 				lastLabel = child is XF.Label childLabel && (childLabel.IsVisible) ? childLabel.Text : null;
 			}
+		}
+
+		/// <summary>
+		/// A data grid that offers its header and row texts (GetHeaderTexts, GetRowTexts) prints
+		/// them as rows; a tap selects the row (SelectRow).
+		/// </summary>
+		bool ReadGrid(XF.Element element, int depth)
+		{
+			var type = element.GetType();
+			var headers = type.GetMethod("GetHeaderTexts", Type.EmptyTypes);
+			var rows = type.GetMethod("GetRowTexts", Type.EmptyTypes);
+			var select = type.GetMethod("SelectRow", new[] { typeof(int) });
+			if (headers == null || rows == null || select == null)
+				return false;
+			Line(depth, type.Name + ": " + string.Join(" | ", (IEnumerable<string>)headers.Invoke(element, null)));
+			var index = 0;
+			foreach (IEnumerable<string> row in (IEnumerable)rows.Invoke(element, null))
+			{
+				var n = Rows++;
+				var text = string.Join(" | ", row);
+				Line(depth + 1, "#" + n + " " + text);
+				var i = index++;
+				Targets.Add(new Target { Row = n, Text = text, Tap = () => select.Invoke(element, new object[] { i }) });
+			}
+			return true;
 		}
 
 		static string FirstText(XF.Element element)
