@@ -43,33 +43,29 @@ namespace Android.Bluetooth
 	/// </summary>
 	public sealed class BluetoothSocket : Java.Lang.Object
 	{
+		bool Connected;
+
 		internal BluetoothSocket(BluetoothDevice device)
 		{
-			RemoteDevice = device;
 		}
-
-		public BluetoothDevice RemoteDevice { get; }
-
-		public bool IsConnected { get; private set; }
 
 		/// <summary>
 		/// What the device sends; a read waits for data and ends (returns 0) when the link closes.
 		/// </summary>
 		public Stream InputStream { get; private set; }
 
-		public void Connect()
+		public Task ConnectAsync()
 		{
 			InputStream = AndroidHost.MicrochipScannerDevice.Connect();
-			IsConnected = true;
+			Connected = true;
+			return Task.CompletedTask;
 		}
-
-		public Task ConnectAsync() => Task.Run(Connect);
 
 		public void Close()
 		{
-			if (!IsConnected)
+			if (!Connected)
 				return;
-			IsConnected = false;
+			Connected = false;
 			AndroidHost.MicrochipScannerDevice.Disconnect(InputStream);
 		}
 
@@ -86,15 +82,17 @@ namespace Java.Util
 	/// </summary>
 	public sealed class UUID : Java.Lang.Object
 	{
-		readonly string Text;
-
-		UUID(string text)
+		UUID()
 		{
-			Text = text;
 		}
 
-		public static UUID FromString(string name) => new UUID(System.Guid.Parse(name).ToString());
-
-		public override string ToString() => Text;
+		/// <summary>
+		/// The id written as text; it must be a valid UUID.
+		/// </summary>
+		public static UUID FromString(string name)
+		{
+			System.Guid.Parse(name);
+			return new UUID();
+		}
 	}
 }
