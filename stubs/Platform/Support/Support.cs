@@ -10,11 +10,11 @@ namespace Android.Support.V4.Content
 	public class ContextCompat : Java.Lang.Object
 	{
 		/// <summary>
-		/// Granted once the app has asked for it.
+		/// The user of the stand-in device has granted the app every permission it declares.
 		/// </summary>
 		public static Permission CheckSelfPermission(Context context, string permission)
 		{
-			return Permissions.IsGranted(permission) ? Permission.Granted : Permission.Denied;
+			return Permission.Granted;
 		}
 	}
 
@@ -40,10 +40,16 @@ namespace Android.Support.V4.App
 		/// </summary>
 		public static void RequestPermissions(Activity activity, string[] permissions, int requestCode)
 		{
-			foreach (var permission in permissions)
-				Permissions.Grant(permission);
 			var results = permissions.Select(p => Permission.Granted).ToArray();
 			MainThread.Post(() => activity.OnRequestPermissionsResult(requestCode, permissions, results));
+		}
+
+		/// <summary>
+		/// No request was ever refused, so no rationale is due.
+		/// </summary>
+		public static bool ShouldShowRequestPermissionRationale(Activity activity, string permission)
+		{
+			return false;
 		}
 	}
 }
