@@ -209,17 +209,23 @@ namespace AldeTro.Phone
 		}
 
 		/// <summary>
-		/// #N is row N; otherwise an id name, then the exact text, then text in any case, then
-		/// text that starts with the name.
+		/// #N is row N; otherwise an id name, then the exact text (a row's first text, then its
+		/// others), then text in any case, then text that starts with the name.
 		/// </summary>
 		static Target Find(List<Target> targets, string name)
 		{
 			if (name.StartsWith("#") && int.TryParse(name.Substring(1), out var row))
 				return targets.FirstOrDefault(t => t.Row == row);
+			bool Exact(string text) => text == name;
+			bool AnyCase(string text) => string.Equals(text, name, StringComparison.OrdinalIgnoreCase);
+			bool Start(string text) => text != null && text.StartsWith(name, StringComparison.OrdinalIgnoreCase);
 			return targets.FirstOrDefault(t => t.Id == name)
-				?? targets.FirstOrDefault(t => t.Text == name)
-				?? targets.FirstOrDefault(t => string.Equals(t.Text, name, StringComparison.OrdinalIgnoreCase))
-				?? targets.FirstOrDefault(t => t.Text != null && t.Text.StartsWith(name, StringComparison.OrdinalIgnoreCase));
+				?? targets.FirstOrDefault(t => Exact(t.Text))
+				?? targets.FirstOrDefault(t => t.Parts.Any(Exact))
+				?? targets.FirstOrDefault(t => AnyCase(t.Text))
+				?? targets.FirstOrDefault(t => t.Parts.Any(AnyCase))
+				?? targets.FirstOrDefault(t => Start(t.Text))
+				?? targets.FirstOrDefault(t => t.Parts.Any(Start));
 		}
 
 		string Choose(string text)

@@ -8,7 +8,8 @@ namespace AldeTro.Phone
 	{
 		/// <summary>
 		/// Starts the app with the data folder from --data (default .data/phone), prints the
-		/// screen, then runs the commands read from standard input one line at a time.
+		/// screen, then runs the commands read from standard input one line at a time. What the
+		/// app writes to the console goes to logcat.txt in the data folder, as on a device.
 		/// </summary>
 		public static int Main(string[] args)
 		{
@@ -26,8 +27,13 @@ namespace AldeTro.Phone
 					return 2;
 				}
 			}
+			var screen = Console.Out;
+			Directory.CreateDirectory(data);
+			var log = new StreamWriter(Path.Combine(data, "logcat.txt"), true) { AutoFlush = true };
+			Console.SetOut(TextWriter.Synchronized(log));
+			Console.SetError(Console.Out);
 			driver.Start(data);
-			Console.Write(driver.Show());
+			screen.Write(driver.Show());
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{
@@ -36,9 +42,9 @@ namespace AldeTro.Phone
 					break;
 				if (command.Length == 0 || command.StartsWith("#"))
 					continue;
-				Console.WriteLine();
-				Console.WriteLine("> " + command);
-				Console.Write(driver.Execute(command));
+				screen.WriteLine();
+				screen.WriteLine("> " + command);
+				screen.Write(driver.Execute(command));
 			}
 			return 0;
 		}

@@ -20,6 +20,10 @@ namespace AldeTro.Phone
 	{
 		public string Id;
 		public string Text;
+		/// <summary>
+		/// The other texts of a list row, which name it too.
+		/// </summary>
+		public string[] Parts = new string[0];
 		public int Row = -1;
 		public Action Tap;
 		public Action Hold;
@@ -189,10 +193,12 @@ namespace AldeTro.Phone
 					continue;
 				var p = position;
 				var itemId = adapter.GetItemId(position);
+				var parts = text.Split(new[] { " | " }, StringSplitOptions.None);
 				Targets.Add(new Target
 				{
 					Row = n,
-					Text = text,
+					Text = parts[0],
+					Parts = parts,
 					Tap = () => { if (adapter.IsEnabled(p)) list.RaiseItemClick(row, p, itemId); },
 					Hold = () => { if (adapter.IsEnabled(p)) list.RaiseItemLongClick(row, p, itemId); }
 				});
@@ -205,6 +211,7 @@ namespace AldeTro.Phone
 		static string RowText(View row)
 		{
 			var parts = new List<string>();
+			var images = new List<string>();
 			void Walk(View v)
 			{
 				if (v == null || v.Visibility != ViewStates.Visible)
@@ -221,14 +228,14 @@ namespace AldeTro.Phone
 					case ImageView image:
 						var name = AppResources.DrawableName(image.ImageResource);
 						if (name != null)
-							parts.Add("(" + name + ")");
+							images.Add("(" + name + ")");
 						return;
 				}
 				foreach (var child in v.ChildViews)
 					Walk(child);
 			}
 			Walk(row);
-			return string.Join(" | ", parts);
+			return string.Join(" | ", parts) + (images.Count > 0 ? " " + string.Join(" ", images) : "");
 		}
 
 		void ReadTabs(TabHost tabs, int depth, bool targets)
