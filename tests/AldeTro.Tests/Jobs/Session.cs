@@ -1,0 +1,39 @@
+using AldeTro.Tests.Host;
+using AndroidHost;
+
+namespace AldeTro.Tests.Jobs
+{
+    /// <summary>
+    /// Starts and ends the shared app the way a user does, so each job test begins on the login
+    /// page and leaves the app logged off.
+    /// </summary>
+    static class Session
+    {
+        /// <summary>
+        /// Starts the app afresh on the login page, logs in as the user and returns the screen the
+        /// login leads to.
+        /// </summary>
+        public static string LogIn(string user, string password)
+        {
+            LogOff();
+            TestDevice.Phone.Start(TestDevice.DataDirectory);
+            TestDevice.Phone.Execute("type Username " + user);
+            TestDevice.Phone.Execute("type Password " + password);
+            return TestDevice.Phone.Execute("tap Log in");
+        }
+
+        /// <summary>
+        /// Closes every screen and logs off, so the background re-login has no user to check.
+        /// </summary>
+        public static void LogOff()
+        {
+            MainThread.Invoke(() =>
+            {
+                ActivityManager.FinishAll();
+                if (App.Data.Config != null)
+                    App.LogOff();
+            });
+            TestDevice.Phone.Settle();
+        }
+    }
+}
