@@ -113,7 +113,7 @@ namespace AldeTro.Phone
 				case EditText edit:
 					Line(depth, name + "EditText " + Quote(edit.IsPassword ? new string('*', edit.Text.Length) : edit.Text) + (edit.Text.Length == 0 && edit.Hint != null ? " (hint " + Quote(edit.Hint) + ")" : "") + Disabled(view));
 					if (targets)
-						Targets.Add(new Target { Id = id, Text = edit.Hint ?? PreviousLabel(view), Tap = () => edit.PerformClick(), Type = t => edit.Text = t });
+						Targets.Add(new Target { Id = id, Text = edit.Hint ?? PreviousLabel(view) ?? "EditText", Tap = () => edit.PerformClick(), Type = t => edit.Text = t });
 					return;
 				case CheckBox check:
 					Line(depth, name + "CheckBox [" + (check.Checked ? "x" : " ") + "] " + Quote(check.Text) + Disabled(view));
@@ -229,6 +229,8 @@ namespace AldeTro.Phone
 						var name = AppResources.DrawableName(image.ImageResource);
 						if (name != null)
 							images.Add("(" + name + ")");
+						else if (image.Bitmap != null)
+							images.Add("(image " + image.Bitmap.Width + "x" + image.Bitmap.Height + ")");
 						return;
 				}
 				foreach (var child in v.ChildViews)

@@ -266,6 +266,8 @@ namespace AldeTro.Server
 				["Title"] = Wire.Str(c.B("title")),
 				["Description"] = Wire.Str(c.B("originalFileName")),
 				["FromID"] = Wire.Int(c.B("fromID")),
+				["Width"] = c.B("width")?.DeepClone(),
+				["Height"] = c.B("height")?.DeepClone(),
 			};
 			if (contents == null)
 				photo["Expired"] = true;

@@ -313,7 +313,7 @@ namespace AldeTro.UI.Activities
 					var takePhotoOrVideoEvent = new Android.Content.Intent();
 					// The camera app writes the image to TakePhotoFile. OnActivityResult reads it
 					// from there, not from the returned data.
-					takePhotoOrVideoEvent.SetAction("android.media.Action.IMAGE_CAPTURE");
+					takePhotoOrVideoEvent.SetAction("android.media.action.IMAGE_CAPTURE");
 
 					takePhotoOrVideoEvent.PutExtra(Android.Provider.MediaStore.ExtraOutput, Android.Net.Uri.FromFile(TakePhotoFile));
 

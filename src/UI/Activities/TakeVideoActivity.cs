@@ -254,7 +254,7 @@ namespace AldeTro.UI.Activities
                     // completes because it is inside the using block.
                     await Task.Run(() =>
                     {
-                        DocumentAndPhotoActivity.SaveMedia(Horse.HorseID, title, ".mp4", "Video", new StreamOrBytes(fs), Width, Height); 
+                        DocumentAndPhotoActivity.SaveMedia(Horse.HorseID, title, ".mp4", "Video", new StreamOrBytes(fs), Height, Width); 
                     });
                 }
 

@@ -121,6 +121,7 @@ namespace Android.Widget
 	public class ImageView : View
 	{
 		internal int ImageResource;
+		internal Android.Graphics.Bitmap Bitmap;
 
 		public ImageView(Context context) : base(context)
 		{
@@ -129,11 +130,13 @@ namespace Android.Widget
 		public virtual void SetImageResource(int resId)
 		{
 			ImageResource = resId;
+			Bitmap = null;
 		}
 
 		public virtual void SetImageBitmap(Android.Graphics.Bitmap bm)
 		{
 			ImageResource = 0;
+			Bitmap = bm;
 		}
 
 		public virtual void SetScaleType(ScaleType scaleType)
