@@ -1,0 +1,46 @@
+using System;
+using System.Linq;
+using AldeTro.Tests.Host;
+using Xunit;
+
+namespace AldeTro.Tests.Jobs
+{
+    /// <summary>
+    /// J26: a text note on a horse, with an attachment picked from its documents.
+    /// </summary>
+    public class TextNoteTests : IDisposable
+    {
+        static string Do(string command) => TestDevice.Phone.Execute(command);
+
+        public void Dispose() => Session.LogOff();
+
+        [Fact]
+        public void ProgressNoteWithAnAttachmentIsSavedAndListedInTheNotesTab()
+        {
+            Session.LogIn("jane", "grange20");
+            Do("tap Horses");
+            Do("tap Midnight Express");
+            var screen = Do("menu Write note");
+            Assert.StartsWith("== NoteEntryActivity \"Text Note\"", screen);
+            Do("tap Text");
+            Do("type EditText Covered three mares this week");
+            Do("choose OK");
+            Do("tap Add Attachment");
+            Do("menu Add photo");
+            Do("pick " + MediaFiles.Png("stallion.png"));
+            Do("type EditText Stallion parade");
+            Do("choose OK");
+            screen = Do("tap Stallion parade");
+            Assert.Contains("Image | Stallion parade", screen);
+            Do("menu Save");
+            screen = Do("tap Notes");
+
+            Assert.Contains(": Horse progress | Covered three mares this week", screen);
+            var config = App.Data.Config;
+            var photo = App.Data.WebApi.GetPhotosForEntity(config.UserID, config.Password, 204, "Horse", App.ClientVersion).Single(p => p.Title == "Stallion parade");
+            var note = App.Data.WebApi.GetNotesForEntity(config.UserID, config.Password, 204, "Horse", App.ClientVersion).Single(n => n.Notes == "Covered three mares this week");
+            Assert.Equal(photo.PhotoID, note.PhotoID);
+            Assert.Equal("Horse progress", note.SubType);
+        }
+    }
+}
