@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using AndroidHost;
 
@@ -209,13 +210,33 @@ namespace AldeTro.Phone
 		}
 
 		/// <summary>
-		/// #N is row N; otherwise an id name, then the exact text (a row's first text, then its
-		/// others), then text in any case, then text that starts with the name.
+		/// #N is row N, and "#N TARGET" a target inside row N; otherwise an id name, then the exact
+		/// text (a row's first text, then its others), then text in any case, then text that starts
+		/// with the name; last, "TEXT@K" is the K-th target (from 1) whose text starts with TEXT.
 		/// </summary>
 		static Target Find(List<Target> targets, string name)
 		{
 			if (name.StartsWith("#") && int.TryParse(name.Substring(1), out var row))
 				return targets.FirstOrDefault(t => t.Row == row);
+			var inRow = Regex.Match(name, @"^#(\d+) +(.+)$");
+			if (inRow.Success)
+				return Find(targets.Where(t => t.InRow == int.Parse(inRow.Groups[1].Value)).ToList(), inRow.Groups[2].Value);
+			return FindByName(targets, name) ?? FindNth(targets, Regex.Match(name, @"^(.+)@(\d+)$"));
+		}
+
+		static Target FindNth(List<Target> targets, Match nth)
+		{
+			if (!nth.Success)
+				return null;
+			var text = nth.Groups[1].Value;
+			bool Start(string s) => s != null && s.StartsWith(text, StringComparison.OrdinalIgnoreCase);
+			var same = targets.Where(t => Start(t.Text) || t.Parts.Any(Start)).ToList();
+			var k = int.Parse(nth.Groups[2].Value);
+			return k >= 1 && k <= same.Count ? same[k - 1] : null;
+		}
+
+		static Target FindByName(List<Target> targets, string name)
+		{
 			bool Exact(string text) => text == name;
 			bool AnyCase(string text) => string.Equals(text, name, StringComparison.OrdinalIgnoreCase);
 			bool Start(string text) => text != null && text.StartsWith(name, StringComparison.OrdinalIgnoreCase);

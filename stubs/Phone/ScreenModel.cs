@@ -25,6 +25,10 @@ namespace AldeTro.Phone
 		/// </summary>
 		public string[] Parts = new string[0];
 		public int Row = -1;
+		/// <summary>
+		/// The list row whose view holds this target (a button in a row), or -1.
+		/// </summary>
+		public int InRow = -1;
 		public Action Tap;
 		public Action Hold;
 		public Action<string> Type;
@@ -486,7 +490,10 @@ namespace AldeTro.Phone
 		void AddCell(XF.Cell cell, int depth, Action tap)
 		{
 			var n = Rows++;
+			var inner = Targets.Count;
 			var text = CellText(cell);
+			foreach (var t in Targets.Skip(inner))
+				t.InRow = n;
 			Line(depth, "#" + n + " " + text + (cell.IsEnabled ? "" : " (disabled)"));
 			Action hold = cell.ContextActions.Count > 0 ? () => FormsHost.OpenContextActions(cell) : (Action)null;
 			Action<string> type = null;

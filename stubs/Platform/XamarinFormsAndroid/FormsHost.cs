@@ -20,6 +20,7 @@ namespace Xamarin.Forms.Platform.Android
 	{
 		static readonly object Subscriber = new object();
 		static readonly HashSet<NavigationPage> Hooked = new HashSet<NavigationPage>();
+		static readonly HashSet<TabbedPage> HookedTabs = new HashSet<TabbedPage>();
 		static readonly Dictionary<FormsApplicationActivity, bool> Appeared = new Dictionary<FormsApplicationActivity, bool>();
 		const int ToolbarGroup = 0x7ffe;
 
@@ -133,8 +134,21 @@ namespace Xamarin.Forms.Platform.Android
 			if (page is IPageContainer<Page> container)
 				Hook(container.CurrentPage);
 			if (page is TabbedPage tabs)
+			{
 				foreach (var child in tabs.Children)
 					Hook(child);
+				if (HookedTabs.Add(tabs))
+				{
+					// As the tab renderer does: the tab left disappears and the tab chosen appears.
+					var shown = tabs.CurrentPage;
+					tabs.CurrentPageChanged += (s, e) =>
+					{
+						shown?.SendDisappearing();
+						shown = tabs.CurrentPage;
+						shown?.SendAppearing();
+					};
+				}
+			}
 			if (page is NavigationPage navigation)
 				foreach (var child in navigation.Navigation.NavigationStack)
 					Hook(child);
