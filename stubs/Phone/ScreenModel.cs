@@ -494,8 +494,15 @@ namespace AldeTro.Phone
 				type = t => entry.Text = t;
 			if (cell is XF.SwitchCell sw)
 				tap += () => sw.On = !sw.On;
-			Targets.Add(new Target { Row = n, Text = (cell as XF.EntryCell)?.Label ?? text, Tap = () => { if (cell.IsEnabled) tap(); }, Hold = hold, Type = type });
+			var parts = cell is XF.ViewCell viewCell && viewCell.View != null ? Texts(viewCell.View).Where(t => !string.IsNullOrEmpty(t)).ToArray() : new string[0];
+			Targets.Add(new Target { Row = n, Text = (cell as XF.EntryCell)?.Label ?? text, Parts = parts, Tap = () => { if (cell.IsEnabled) tap(); }, Hold = hold, Type = type });
 		}
+
+		/// <summary>
+		/// The label and button texts of an element, which name the cell that holds it.
+		/// </summary>
+		static IEnumerable<string> Texts(XF.Element element) =>
+			element is XF.VisualElement v && !v.IsVisible ? new string[0] : element is XF.Label l ? new[] { l.Text } : element is XF.Button b ? new[] { b.Text } : Children(element).SelectMany(Texts);
 
 		void ReadFormsList(XF.ListView list, int depth)
 		{

@@ -10,7 +10,8 @@ namespace AldeTro.Server
 	/// <summary>
 	/// Ad-hoc reports over the provider's tables. A report's CommandText (and a value list's) is
 	/// "Table [WHERE Member op value [AND ...]]" with op one of = &lt;&gt; &lt; &lt;= &gt; &gt;= LIKE, and value a
-	/// literal or "@Parameter" (a condition whose parameter has no value is left out). A field key is
+	/// literal or "@Parameter" (a condition whose parameter has no value is left out; a nullable
+	/// parameter of the report given as 0, as the app sends "no horse", has none). A field key is
 	/// a member of the row, or "Ref.Member": the row's member RefID leads to the row of the table keyed
 	/// by RefID (of People when no table is), e.g. "horse.name", "procedure.description", "trainer.displayname".
 	/// Members are found ignoring case; a date value given without a time compares with the date alone.
@@ -223,6 +224,9 @@ namespace AldeTro.Server
 		{
 			var id = Wire.Int(report["AdHocReportID"]);
 			var stored = p.Table("AdHocReports").FirstOrDefault(r => Wire.Int(r["AdHocReportID"]) == id) ?? report;
+			var nullable = p.Table("AdHocReportParameters").Where(x => Wire.Int(x["AdHocReportID"]) == id && Wire.Bool(x["Nullable"]))
+				.Select(x => Wire.Str(x["ParameterName"])).ToHashSet(StringComparer.OrdinalIgnoreCase);
+			parameters = parameters.Where(kv => !(kv.Value == "0" && nullable.Contains(kv.Key))).ToDictionary(kv => kv.Key, kv => kv.Value);
 			var source = Query(p, Wire.Str(stored["CommandText"]), parameters).ToList();
 			var keys = p.Table("AdHocReportFields").Where(f => Wire.Int(f["AdHocReportID"]) == id)
 				.OrderBy(f => Wire.Int(f["VisiblePosition"])).Select(f => Wire.Str(f["Key"])).ToList();
