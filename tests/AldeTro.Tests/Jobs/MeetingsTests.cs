@@ -41,6 +41,7 @@ namespace AldeTro.Tests.Jobs
                 Assert.Contains("Deep Water (#7)", screen);
                 Assert.DoesNotContain("Quiet Achiever", screen);
                 screen = phone.Execute("tap ToDo");
+                Assert.Contains("#0 Label \"Quiet Achiever (#1)\"", screen);
                 Assert.DoesNotContain("Deep Water", screen);
 
                 // Add Procedure opens the procedure screen on the runner and its nomination.
