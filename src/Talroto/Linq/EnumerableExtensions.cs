@@ -44,5 +44,20 @@ namespace Talroto.Linq
 					yield return item;
 			}
 		}
+
+		/// <summary>
+		/// Returns the position of the first element equal to the value, or -1.
+		/// </summary>
+		public static int IndexOf<T>(this IEnumerable<T> source, T value)
+		{
+			var index = 0;
+			foreach (var item in source)
+			{
+				if (EqualityComparer<T>.Default.Equals(item, value))
+					return index;
+				index++;
+			}
+			return -1;
+		}
 	}
 }
