@@ -41,6 +41,11 @@ namespace AldeTro.Phone
 		int Rows;
 
 		/// <summary>
+		/// The title of the dialog being read, which names an entry of it that has no label.
+		/// </summary>
+		string DialogTitle;
+
+		/// <summary>
 		/// The open dialog on top, if any; while it is open only its targets can be used.
 		/// </summary>
 		public Dialog Dialog { get; private set; }
@@ -113,7 +118,7 @@ namespace AldeTro.Phone
 				case EditText edit:
 					Line(depth, name + "EditText " + Quote(edit.IsPassword ? new string('*', edit.Text.Length) : edit.Text) + (edit.Text.Length == 0 && edit.Hint != null ? " (hint " + Quote(edit.Hint) + ")" : "") + Disabled(view));
 					if (targets)
-						Targets.Add(new Target { Id = id, Text = edit.Hint ?? PreviousLabel(view), Tap = () => edit.PerformClick(), Type = t => edit.Text = t });
+						Targets.Add(new Target { Id = id, Text = edit.Hint ?? PreviousLabel(view) ?? DialogTitle, Tap = () => edit.PerformClick(), Type = t => edit.Text = t });
 					return;
 				case CheckBox check:
 					Line(depth, name + "CheckBox [" + (check.Checked ? "x" : " ") + "] " + Quote(check.Text) + Disabled(view));
@@ -206,12 +211,13 @@ namespace AldeTro.Phone
 		}
 
 		/// <summary>
-		/// The texts, check marks and images of a row, joined.
+		/// The texts, check marks and images of a row, joined, and whether its text is red.
 		/// </summary>
 		static string RowText(View row)
 		{
 			var parts = new List<string>();
 			var images = new List<string>();
+			var red = false;
 			void Walk(View v)
 			{
 				if (v == null || v.Visibility != ViewStates.Visible)
@@ -223,10 +229,13 @@ namespace AldeTro.Phone
 						return;
 					case TextView text:
 						if (text.Text.Length > 0)
+						{
 							parts.Add(text.Text.Replace("\n", " / "));
+							red |= text.TextColor == Android.Graphics.Color.Red;
+						}
 						return;
 					case ImageView image:
-						var name = AppResources.DrawableName(image.ImageResource);
+						var name = image.ImageBitmap != null ? "image" : AppResources.DrawableName(image.ImageResource);
 						if (name != null)
 							images.Add("(" + name + ")");
 						return;
@@ -235,6 +244,8 @@ namespace AldeTro.Phone
 					Walk(child);
 			}
 			Walk(row);
+			if (red)
+				images.Add("(in red)");
 			return string.Join(" | ", parts) + (images.Count > 0 ? " " + string.Join(" ", images) : "");
 		}
 
@@ -275,7 +286,11 @@ namespace AldeTro.Phone
 			if (alert is ProgressDialog progress)
 				Line(1, progress.Style == ProgressDialogStyle.Horizontal ? "Progress " + progress.Progress + "%" : "(working)");
 			if (alert.CustomView != null)
+			{
+				DialogTitle = dialog.TitleText;
 				ReadView(alert.CustomView, 1, top);
+				DialogTitle = null;
+			}
 			if (alert.Items != null)
 			{
 				for (var i = 0; i < alert.Items.Length; i++)

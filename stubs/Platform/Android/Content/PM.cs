@@ -69,6 +69,13 @@ namespace Android.Content.Res
 	{
 		public ColorStateList(int[][] states, int[] colors)
 		{
+			var plain = Array.FindIndex(states, s => s.Length == 0);
+			DefaultColor = colors[plain >= 0 ? plain : colors.Length - 1];
 		}
+
+		/// <summary>
+		/// The colour of a view in no special state.
+		/// </summary>
+		internal int DefaultColor { get; }
 	}
 }

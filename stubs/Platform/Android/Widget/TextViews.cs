@@ -45,12 +45,19 @@ namespace Android.Widget
 		internal bool IsPassword => TransformationMethod is Android.Text.Method.PasswordTransformationMethod
 			|| (InputType & Android.Text.InputTypes.TextVariationPassword) != 0;
 
+		/// <summary>
+		/// The colour of the text in no special state.
+		/// </summary>
+		internal int TextColor = Android.Graphics.Color.Black;
+
 		public virtual void SetTextColor(Android.Graphics.Color color)
 		{
+			TextColor = color;
 		}
 
 		public virtual void SetTextColor(Android.Content.Res.ColorStateList colors)
 		{
+			TextColor = colors.DefaultColor;
 		}
 
 		public virtual void SetSingleLine(bool singleLine)
@@ -116,11 +123,16 @@ namespace Android.Widget
 	}
 
 	/// <summary>
-	/// Shows an image; the Phone prints the drawable's name.
+	/// Shows an image; the Phone prints the drawable's name, or "image" for a bitmap.
 	/// </summary>
 	public class ImageView : View
 	{
 		internal int ImageResource;
+
+		/// <summary>
+		/// The bitmap shown instead of a resource, if any.
+		/// </summary>
+		internal Android.Graphics.Bitmap ImageBitmap;
 
 		public ImageView(Context context) : base(context)
 		{
@@ -129,11 +141,13 @@ namespace Android.Widget
 		public virtual void SetImageResource(int resId)
 		{
 			ImageResource = resId;
+			ImageBitmap = null;
 		}
 
 		public virtual void SetImageBitmap(Android.Graphics.Bitmap bm)
 		{
 			ImageResource = 0;
+			ImageBitmap = bm;
 		}
 
 		public virtual void SetScaleType(ScaleType scaleType)
