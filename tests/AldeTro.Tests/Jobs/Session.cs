@@ -1,4 +1,7 @@
 using AldeTro.Tests.Host;
+using AldeTro.UI.Activities;
+using AldeTro.UI.HorseList;
+using AldeTro.UI.PersonList;
 using AndroidHost;
 
 namespace AldeTro.Tests.Jobs
@@ -23,7 +26,8 @@ namespace AldeTro.Tests.Jobs
         }
 
         /// <summary>
-        /// Closes every screen and logs off, so the background re-login has no user to check.
+        /// Closes every screen and logs off, so the background re-login has no user to check; the
+        /// cached horse and people lists are dropped, as the main menu's log off does.
         /// </summary>
         public static void LogOff()
         {
@@ -32,6 +36,8 @@ namespace AldeTro.Tests.Jobs
                 ActivityManager.FinishAll();
                 if (App.Data.Config != null)
                     App.LogOff();
+                ViewByBaseActivity<Horse, HorseViewBy, HorseOrderBy, HorseListItemTemplate>.ClearListCache();
+                ViewByBaseActivity<Person, PersonViewBy, PersonOrderBy, PersonListItemTemplate>.ClearListCache();
             });
             TestDevice.Phone.Settle();
         }
