@@ -27,6 +27,17 @@ namespace Android.App
 		}
 
 		/// <summary>
+		/// Sets the content; an adapter given before goes to the new content's list, as on Android.
+		/// </summary>
+		public override void SetContentView(int layoutResID)
+		{
+			var adapter = ContentView?.FindViewById<ListView>(Android.Resource.Id.List)?.Adapter;
+			base.SetContentView(layoutResID);
+			if (adapter != null)
+				ListAdapter = adapter;
+		}
+
+		/// <summary>
 		/// The adapter of the list.
 		/// </summary>
 		public virtual IListAdapter ListAdapter
