@@ -25,6 +25,10 @@ namespace AldeTro.Phone
 		/// </summary>
 		public string[] Parts = new string[0];
 		public int Row = -1;
+		/// <summary>
+		/// The list row whose view holds this target (a button in a row), or -1.
+		/// </summary>
+		public int InRow = -1;
 		public Action Tap;
 		public Action Hold;
 		public Action<string> Type;
@@ -39,6 +43,11 @@ namespace AldeTro.Phone
 		readonly StringBuilder Text = new StringBuilder();
 		public readonly List<Target> Targets = new List<Target>();
 		int Rows;
+
+		/// <summary>
+		/// The title of the dialog being read, which names an entry of it that has no label.
+		/// </summary>
+		string DialogTitle;
 
 		/// <summary>
 		/// The open dialog on top, if any; while it is open only its targets can be used.
@@ -113,7 +122,7 @@ namespace AldeTro.Phone
 				case EditText edit:
 					Line(depth, name + "EditText " + Quote(edit.IsPassword ? new string('*', edit.Text.Length) : edit.Text) + (edit.Text.Length == 0 && edit.Hint != null ? " (hint " + Quote(edit.Hint) + ")" : "") + Disabled(view));
 					if (targets)
-						Targets.Add(new Target { Id = id, Text = edit.Hint ?? PreviousLabel(view) ?? "EditText", Tap = () => edit.PerformClick(), Type = t => edit.Text = t });
+						Targets.Add(new Target { Id = id, Text = edit.Hint ?? PreviousLabel(view) ?? DialogTitle, Tap = () => edit.PerformClick(), Type = t => edit.Text = t });
 					return;
 				case CheckBox check:
 					Line(depth, name + "CheckBox [" + (check.Checked ? "x" : " ") + "] " + Quote(check.Text) + Disabled(view));
@@ -206,12 +215,13 @@ namespace AldeTro.Phone
 		}
 
 		/// <summary>
-		/// The texts, check marks and images of a row, joined.
+		/// The texts, check marks and images of a row, joined, and whether its text is red.
 		/// </summary>
 		static string RowText(View row)
 		{
 			var parts = new List<string>();
 			var images = new List<string>();
+			var red = false;
 			void Walk(View v)
 			{
 				if (v == null || v.Visibility != ViewStates.Visible)
@@ -223,20 +233,23 @@ namespace AldeTro.Phone
 						return;
 					case TextView text:
 						if (text.Text.Length > 0)
+						{
 							parts.Add(text.Text.Replace("\n", " / "));
+							red |= text.TextColor == Android.Graphics.Color.Red;
+						}
 						return;
 					case ImageView image:
-						var name = AppResources.DrawableName(image.ImageResource);
+						var name = image.ImageBitmap != null ? "image" : AppResources.DrawableName(image.ImageResource);
 						if (name != null)
 							images.Add("(" + name + ")");
-						else if (image.Bitmap != null)
-							images.Add("(image " + image.Bitmap.Width + "x" + image.Bitmap.Height + ")");
 						return;
 				}
 				foreach (var child in v.ChildViews)
 					Walk(child);
 			}
 			Walk(row);
+			if (red)
+				images.Add("(in red)");
 			return string.Join(" | ", parts) + (images.Count > 0 ? " " + string.Join(" ", images) : "");
 		}
 
@@ -277,7 +290,11 @@ namespace AldeTro.Phone
 			if (alert is ProgressDialog progress)
 				Line(1, progress.Style == ProgressDialogStyle.Horizontal ? "Progress " + progress.Progress + "%" : "(working)");
 			if (alert.CustomView != null)
+			{
+				DialogTitle = dialog.TitleText;
 				ReadView(alert.CustomView, 1, top);
+				DialogTitle = null;
+			}
 			if (alert.Items != null)
 			{
 				for (var i = 0; i < alert.Items.Length; i++)
@@ -488,7 +505,10 @@ namespace AldeTro.Phone
 		void AddCell(XF.Cell cell, int depth, Action tap)
 		{
 			var n = Rows++;
+			var inner = Targets.Count;
 			var text = CellText(cell);
+			foreach (var t in Targets.Skip(inner))
+				t.InRow = n;
 			Line(depth, "#" + n + " " + text + (cell.IsEnabled ? "" : " (disabled)"));
 			Action hold = cell.ContextActions.Count > 0 ? () => FormsHost.OpenContextActions(cell) : (Action)null;
 			Action<string> type = null;
@@ -496,8 +516,15 @@ namespace AldeTro.Phone
 				type = t => entry.Text = t;
 			if (cell is XF.SwitchCell sw)
 				tap += () => sw.On = !sw.On;
-			Targets.Add(new Target { Row = n, Text = (cell as XF.EntryCell)?.Label ?? text, Tap = () => { if (cell.IsEnabled) tap(); }, Hold = hold, Type = type });
+			var parts = cell is XF.ViewCell viewCell && viewCell.View != null ? Texts(viewCell.View).Where(t => !string.IsNullOrEmpty(t)).ToArray() : new string[0];
+			Targets.Add(new Target { Row = n, Text = (cell as XF.EntryCell)?.Label ?? text, Parts = parts, Tap = () => { if (cell.IsEnabled) tap(); }, Hold = hold, Type = type });
 		}
+
+		/// <summary>
+		/// The label and button texts of an element, which name the cell that holds it.
+		/// </summary>
+		static IEnumerable<string> Texts(XF.Element element) =>
+			element is XF.VisualElement v && !v.IsVisible ? new string[0] : element is XF.Label l ? new[] { l.Text } : element is XF.Button b ? new[] { b.Text } : Children(element).SelectMany(Texts);
 
 		void ReadFormsList(XF.ListView list, int depth)
 		{

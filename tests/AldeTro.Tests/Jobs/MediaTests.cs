@@ -71,18 +71,18 @@ namespace AldeTro.Tests.Jobs
             Do("menu Documents");
             Do("menu Add photo");
             Do("pick " + MediaFiles.Write("long.mp3", new byte[6 * 1024 * 1024]));
-            Do("type EditText Long recording");
+            Do("type Title Long recording");
             var screen = Do("choose OK");
             Assert.Contains("File too large. Please contact Talroto to enable cloud storage.", screen);
             Do("choose OK");
 
             Do("menu Add photo");
             Do("pick " + MediaFiles.Png("side.png"));
-            Do("type EditText Side view");
+            Do("type Title Side view");
             screen = Do("choose OK");
 
             Assert.StartsWith("== DocumentAndPhotoActivity ", screen);
-            Assert.Matches(@"#0 [^\n]* - Image \| Side view / \d+\.jpg \(image \d+x\d+\)", screen);
+            Assert.Matches(@"#0 [^\n]* - Image \| Side view / \d+\.jpg \(image\)", screen);
             Assert.DoesNotContain("Long recording", screen);
         }
 
@@ -95,12 +95,12 @@ namespace AldeTro.Tests.Jobs
             var screen = Do("menu Take photo");
             Assert.StartsWith("== Picker \"Camera\"", screen);
             Do("pick " + MediaFiles.Png("camera.png"));
-            Do("type EditText Paddock shot");
+            Do("type Title Paddock shot");
             screen = Do("choose OK");
             Assert.Contains("Toast: Photo saved.", screen);
 
             screen = Do("menu Documents");
-            Assert.Matches(@"- Image \| Paddock shot / \d+\.jpg \(image ", screen);
+            Assert.Matches(@"- Image \| Paddock shot / \d+\.jpg \(image\)", screen);
         }
 
         [Fact]
@@ -116,7 +116,7 @@ namespace AldeTro.Tests.Jobs
             Assert.Contains("Viewer", Do("menu Play"));
             Do("back");
             Do("menu Save");
-            Do("type EditText First canter");
+            Do("type Title First canter");
             screen = Do("choose OK");
             Assert.Contains("Toast: Video Successfully Uploaded!", screen);
             Assert.StartsWith("== HorseTabActivity \"Rosie\"", screen);
@@ -152,7 +152,7 @@ namespace AldeTro.Tests.Jobs
             Assert.DoesNotContain("Autumn Rose", screen);
             Do("tap Silver Comet");
             Do("choose Change title");
-            Do("type EditText Beach gallop");
+            Do("type Title Beach gallop");
             Do("choose OK");
             Do("tap Silver Comet");
             Do("choose Change quality");
@@ -177,7 +177,7 @@ namespace AldeTro.Tests.Jobs
         {
             Session.LogIn("jane", "grange20");
             var screen = Do("tap Recent Media");
-            Assert.Matches(@"Silver Comet - Image \| Silver Comet after trackwork / comet\.png \(image ", screen);
+            Assert.Matches(@"Silver Comet - Image \| Silver Comet after trackwork / comet\.png \(image\)", screen);
 
             Do("tap Silver Comet - Image");
             Assert.Matches(@"StreamFileOrRedirect\?u=jane&p=grange20&fileid=\d+", Do("choose View media"));

@@ -26,8 +26,8 @@ namespace AldeTro.Tests.Jobs
         }
 
         /// <summary>
-        /// Closes every screen and logs off, so the background re-login has no user to check, and
-        /// drops the cached horse and people lists as the main menu's Log off does.
+        /// Closes every screen and logs off, so the background re-login has no user to check; the
+        /// cached horse and people lists are dropped, as the main menu's log off does.
         /// </summary>
         public static void LogOff()
         {

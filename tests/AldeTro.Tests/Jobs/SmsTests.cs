@@ -25,7 +25,7 @@ namespace AldeTro.Tests.Jobs
             Assert.Contains("Jim Walsh | Interested Party | [x]", screen);
 
             Do("tap #0");
-            Do("type EditText Runs Thursday at Randwick");
+            Do("type Content Runs Thursday at Randwick");
             Do("choose OK");
             Do("tap Peter Nguyen");
             Do("tap Jim Walsh");

@@ -23,12 +23,12 @@ namespace AldeTro.Tests.Jobs
             var screen = Do("menu Write note");
             Assert.StartsWith("== NoteEntryActivity \"Text Note\"", screen);
             Do("tap Text");
-            Do("type EditText Covered three mares this week");
+            Do("type \"Text Note\" Covered three mares this week");
             Do("choose OK");
             Do("tap Add Attachment");
             Do("menu Add photo");
             Do("pick " + MediaFiles.Png("stallion.png"));
-            Do("type EditText Stallion parade");
+            Do("type Title Stallion parade");
             Do("choose OK");
             screen = Do("tap Stallion parade");
             Assert.Contains("Image | Stallion parade", screen);
