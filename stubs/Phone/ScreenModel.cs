@@ -21,7 +21,7 @@ namespace AldeTro.Phone
 		public string Id;
 		public string Text;
 		/// <summary>
-		/// The other texts of a list row, which name it too.
+		/// The other texts of a list row, or the text in an edit field, which name it too.
 		/// </summary>
 		public string[] Parts = new string[0];
 		public int Row = -1;
@@ -113,7 +113,7 @@ namespace AldeTro.Phone
 				case EditText edit:
 					Line(depth, name + "EditText " + Quote(edit.IsPassword ? new string('*', edit.Text.Length) : edit.Text) + (edit.Text.Length == 0 && edit.Hint != null ? " (hint " + Quote(edit.Hint) + ")" : "") + Disabled(view));
 					if (targets)
-						Targets.Add(new Target { Id = id, Text = edit.Hint ?? PreviousLabel(view), Tap = () => edit.PerformClick(), Type = t => edit.Text = t });
+						Targets.Add(new Target { Id = id, Text = edit.Hint ?? PreviousLabel(view), Parts = new[] { edit.Text }, Tap = () => edit.PerformClick(), Type = t => edit.Text = t });
 					return;
 				case CheckBox check:
 					Line(depth, name + "CheckBox [" + (check.Checked ? "x" : " ") + "] " + Quote(check.Text) + Disabled(view));
@@ -275,7 +275,13 @@ namespace AldeTro.Phone
 			if (alert is ProgressDialog progress)
 				Line(1, progress.Style == ProgressDialogStyle.Horizontal ? "Progress " + progress.Progress + "%" : "(working)");
 			if (alert.CustomView != null)
+			{
+				var first = Targets.Count;
 				ReadView(alert.CustomView, 1, top);
+				// A field with no label of its own is named by the dialog's title.
+				foreach (var field in Targets.Skip(first).Where(t => t.Type != null && t.Text == null))
+					field.Text = dialog.TitleText;
+			}
 			if (alert.Items != null)
 			{
 				for (var i = 0; i < alert.Items.Length; i++)

@@ -865,15 +865,11 @@ namespace AldeTro.UI.Activities
                     {
                         ActivityCompat.RequestPermissions(this, new[] { Android.Manifest.Permission.BluetoothConnect }, REQUEST_COARSE_LOCATION);
                     }
-                    else
-                        await HandleScannerConnectToggleAsync();
 
                     if(ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.BluetoothScan) != Android.Content.PM.Permission.Granted)
                     {
                         ActivityCompat.RequestPermissions(this, new[] { Android.Manifest.Permission.BluetoothScan }, REQUEST_COARSE_LOCATION);
                     }
-                    else
-                        await HandleScannerConnectToggleAsync();
                 };
 
                 if(MicrochipScanner.IsScannerConnected)

@@ -207,7 +207,7 @@ namespace AldeTro.Models.Procedures.Trackwork
                     where (horseID == 0 || h.HorseID == horseID) &&
                           (nominationID == 0 || h.NominationID == nominationID) &&
                           (saleID == 0 || h.SaleID == saleID) &&
-                          (ignoreDate || procedureDates.Contains(h.ProcedureDate))
+                          (ignoreDate || Enumerable.Contains(procedureDates, h.ProcedureDate))
                     orderby h.ProcedureID descending
                     select h).Distinct(p => p.ProcedureHistoryID).ToList();
                     });
