@@ -25,6 +25,10 @@ namespace AldeTro.Phone
 		/// </summary>
 		public string[] Parts = new string[0];
 		public int Row = -1;
+		/// <summary>
+		/// The list row whose view holds this target (a button in a row), or -1.
+		/// </summary>
+		public int InRow = -1;
 		public Action Tap;
 		public Action Hold;
 		public Action<string> Type;
@@ -492,7 +496,10 @@ namespace AldeTro.Phone
 		void AddCell(XF.Cell cell, int depth, Action tap)
 		{
 			var n = Rows++;
+			var inner = Targets.Count;
 			var text = CellText(cell);
+			foreach (var t in Targets.Skip(inner))
+				t.InRow = n;
 			Line(depth, "#" + n + " " + text + (cell.IsEnabled ? "" : " (disabled)"));
 			Action hold = cell.ContextActions.Count > 0 ? () => FormsHost.OpenContextActions(cell) : (Action)null;
 			Action<string> type = null;
@@ -500,8 +507,15 @@ namespace AldeTro.Phone
 				type = t => entry.Text = t;
 			if (cell is XF.SwitchCell sw)
 				tap += () => sw.On = !sw.On;
-			Targets.Add(new Target { Row = n, Text = (cell as XF.EntryCell)?.Label ?? text, Tap = () => { if (cell.IsEnabled) tap(); }, Hold = hold, Type = type });
+			var parts = cell is XF.ViewCell viewCell && viewCell.View != null ? Texts(viewCell.View).Where(t => !string.IsNullOrEmpty(t)).ToArray() : new string[0];
+			Targets.Add(new Target { Row = n, Text = (cell as XF.EntryCell)?.Label ?? text, Parts = parts, Tap = () => { if (cell.IsEnabled) tap(); }, Hold = hold, Type = type });
 		}
+
+		/// <summary>
+		/// The label and button texts of an element, which name the cell that holds it.
+		/// </summary>
+		static IEnumerable<string> Texts(XF.Element element) =>
+			element is XF.VisualElement v && !v.IsVisible ? new string[0] : element is XF.Label l ? new[] { l.Text } : element is XF.Button b ? new[] { b.Text } : Children(element).SelectMany(Texts);
 
 		void ReadFormsList(XF.ListView list, int depth)
 		{
