@@ -21,7 +21,7 @@ namespace AldeTro.Phone
 		public string Id;
 		public string Text;
 		/// <summary>
-		/// The other texts of a list row, which name it too.
+		/// The other texts of a list row, or the text in an edit field, which name it too.
 		/// </summary>
 		public string[] Parts = new string[0];
 		public int Row = -1;
@@ -122,7 +122,7 @@ namespace AldeTro.Phone
 				case EditText edit:
 					Line(depth, name + "EditText " + Quote(edit.IsPassword ? new string('*', edit.Text.Length) : edit.Text) + (edit.Text.Length == 0 && edit.Hint != null ? " (hint " + Quote(edit.Hint) + ")" : "") + Disabled(view));
 					if (targets)
-						Targets.Add(new Target { Id = id, Text = edit.Hint ?? PreviousLabel(view) ?? DialogTitle, Tap = () => edit.PerformClick(), Type = t => edit.Text = t });
+						Targets.Add(new Target { Id = id, Text = edit.Hint ?? PreviousLabel(view) ?? DialogTitle, Parts = new[] { edit.Text }, Tap = () => edit.PerformClick(), Type = t => edit.Text = t });
 					return;
 				case CheckBox check:
 					Line(depth, name + "CheckBox [" + (check.Checked ? "x" : " ") + "] " + Quote(check.Text) + Disabled(view));
