@@ -133,7 +133,7 @@ namespace AldeTro.Tests.Jobs
             Session.LogIn("jane", "grange20");
             var clip = MediaFiles.Write("clip.mp4", new byte[20000]);
             Do("tap Horses");
-            foreach (var horse in new[] { "Autumn Rose", "Silver Comet" })
+            foreach (var horse in new[] { "Autumn Rose", "Kingsford" })
             {
                 Do("tap " + horse);
                 Do("menu Documents");
@@ -145,30 +145,32 @@ namespace AldeTro.Tests.Jobs
             Do("back");
             var screen = Do("tap Upload Videos");
             Assert.Contains("Autumn Rose | (Untitled): high quality", screen);
-            Assert.Contains("Silver Comet | (Untitled): high quality", screen);
+            Assert.Contains("Kingsford | (Untitled): high quality", screen);
 
             Do("tap Autumn Rose");
             screen = Do("choose Remove from list");
             Assert.DoesNotContain("Autumn Rose", screen);
-            Do("tap Silver Comet");
+            Do("tap Kingsford");
             Do("choose Change title");
             Do("type Title Beach gallop");
             Do("choose OK");
-            Do("tap Silver Comet");
+            Do("tap Kingsford");
             Do("choose Change quality");
             screen = Do("choose Low");
-            Assert.Contains("Silver Comet | Beach gallop: low quality", screen);
+            Assert.Contains("Kingsford | Beach gallop: low quality", screen);
 
             screen = Do("tap " + MediaFiles.Row(screen, "Upload video(s) and e-mail owners"));
-            Assert.DoesNotContain("Silver Comet", screen);
+            Assert.DoesNotContain("Kingsford", screen);
             var api = App.Data.WebApi;
             var config = App.Data.Config;
-            Assert.Contains(api.GetPhotosForEntity(config.UserID, config.Password, 201, "Horse", App.ClientVersion), p => p.Title == "Beach gallop" && p.FileType == "Video");
+            Assert.Contains(api.GetPhotosForEntity(config.UserID, config.Password, 206, "Horse", App.ClientVersion), p => p.Title == "Beach gallop" && p.FileType == "Video");
             Assert.DoesNotContain(api.GetPhotosForEntity(config.UserID, config.Password, 202, "Horse", App.ClientVersion), p => p.FileType == "Video");
-            foreach (var owner in new[] { 104, 105 })
+            var owners = App.Data.TalrotoSql.GetOwnerFields(206, App.Settings.BusinessID).Owners;
+            Assert.NotEmpty(owners);
+            foreach (var owner in owners)
             {
-                Assert.Contains(api.GetNotesForEntity(config.UserID, config.Password, owner, "Person", App.ClientVersion),
-                    n => n.NotesSubject == "Video deposited" && n.Notes == "A new video of Silver Comet (low quality) has been deposited.");
+                Assert.Contains(api.GetNotesForEntity(config.UserID, config.Password, owner.PersonID, "Person", App.ClientVersion),
+                    n => n.NotesSubject == "Video deposited" && n.Notes == "A new video of Kingsford (low quality) has been deposited.");
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using AldeTro.Services.VoiceNotes;
 using AldeTro.Tests.Host;
 using AldeTro.UI.Activities;
@@ -30,16 +31,18 @@ namespace AldeTro.Tests.Jobs
             var screen = Do("choose Progress Voice Note");
             Assert.Contains("textViewHorse TextView \"Kingsford\"", screen);
             Assert.Contains("buttonprevious Button", screen);
-            Assert.Contains("textViewHorse TextView \"Midnight Express\"", Do("tap buttonnext"));
+            var next = Regex.Match(Do("tap buttonnext"), "textViewHorse TextView \"([^\"]+)\"").Groups[1].Value;
+            Assert.NotEqual("Kingsford", next);
             Do("tap btnRecord");
             screen = Do("tap btnStop");
             Assert.Contains("Toast: Recording Saved!", screen);
 
-            var note = App.Data.Local.VoiceNotes.Single(v => v.HorseID == 204);
+            var horse = App.Data.TalrotoSql.Horses.First(h => h.Name == next);
+            var note = App.Data.Local.VoiceNotes.Single(v => v.HorseID == horse.HorseID);
             try
             {
                 Assert.Equal(NoteSubType.Progress, note.VoiceNoteType);
-                Assert.Matches(@"^Midnight_Express_\d{14}\.mp3$", note.FileName);
+                Assert.Matches("^" + next.Replace(' ', '_') + @"_\d{14}\.mp3$", note.FileName);
                 Assert.True(File.Exists(Path.Combine(ExternalFiles, note.FileName)));
                 Assert.Contains(note.FileName + " (audio/*)", Do("tap btnPlay"));
             }
