@@ -28,12 +28,11 @@ namespace AldeTro.Tests.Host
         public static readonly PhoneDriver Phone = new PhoneDriver();
 
         /// <summary>
-        /// Boots the app once; the test assembly's manifest stands in while the app has none.
+        /// Boots the app once, with the app's own resources and manifest.
         /// </summary>
         public static void Boot()
         {
             AppHost.Boot(typeof(AldeTroApplication), DataDirectory);
-            AppResources.Register(typeof(TestDevice).Assembly);
         }
     }
 }
