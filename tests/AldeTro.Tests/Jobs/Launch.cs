@@ -71,11 +71,18 @@ namespace AldeTro.Tests.Jobs
         {
             readonly Action<T> Next;
 
-            public Observer(Action<T> next) => Next = next;
+            public Observer(Action<T> next)
+            {
+                Next = next;
+            }
 
-            public void OnCompleted() { }
+            public void OnCompleted()
+            {
+            }
 
-            public void OnError(Exception error) { }
+            public void OnError(Exception error)
+            {
+            }
 
             public void OnNext(T value) => Next(value);
         }
