@@ -275,7 +275,13 @@ namespace AldeTro.Phone
 			if (alert is ProgressDialog progress)
 				Line(1, progress.Style == ProgressDialogStyle.Horizontal ? "Progress " + progress.Progress + "%" : "(working)");
 			if (alert.CustomView != null)
+			{
+				var first = Targets.Count;
 				ReadView(alert.CustomView, 1, top);
+				// A text box with no id or label is named by the dialog's title.
+				foreach (var target in Targets.Skip(first).Where(t => t.Type != null && t.Id == null && t.Text == null))
+					target.Text = dialog.TitleText;
+			}
 			if (alert.Items != null)
 			{
 				for (var i = 0; i < alert.Items.Length; i++)
