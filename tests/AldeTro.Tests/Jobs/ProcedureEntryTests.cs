@@ -91,6 +91,17 @@ namespace AldeTro.Tests.Jobs
                 Do("hold " + note + " copy");
                 Assert.DoesNotContain(note + " copy", Do("choose Delete"));
                 Assert.True(OnServer().Single(p => p.ProcedurePendingID == copy.ProcedurePendingID).Expired);
+
+                // A serve is refused for a mare already in foal.
+                Do("back");
+                Do("back");
+                Do("tap Entry");
+                Do("tap #1");
+                Do("tap Autumn Rose");
+                Do("tap #3");
+                Do("tap Breeding");
+                Do("tap Served");
+                Assert.Contains("Toast: This Mare (Autumn Rose) is already recorded as being pregnant for season 2025.", Do("menu Save"));
             }
             finally
             {
