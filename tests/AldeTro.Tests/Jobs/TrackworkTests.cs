@@ -83,9 +83,9 @@ namespace AldeTro.Tests.Jobs
                 screen = phone.Execute("menu Next");
                 Assert.Contains("#0 Label \"River Star\\nPierro / Star River", screen);
                 var past = DateTime.Today.AddDays(-2);
-                Assert.Contains("-- Last 14 days --\n    #3 Label \"" + past.DayOfWeek.ToString().Substring(0, 3) + " " + past.ToString("dd MMM") + "\" | Label \"Fast work 800m", screen);
+                Assert.Contains("-- Last 14 days --\n    #4 Label \"" + past.DayOfWeek.ToString().Substring(0, 3) + " " + past.ToString("dd MMM") + "\" | Label \"Fast work 800m", screen);
 
-                phone.Execute("tap #3");
+                phone.Execute("tap #4");
                 screen = phone.Execute("choose Copy all");
                 Assert.Contains("-- Scheduled work, " + DateTime.Today.DayOfWeek + ", " + DateTime.Today.ToShortDateString() + " --\n    #1 Button \"Fast work 800m", screen);
 
