@@ -289,7 +289,7 @@ namespace AndroidHost
 				case "ProgressBar":
 					return new ProgressBar(context);
 				default:
-					return element.HasElements ? new PlainViewGroup(context, element.Name.LocalName) : new View(context);
+					return element.HasElements ? new PlainViewGroup(context) : new View(context);
 			}
 		}
 

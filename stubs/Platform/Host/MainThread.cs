@@ -14,7 +14,6 @@ namespace AndroidHost
 		sealed class Item
 		{
 			public DateTime Due;
-			public long Order;
 			public Action Action;
 		}
 
@@ -22,7 +21,6 @@ namespace AndroidHost
 		static readonly List<Item> Queue = new List<Item>();
 		static readonly List<Exception> CrashList = new List<Exception>();
 		static Thread Thread;
-		static long Counter;
 		static bool Running;
 
 		/// <summary>
@@ -105,7 +103,7 @@ namespace AndroidHost
 		{
 			lock (Gate)
 			{
-				var item = new Item { Due = DateTime.UtcNow + delay, Order = Counter++, Action = action };
+				var item = new Item { Due = DateTime.UtcNow + delay, Action = action };
 				var i = Queue.Count;
 				while (i > 0 && Queue[i - 1].Due > item.Due)
 					i--;

@@ -15,11 +15,6 @@ namespace AndroidHost
 		internal static readonly Android.Bluetooth.BluetoothDevice Device = new Android.Bluetooth.BluetoothDevice("Microchip Scanner", "00:12:6F:00:C1:1E");
 		static LinkStream Link;
 
-		/// <summary>
-		/// True while the app holds a connection to the scanner.
-		/// </summary>
-		public static bool IsConnected => Link != null;
-
 		internal static Stream Connect()
 		{
 			var link = new LinkStream();

@@ -17,7 +17,6 @@ namespace AndroidHost
 	public static class OutsideApps
 	{
 		const string ImageCapture = "android.media.action.IMAGE_CAPTURE";
-		const string VideoCapture = "android.media.action.VIDEO_CAPTURE";
 		const string ExtraOutput = "output";
 
 		/// <summary>
@@ -36,7 +35,6 @@ namespace AndroidHost
 					return typeof(Mail);
 				case Intent.ActionGetContent:
 				case ImageCapture:
-				case VideoCapture:
 					return typeof(Picker);
 				default:
 					throw new ActivityNotFoundException("No Activity found to handle Intent { act=" + intent.Action + (intent.Data != null ? " dat=" + intent.Data : "") + " }");

@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Forms.Platform.Android: the activity that hosts a Forms Application and shows its current page.
 using System;
 using Android.App;
-using Android.OS;
 using Android.Views;
 
 namespace Xamarin.Forms.Platform.Android
@@ -25,16 +24,6 @@ namespace Xamarin.Forms.Platform.Android
 			FormsApp = application;
 			Xamarin.Forms.Application.Current = application;
 			FormsHost.Attach(this);
-		}
-
-		protected override void OnCreate(Bundle savedInstanceState)
-		{
-			base.OnCreate(savedInstanceState);
-		}
-
-		protected override void OnStart()
-		{
-			base.OnStart();
 		}
 
 		/// <summary>

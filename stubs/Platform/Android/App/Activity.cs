@@ -75,8 +75,6 @@ namespace Android.App
 
 		internal override Activity OwnerActivity => this;
 
-		internal bool IsResumed => State == LifeState.Resumed;
-
 		#region Content
 
 		public virtual void SetContentView(int layoutResID)

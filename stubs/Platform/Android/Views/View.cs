@@ -144,11 +144,8 @@ namespace Android.Views
 	/// </summary>
 	internal sealed class PlainViewGroup : ViewGroup
 	{
-		internal readonly string ElementName;
-
-		public PlainViewGroup(Context context, string elementName) : base(context)
+		public PlainViewGroup(Context context) : base(context)
 		{
-			ElementName = elementName;
 		}
 	}
 }

@@ -123,10 +123,6 @@ namespace Android.Widget
 
 		public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
 
-		internal bool HasItemClick => ItemClick != null;
-
-		internal bool HasItemLongClick => ItemLongClick != null;
-
 		internal void RaiseItemClick(View view, int position, long id)
 		{
 			ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
