@@ -17,7 +17,6 @@ namespace AndroidHost
 	public static class OutsideApps
 	{
 		const string ImageCapture = "android.media.action.IMAGE_CAPTURE";
-		const string ExtraOutput = "output";
 
 		/// <summary>
 		/// The outside screen for the intent; throws when no app on the device handles it.
@@ -149,7 +148,7 @@ namespace AndroidHost
 
 			internal void Answer(string path)
 			{
-				var output = Intent.GetExtra(ExtraOutput) as Android.Net.Uri;
+				var output = Intent.GetExtra(Android.Provider.MediaStore.ExtraOutput) as Android.Net.Uri;
 				if (output != null)
 				{
 					var target = DeviceStorage.PathOf(output);
