@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -69,31 +68,17 @@ namespace AldeTro.Services
 		}
 
 		/// <summary>
-		/// Reads a data set written as an XML schema followed by a diffgram.
+		/// Reads a data set or data table written as an XML schema followed by a diffgram.
 		/// </summary>
-		protected static DataSet ReadDataSet(XElement result)
+		protected static T ReadData<T>(XElement result) where T : IXmlSerializable, new()
 		{
-			var dataSet = new DataSet();
+			var data = new T();
 			using (var reader = result.CreateReader())
 			{
 				reader.MoveToContent();
-				((IXmlSerializable)dataSet).ReadXml(reader);
+				data.ReadXml(reader);
 			}
-			return dataSet;
-		}
-
-		/// <summary>
-		/// Reads a data table written as an XML schema followed by a diffgram.
-		/// </summary>
-		protected static DataTable ReadDataTable(XElement result)
-		{
-			var table = new DataTable();
-			using (var reader = result.CreateReader())
-			{
-				reader.MoveToContent();
-				((IXmlSerializable)table).ReadXml(reader);
-			}
-			return table;
+			return data;
 		}
 
 		private static string ToXmlText(object value)

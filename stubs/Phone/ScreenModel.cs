@@ -1,6 +1,5 @@
 // The Phone's reading of the screen: the activity or Forms page, its views and elements, any dialog, and what each target does.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -8,6 +7,7 @@ using Android.App;
 using Android.Views;
 using Android.Widget;
 using AndroidHost;
+using Infragistics.XamarinForms.Controls.Grids;
 using Xamarin.Forms.Platform.Android;
 using XF = Xamarin.Forms;
 
@@ -417,9 +417,10 @@ namespace AldeTro.Phone
 				case XF.TableView table:
 					ReadTable(table, depth);
 					return;
+				case XamDataGrid grid:
+					ReadGrid(grid, depth);
+					return;
 			}
-			if (ReadGrid(element, depth))
-				return;
 			if (element is XF.View view)
 				AddGestures(view, name, FirstText(view));
 			string lastLabel = null;
@@ -431,28 +432,20 @@ namespace AldeTro.Phone
 		}
 
 		/// <summary>
-		/// A data grid that offers its header and row texts (GetHeaderTexts, GetRowTexts) prints
-		/// them as rows; a tap selects the row (SelectRow).
+		/// A data grid prints its headers and rows; a tap selects the row.
 		/// </summary>
-		bool ReadGrid(XF.Element element, int depth)
+		void ReadGrid(XamDataGrid grid, int depth)
 		{
-			var type = element.GetType();
-			var headers = type.GetMethod("GetHeaderTexts", Type.EmptyTypes);
-			var rows = type.GetMethod("GetRowTexts", Type.EmptyTypes);
-			var select = type.GetMethod("SelectRow", new[] { typeof(int) });
-			if (headers == null || rows == null || select == null)
-				return false;
-			Line(depth, type.Name + ": " + string.Join(" | ", (IEnumerable<string>)headers.Invoke(element, null)));
+			Line(depth, grid.GetType().Name + ": " + string.Join(" | ", grid.GetHeaderTexts()));
 			var index = 0;
-			foreach (IEnumerable<string> row in (IEnumerable)rows.Invoke(element, null))
+			foreach (var row in grid.GetRowTexts())
 			{
 				var n = Rows++;
 				var text = string.Join(" | ", row);
 				Line(depth + 1, "#" + n + " " + text);
 				var i = index++;
-				Targets.Add(new Target { Row = n, Text = text, Tap = () => select.Invoke(element, new object[] { i }) });
+				Targets.Add(new Target { Row = n, Text = text, Tap = () => grid.SelectRow(i) });
 			}
-			return true;
 		}
 
 		static string FirstText(XF.Element element)

@@ -19,7 +19,7 @@ namespace AldeTro.Services.RacingData
 		/// </summary>
 		public DataSet GetMobileFieldsDS(int raceID, int serviceProviderID)
 		{
-			return ReadDataSet(Invoke("GetMobileFieldsDS", ("raceID", raceID), ("serviceProviderID", serviceProviderID)));
+			return ReadData<DataSet>(Invoke("GetMobileFieldsDS", ("raceID", raceID), ("serviceProviderID", serviceProviderID)));
 		}
 	}
 }

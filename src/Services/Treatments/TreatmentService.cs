@@ -20,7 +20,7 @@ namespace AldeTro.Services.Treatments
 		/// </summary>
 		public DataTable TreatmentsForGridExternalRange(int serviceProviderID, DateTime from, DateTime to, int treatmentType)
 		{
-			return ReadDataTable(Invoke("TreatmentsForGridExternalRange", ("serviceProviderID", serviceProviderID), ("from", from), ("to", to), ("treatmentType", treatmentType)));
+			return ReadData<DataTable>(Invoke("TreatmentsForGridExternalRange", ("serviceProviderID", serviceProviderID), ("from", from), ("to", to), ("treatmentType", treatmentType)));
 		}
 	}
 }

@@ -207,32 +207,32 @@ namespace Android.App
 
 		protected virtual void OnCreate(Bundle savedInstanceState)
 		{
-			AppHost.Application?.DispatchActivityCreated(this, savedInstanceState);
+			AppHost.Application?.Dispatch(c => c.OnActivityCreated(this, savedInstanceState));
 		}
 
 		protected virtual void OnStart()
 		{
-			AppHost.Application?.DispatchActivityStarted(this);
+			AppHost.Application?.Dispatch(c => c.OnActivityStarted(this));
 		}
 
 		protected virtual void OnResume()
 		{
-			AppHost.Application?.DispatchActivityResumed(this);
+			AppHost.Application?.Dispatch(c => c.OnActivityResumed(this));
 		}
 
 		protected virtual void OnPause()
 		{
-			AppHost.Application?.DispatchActivityPaused(this);
+			AppHost.Application?.Dispatch(c => c.OnActivityPaused(this));
 		}
 
 		protected virtual void OnStop()
 		{
-			AppHost.Application?.DispatchActivityStopped(this);
+			AppHost.Application?.Dispatch(c => c.OnActivityStopped(this));
 		}
 
 		protected virtual void OnDestroy()
 		{
-			AppHost.Application?.DispatchActivityDestroyed(this);
+			AppHost.Application?.Dispatch(c => c.OnActivityDestroyed(this));
 		}
 
 		protected virtual void OnNewIntent(Intent intent)

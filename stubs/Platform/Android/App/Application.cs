@@ -27,40 +27,13 @@ namespace Android.App
 			Callbacks.Add(callback);
 		}
 
-		internal void DispatchActivityCreated(Activity activity, Bundle state)
+		/// <summary>
+		/// Tells each registered callback of an activity's lifecycle step.
+		/// </summary>
+		internal void Dispatch(Action<IActivityLifecycleCallbacks> step)
 		{
 			foreach (var c in Callbacks.ToArray())
-				c.OnActivityCreated(activity, state);
-		}
-
-		internal void DispatchActivityStarted(Activity activity)
-		{
-			foreach (var c in Callbacks.ToArray())
-				c.OnActivityStarted(activity);
-		}
-
-		internal void DispatchActivityResumed(Activity activity)
-		{
-			foreach (var c in Callbacks.ToArray())
-				c.OnActivityResumed(activity);
-		}
-
-		internal void DispatchActivityPaused(Activity activity)
-		{
-			foreach (var c in Callbacks.ToArray())
-				c.OnActivityPaused(activity);
-		}
-
-		internal void DispatchActivityStopped(Activity activity)
-		{
-			foreach (var c in Callbacks.ToArray())
-				c.OnActivityStopped(activity);
-		}
-
-		internal void DispatchActivityDestroyed(Activity activity)
-		{
-			foreach (var c in Callbacks.ToArray())
-				c.OnActivityDestroyed(activity);
+				step(c);
 		}
 
 		public interface IActivityLifecycleCallbacks
