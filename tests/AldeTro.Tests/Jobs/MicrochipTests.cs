@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using AldeTro.Tests.Host;
 using Xunit;
 
@@ -103,8 +105,15 @@ namespace AldeTro.Tests.Jobs
                 screen = Run("scan 985100010000253");
                 Assert.Contains("TrackworkEntryPage \"Deep Water\"", screen);
                 Assert.DoesNotContain("crashed", screen);
+                // Back from the race field the page shows again; once it is closed, it takes no
+                // more reads.
+                Run("tap #0 " + DateTime.Today.AddDays(3).ToString("ddd d MMM yyyy", CultureInfo.InvariantCulture) + " Rosehill");
+                Run("back");
                 screen = Run("back");
                 Assert.Contains("MeetingEntriesDetailPage", screen);
+                Run("back");
+                Run("back");
+                Assert.Contains("HorseTabActivity \"River Star\"", Run("scan 985100010000251"));
             }
             finally
             {

@@ -41,7 +41,10 @@ namespace AldeTro.UI.Forms.Pages
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            MicrochipResponders.Register(this);
+            // The Forms activity calls OnAppearing again on each start, with no OnDisappearing to
+            // match, so the page registers only once.
+            if (!MicrochipResponders.All.Contains(this))
+                MicrochipResponders.Register(this);
             ((MeetingEntriesDetailPage) CurrentPage).FillTable();
         }
 
