@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -285,14 +286,17 @@ namespace AldeTro.Phone
 	}
 
 	/// <summary>
-	/// Counts the app's HTTP requests in flight, from the HTTP client's diagnostic events.
+	/// Counts the app's HTTP requests in flight, from the HTTP client's diagnostic events, and
+	/// tells of each request as it starts.
 	/// </summary>
-	static class HttpWatch
+	public static class HttpWatch
 	{
 		static int Count;
 		static bool Started;
 
 		public static int InFlight => Volatile.Read(ref Count);
+
+		public static event Action<HttpRequestMessage> RequestStarted;
 
 		public static void Start()
 		{
@@ -305,7 +309,11 @@ namespace AldeTro.Phone
 					listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
 					{
 						if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+						{
 							Interlocked.Increment(ref Count);
+							if (e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value) is HttpRequestMessage request)
+								RequestStarted?.Invoke(request);
+						}
 						else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
 							Interlocked.Decrement(ref Count);
 					}));

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
+using AldeTro.Phone;
 using AldeTro.Tests.Host;
 using AldeTro.UI.Forms.Pages;
 using AndroidHost;
@@ -39,7 +37,7 @@ namespace AldeTro.Tests.Jobs
 
     /// <summary>
     /// The addresses (without the query) that the app's HTTP requests went to since the last
-    /// Clear, from the HTTP client's diagnostic events.
+    /// Clear, as the Phone sees them start.
     /// </summary>
     static class Requests
     {
@@ -47,15 +45,7 @@ namespace AldeTro.Tests.Jobs
 
         static Requests()
         {
-            DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
-            {
-                if (listener.Name == "HttpHandlerDiagnosticListener")
-                    listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
-                    {
-                        if (e.Key == "System.Net.Http.HttpRequestOut.Start" && e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value) is HttpRequestMessage request)
-                            Seen.Enqueue(request.RequestUri.GetLeftPart(UriPartial.Path));
-                    }));
-            }));
+            HttpWatch.RequestStarted += request => Seen.Enqueue(request.RequestUri.GetLeftPart(UriPartial.Path));
         }
 
         public static void Clear() => Seen.Clear();
@@ -66,26 +56,6 @@ namespace AldeTro.Tests.Jobs
         /// The last segment of each address: the web API method, or the file.
         /// </summary>
         public static string[] Methods => Urls.Select(u => u.Substring(u.LastIndexOf('/') + 1)).ToArray();
-
-        sealed class Observer<T> : IObserver<T>
-        {
-            readonly Action<T> Next;
-
-            public Observer(Action<T> next)
-            {
-                Next = next;
-            }
-
-            public void OnCompleted()
-            {
-            }
-
-            public void OnError(Exception error)
-            {
-            }
-
-            public void OnNext(T value) => Next(value);
-        }
     }
 
     /// <summary>
