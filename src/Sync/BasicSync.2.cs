@@ -3,8 +3,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
-using Talroto.Text;
-using AldeTro.Api.Client.JsonConverters;
+using AldeTro.Api.Client;
 using AldeTro.Sync.SyncStubs;
 using Newtonsoft.Json;
 
@@ -41,14 +40,7 @@ namespace AldeTro.Sync
 			public static Task<HttpResponseMessage> SyncBasic(string userID, string password, SyncPayload payload)
 			{
 				var webApi = App.Data.WebApi;
-				var url = UrlUtil.Combine(webApi.ServiceUrl, "SyncEntities");
-
-				// The serializer settings are those of the JSON API client.
-				var settings = new JsonSerializerSettings
-				{
-					DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate
-				};
-				settings.Converters.Add(new AldeTroJsonApiDateTimeConverter());
+				var url = webApi.ResolveFullWebApiUrlForCurrentMethod(nameof(webApi.SyncEntities));
 
 				var body = JsonConvert.SerializeObject(new
 				{
@@ -56,7 +48,7 @@ namespace AldeTro.Sync
 					Password = password,
 					payload,
 					ClientVersion = webApi.ClientVersion
-				}, settings);
+				}, AldeTroJsonApiClient.CreateSerializerSettings());
 
 				return Http.PostAsync(url, new StringContent(body, Encoding.UTF8, "application/json"));
 			}

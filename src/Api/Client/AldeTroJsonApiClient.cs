@@ -1497,16 +1497,25 @@ namespace AldeTro.Api.Client
 
 		JsonClient CreateJsonClient(string url, Action<JsonSerializerSettings> additionalSetUp = null)
 		{
-			var s =
-				new JsonSerializerSettings {
-					DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate
-				};
-			s.Converters.Add(new AldeTroJsonApiDateTimeConverter());
+			var s = CreateSerializerSettings();
 
 			if (additionalSetUp != null)
 				additionalSetUp(s);
 
 			return new JsonClient(url, s);
+		}
+
+		/// <summary>
+		/// The serializer settings of every call, which BasicSync's own SyncEntities request uses too.
+		/// </summary>
+		internal static JsonSerializerSettings CreateSerializerSettings()
+		{
+			var s =
+				new JsonSerializerSettings {
+					DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate
+				};
+			s.Converters.Add(new AldeTroJsonApiDateTimeConverter());
+			return s;
 		}
 
 		#endregion This parser how needs to support both ISO strings and /Date() strings
@@ -1525,7 +1534,7 @@ namespace AldeTro.Api.Client
 
 		/// <remarks>Doesn't assume the method name equals the Web API method name; the URI template of the
 		/// matching <see cref="IAldeTroDataApi"/> method is used instead.</remarks>
-		string ResolveFullWebApiUrlForCurrentMethod([System.Runtime.CompilerServices.CallerMemberName] string methodName = null)
+		internal string ResolveFullWebApiUrlForCurrentMethod([System.Runtime.CompilerServices.CallerMemberName] string methodName = null)
 		{
 			return UrlUtil.Combine(ServiceUrl, Reflect.ResolveWebApiMethodName(methodName));
 		}
