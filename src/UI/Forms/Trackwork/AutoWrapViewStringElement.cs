@@ -11,8 +11,13 @@ namespace AldeTro.UI.Forms.Trackwork
         public Layout<View> AutoWrapView { get; }
 
         public AutoWrapViewStringElement(string text, string detail)
+            : this(text, detail, new WrapLayout { Orientation = StackOrientation.Horizontal })
         {
-            AutoWrapView = new WrapLayout { Orientation = StackOrientation.Horizontal };
+        }
+
+        protected AutoWrapViewStringElement(string text, string detail, Layout<View> autoWrapView)
+        {
+            AutoWrapView = autoWrapView;
             View = new StackLayout
             {
                 Padding = new Thickness(10, 5),
