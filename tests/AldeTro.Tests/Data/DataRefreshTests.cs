@@ -1,12 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using AldeTro.Api.Client;
 using AldeTro.Composites;
-using AldeTro.Data;
-using AldeTro.Data.DataContext;
-using AldeTro.Data.Refresh;
 using AldeTro.Models.Filters.People;
 using AldeTro.Models.Meetings;
 using Xunit;
@@ -19,41 +14,14 @@ namespace AldeTro.Tests.Data
     /// </summary>
     public class DataRefreshTests : IDisposable
     {
-        // A provider that starts in Deferred mode: the Immediate procedure-pending service reads
-        // App.Data, which only the Android host can build.
-        const int ServiceProviderID = 55;
+        readonly LocalData Local = new LocalData();
 
-        readonly string Root = Path.Combine(Path.GetTempPath(), "aldetro-refresh-" + Guid.NewGuid().ToString("N"));
-        AldeTroData Data;
-
-        public void Dispose()
-        {
-            if (Data != null)
-            {
-                // No config stops the once-a-minute credential check of this instance.
-                Data.Config = null;
-                Data.ClearCache();
-            }
-            if (Directory.Exists(Root))
-                Directory.Delete(Root, true);
-        }
-
-        async Task<AldeTroData> RefreshAsync(Action<TalrotoSqlEntityContext> store)
-        {
-            var paths = new AldeTroDataPaths(Root);
-            using (var context = new TalrotoSqlEntityContext(paths.MainDatabase(ServiceProviderID)))
-                store(context);
-
-            Data = new AldeTroData(paths, new AldeTroJsonApiClient("https://www.vendor.example/mobilewebapi/1.1/json.svc", "tests"), null);
-            Data.Config = new AldeTroUserSettings { ServiceProviderID = ServiceProviderID, UserID = "user" };
-            await Data.RefreshAsync(DataRefreshSource.Local);
-            return Data;
-        }
+        public void Dispose() => Local.Dispose();
 
         [Fact]
         public async Task LocalRefreshLoadsTheCachedTablesTheWebRefreshStored()
         {
-            var data = await RefreshAsync(context =>
+            var data = await Local.RefreshAsync(context =>
             {
                 context.People.Cache.SetDatabaseAndMemory(new[] { new Person { PersonID = 7, DisplayName = "Lee, Ann", PreferredCommID = 2, CurrentPerson = true } });
                 context.Parms.Cache.SetDatabaseAndMemory(new[] { new Parm { PersonID = 7, Season = 2024, SouthernHemisphere = true, AppVersion = "5.1" } });
@@ -81,7 +49,7 @@ namespace AldeTro.Tests.Data
         public async Task MeetingsAreThoseFromTheStartDateWithALiveNominationOfACurrentHorseAtARisaTrack()
         {
             var start = new DateTime(2025, 3, 1);
-            var data = await RefreshAsync(context =>
+            var data = await Local.RefreshAsync(context =>
             {
                 context.Horses.Cache.SetDatabaseAndMemory(new[]
                 {
@@ -127,7 +95,7 @@ namespace AldeTro.Tests.Data
         [Fact]
         public async Task PersonFilterKeepsCurrentUnexpiredClientsOfTheAccountManager()
         {
-            var data = await RefreshAsync(context =>
+            var data = await Local.RefreshAsync(context =>
             {
                 context.AccountManagerClients.InsertAll(new[]
                 {

@@ -1,13 +1,9 @@
 using System;
-using System.IO;
 using System.Threading.Tasks;
-using AldeTro.Api.Client;
-using AldeTro.Composites;
 using AldeTro.Data;
-using AldeTro.Data.DataContext;
-using AldeTro.Data.Refresh;
 using AldeTro.Models.Breeding;
 using AldeTro.Settings;
+using AldeTro.Tests.Data;
 using Xunit;
 
 namespace AldeTro.Tests.Rules
@@ -18,28 +14,14 @@ namespace AldeTro.Tests.Rules
     /// </summary>
     public class BreedingValidationTests : IDisposable
     {
-        // A Deferred-mode provider, so the local refresh builds no web service.
-        const int ServiceProviderID = 55;
-
-        readonly string Root = Path.Combine(Path.GetTempPath(), "aldetro-breeding-" + Guid.NewGuid().ToString("N"));
+        readonly LocalData Local = new LocalData();
         readonly AldeTroSettings Settings = new AldeTroSettings(new AndroidSettingsReaderWriter("breeding-tests"));
-        AldeTroData Data;
 
-        public void Dispose()
-        {
-            if (Data != null)
-            {
-                Data.Config = null;
-                Data.ClearCache();
-            }
-            if (Directory.Exists(Root))
-                Directory.Delete(Root, true);
-        }
+        public void Dispose() => Local.Dispose();
 
         async Task<AldeTroData> LoadAsync()
         {
-            var paths = new AldeTroDataPaths(Root);
-            using (var context = new TalrotoSqlEntityContext(paths.MainDatabase(ServiceProviderID)))
+            var data = await Local.RefreshAsync(context =>
             {
                 context.Parms.Cache.SetDatabaseAndMemory(new[] { new Parm { PersonID = 1, Season = 2025 } });
                 context.Horses.Cache.SetDatabaseAndMemory(new[]
@@ -61,12 +43,9 @@ namespace AldeTro.Tests.Rules
                 });
                 context.StallionBookings.Insert(new StallionBooking { BookingID = 1, MareID = 12, Season = 2025, Expired = true });
                 context.StallionBookings.Insert(new StallionBooking { BookingID = 2, MareID = 13, Season = 2025 });
-            }
-            Data = new AldeTroData(paths, new AldeTroJsonApiClient("https://www.vendor.example/mobilewebapi/1.1/json.svc", "tests"), null);
-            Data.Config = new AldeTroUserSettings { ServiceProviderID = ServiceProviderID, UserID = "user", HorseViewBys = new[] { "HorsesOnFarm" } };
-            await Data.RefreshAsync(DataRefreshSource.Local);
+            }, new[] { "HorsesOnFarm" });
             Settings.BusinessID = 1;
-            return Data;
+            return data;
         }
 
         [Fact]
