@@ -414,11 +414,9 @@ namespace AldeTro.UI.Activities
             // a note was saved, yet the message shows either way.
             if (!string.IsNullOrEmpty(FileLocation))
             {
-                Android.Net.Uri fileUri = FileProvider.GetUriForFile(this.ApplicationContext, this.ApplicationContext.PackageName + ".provider", new Java.IO.File(FileLocation));
-                string path = fileUri.Path;
                 if (VoiceNote != null) {
                     App.Data.Local.VoiceNotes.Delete(VoiceNote);
-                    File.Delete((path));
+                    File.Delete(FileLocation);
                     VoiceNote = null;              
                 }
                 MessageBox.Show("Voice note discarded.");

@@ -45,6 +45,13 @@ namespace AldeTro.Tests.Jobs
                 Assert.Matches("^" + next.Replace(' ', '_') + @"_\d{14}\.mp3$", note.FileName);
                 Assert.True(File.Exists(Path.Combine(ExternalFiles, note.FileName)));
                 Assert.Contains(note.FileName + " (audio/*)", Do("tap btnPlay"));
+                Do("back");
+                Assert.Contains("Voice note discarded.", Do("menu Discard note"));
+                Assert.Empty(App.Data.Local.VoiceNotes.Where(v => v.HorseID == horse.HorseID));
+                Assert.False(File.Exists(Path.Combine(ExternalFiles, note.FileName)));
+                Do("back");
+                Do("back");
+                Assert.DoesNotContain(next + " | Progress", Do("tap Upload Voice Notes"));
             }
             finally
             {
