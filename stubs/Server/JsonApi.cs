@@ -292,7 +292,7 @@ namespace AldeTro.Server
 		#region People
 
 		/// <summary>
-		/// Saves the person, their address, roles and numbers, deletes the numbers named, and
+		/// Saves the person, their address (in place of their stored primary one), roles and numbers, deletes the numbers named, and
 		/// answers the person as now stored: every role and number of theirs with the IDs given.
 		/// </summary>
 		JsonNode AddOrUpdatePersonData(Call c)
@@ -307,6 +307,8 @@ namespace AldeTro.Server
 				given = Wire.Clone(given);
 				given["PersonID"] = personID;
 				given["LastModified"] = Wire.Date(DateTime.Now);
+				var stored = c.Table("Addresses").FirstOrDefault(a => Wire.Int(a["PersonID"]) == personID && Wire.Bool(a["PrimaryAddress"]));
+				given["AddressID"] = stored == null ? 0 : Wire.Int(stored["AddressID"]);
 				address = Upsert(c, "Addresses", given);
 			}
 			else

@@ -459,20 +459,20 @@ namespace AldeTro.UI.Activities
                 }
 
                 this.SelectMultiDialog ("Roles", rolesSelectedArray, roles, (string[] selected) => {
-                    // The selection replaces the whole role list. Every chosen role starts as
-                    // effective now until the merge below corrects the ones that already existed.
-                    _personRoles = new List<PersonRole>();
-
-                    foreach (var itemSelected in selected) {
-                        _personRoles.Add (new PersonRole(){RoleID=App.Data.TalrotoSql.Roles.FirstOrDefault(r=>r.RoleDescription==itemSelected).RoleID, DateEffective=DateTime.Now});
-                    }
-
                     // A person cannot hold both the Owner and Supplier roles.
                     var ownerSelected = selected.SingleOrDefault(s=> s=="Owner");
                     var suppliersSelected = selected.SingleOrDefault(s=> s=="Supplier");
                     if (ownerSelected!=null && suppliersSelected!=null) {
                         UIUtil.ShowAlert (this, "Person/organisation cannot be an Owner and also be a Supplier");
                         return;
+                    }
+
+                    // The selection replaces the whole role list. Every chosen role starts as
+                    // effective now until the merge below corrects the ones that already existed.
+                    _personRoles = new List<PersonRole>();
+
+                    foreach (var itemSelected in selected) {
+                        _personRoles.Add (new PersonRole(){RoleID=App.Data.TalrotoSql.Roles.FirstOrDefault(r=>r.RoleDescription==itemSelected).RoleID, DateEffective=DateTime.Now});
                     }
 
                     //expire removed roles

@@ -167,6 +167,17 @@ namespace AldeTro.Tests.Jobs
                 Assert.Equal(new[] { "02 9000 1000" }, numbers.Select(n => n.TheNumber));
                 var roles = App.Data.WebApi.GetPersonRoles(config.UserID, config.Password, App.ClientVersion, 0).Where(r => r.PersonID == person.PersonID);
                 Assert.Equal(new[] { 7 }, roles.Select(r => r.RoleID));
+
+                Do("back", "back", "tap Person Search", "type QueryTextBox mary", "tap Mary Collins", "menu Edit", "menu Save", "menu Edit", "menu Save");
+                screen = Do("back", "back", "tap Person Search", "type QueryTextBox peter", "tap Peter Nguyen", "menu Edit", "tap Role", "choose Supplier", "choose OK");
+                Assert.Contains("cannot be an Owner and also be a Supplier", screen);
+                Do("choose OK", "menu Save");
+                Session.LogIn("jane", "grange20");
+                screen = Do("tap Person Search", "type QueryTextBox mary", "tap Mary Collins");
+                Assert.Single(screen.Split("12 Oak Street").Skip(1));
+                Assert.StartsWith("== PersonEditActivity", Do("menu Edit"));
+                roles = App.Data.WebApi.GetPersonRoles(config.UserID, config.Password, App.ClientVersion, 0).Where(r => r.PersonID == 105 && r.DateExpired == DateTime.MinValue);
+                Assert.Equal(new[] { 1 }, roles.Select(r => r.RoleID));
             }
             finally
             {
