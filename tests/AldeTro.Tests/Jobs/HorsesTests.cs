@@ -66,6 +66,13 @@ namespace AldeTro.Tests.Jobs
                 Assert.DoesNotContain("Kingsford", screen);
                 Assert.Contains("Filter (1)", Run("menu"));
                 Run("menu Filter");
+                Run("choose Reset");
+                Run("menu Filter");
+                Run("choose Paddock");
+                screen = Run("choose River Flat");
+                Assert.Contains("Midnight Express", screen);
+                Assert.DoesNotContain("Bella Notte", screen);
+                Run("menu Filter");
                 screen = Run("choose Reset");
                 Assert.Contains("Kingsford", screen);
 

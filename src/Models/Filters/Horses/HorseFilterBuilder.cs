@@ -35,7 +35,7 @@ namespace AldeTro.Models.Filters.Horses
                 MeetingID = settings.MeetingID,
                 PropertyFilterID = settings.PropertyFilterID,
                 PropertyID = settings.PropertyID,
-                PaddockSorting = settings.PaddockSorting,
+                PaddockSorting = settings.Paddock == null ? null : string.Join(",", data.TalrotoSql.Paddocks.ToArray().Where(p => string.Equals(p.PaddockName, settings.Paddock, StringComparison.InvariantCultureIgnoreCase)).Select(p => p.PaddockID)),
                 Sex = settings.Sex,
                 TrainerID = settings.TrainerID,
                 OurHorsesOnly = OurHorsesOnlyGlobal,
