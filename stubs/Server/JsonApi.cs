@@ -162,8 +162,7 @@ namespace AldeTro.Server
 			var chip = c.Q("microchip");
 			if (string.IsNullOrWhiteSpace(chip))
 				return null;
-			return (c.Table("Horses").FirstOrDefault(h => SameText(h["Microchip"], chip))
-				?? Store.Studbook.FirstOrDefault(h => SameText(h["Microchip"], chip)))?.DeepClone();
+			return Store.Studbook.FirstOrDefault(h => SameText(h["Microchip"], chip))?.DeepClone();
 		}
 
 		/// <summary>

@@ -31,6 +31,17 @@ namespace AldeTro.Tests.Jobs
                 Assert.Contains("HorseTabActivity \"Kingsford\"", screen);
                 Run("back");
 
+                // The studbook holds Bella Notte's chip under a longer name: No opens her as she
+                // is, Yes renames her on the Server.
+                screen = LookUp("985100010000203");
+                Assert.Contains("Do you wish to update this horse's name to: Bella Notte (AUS)", screen);
+                Assert.Contains("HorseTabActivity \"Bella Notte\"", Run("choose No"));
+                Run("back");
+                LookUp("985100010000203");
+                Assert.Contains("HorseTabActivity \"Bella Notte (AUS)\"", Run("choose Yes"));
+                Session.LogIn("jane", "grange20");
+                Assert.Contains("Bella Notte (AUS) |", Run("tap Horses"));
+
                 screen = LookUp("985100010099002");
                 Assert.Contains("Would you like to search Studbook for the horse?", screen);
                 screen = Run("choose Yes");
@@ -65,6 +76,9 @@ namespace AldeTro.Tests.Jobs
             }
             finally
             {
+                var bella = App.Data.WebApi.GetHorseById("jane", "grange20", 203, App.ClientVersion);
+                bella.Name = "Bella Notte";
+                App.Data.WebApi.UpdateHorse("jane", "grange20", bella, App.ClientVersion);
                 Session.LogOff();
             }
         }
