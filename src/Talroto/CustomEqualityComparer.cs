@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: an equality comparer made from a function.
 using System;
 using System.Collections.Generic;
 

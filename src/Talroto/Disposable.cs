@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: disposables made from an action.
 using System;
 using System.Threading;
 

@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: helpers for strings.
 namespace Talroto
 {
 	/// <summary>

@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: equality over the mapped properties.
 using System.Collections.Generic;
 
 namespace Talroto

@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: event handlers that let their target go.
 using System;
 
 namespace Talroto

@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: a value made when first read and kept.
 using System;
 
 namespace Talroto.Caching

@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: work run again when it fails.
 using System;
 using System.Threading;
 using System.Threading.Tasks;

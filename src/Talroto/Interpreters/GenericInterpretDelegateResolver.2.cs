@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: the Interpret delegate built for a type.
 using System;
 using System.Linq.Expressions;
 using System.Reflection;

@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: collection filters and their combinations.
 using System;
 using System.Collections.Generic;
 using System.Linq;

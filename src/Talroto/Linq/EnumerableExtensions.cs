@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: sequence operators that System.Linq lacks.
 using System;
 using System.Collections.Generic;
 

@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: the cached properties under the mappers.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: an object mapped onto one of another type.
 using System;
 using System.Linq;
 using System.Reflection;

@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: dictionaries as JSON key/value arrays.
 using System;
 using System.Collections;
 using System.Collections.Generic;

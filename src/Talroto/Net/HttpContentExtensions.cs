@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: HTTP content read as JSON.
 using System.IO;
 using System.Net.Http;
 using Newtonsoft.Json;

@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: the JSON-over-HTTP client.
 using System;
 using System.IO;
 using System.Net.Http;

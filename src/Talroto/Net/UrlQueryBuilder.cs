@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: the query part of a URL.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: helpers for display text.
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;

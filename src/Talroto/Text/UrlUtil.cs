@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: URLs joined.
 namespace Talroto.Text
 {
 	/// <summary>

@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: only the latest run of some work goes on.
 using System.Threading;
 
 namespace Talroto.Threading

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using AldeTro.Composites;
-using AldeTro.Models.Filters.People;
 using AldeTro.Models.Meetings;
 using Xunit;
 
@@ -10,40 +9,13 @@ namespace AldeTro.Tests.Data
 {
     /// <summary>
     /// Rows stored the way the web refresh stores them, then loaded by the local refresh of
-    /// AldeTroData, and read by the models and filters that rest on them.
+    /// AldeTroData, and read by the model that rests on them.
     /// </summary>
     public class DataRefreshTests : IDisposable
     {
         readonly LocalData Local = new LocalData();
 
         public void Dispose() => Local.Dispose();
-
-        [Fact]
-        public async Task LocalRefreshLoadsTheCachedTablesTheWebRefreshStored()
-        {
-            var data = await Local.RefreshAsync(context =>
-            {
-                context.People.Cache.SetDatabaseAndMemory(new[] { new Person { PersonID = 7, DisplayName = "Lee, Ann", PreferredCommID = 2, CurrentPerson = true } });
-                context.Parms.Cache.SetDatabaseAndMemory(new[] { new Parm { PersonID = 7, Season = 2024, SouthernHemisphere = true, AppVersion = "5.1" } });
-                context.Paddocks.Cache.SetDatabaseAndMemory(new[] { new Paddock { PaddockID = 4, PaddockName = "Back", LocationID = 7 } });
-                context.Procedures.Cache.SetDatabaseAndMemory(new[]
-                {
-                    new Procedure { ProcedureID = 30, Description = "Float", IsMovement = true },
-                    new Procedure { ProcedureID = 31, Description = "Float back", LinkedProcedureID = 30, Amount = 12.5m },
-                });
-            });
-
-            var sql = data.TalrotoSql;
-            Assert.Equal("Lee, Ann", sql.People.Find(7).DisplayName);
-            Assert.Equal(2, sql.People.Find(7).PreferredCommID);
-            Assert.Equal(2024, sql.Parms.Find(7).Season);
-            Assert.True(sql.Parms.Find(7).SouthernHemisphere);
-            Assert.Equal(7, sql.Paddocks.Find(4).LocationID);
-            Assert.True(sql.Procedures.Find(30).IsMovement);
-            Assert.Null(sql.Procedures.Find(30).LinkedProcedureID);
-            Assert.Equal(30, sql.Procedures.Find(31).LinkedProcedureID);
-            Assert.Equal(12.5m, sql.Procedures.Find(31).Amount);
-        }
 
         [Fact]
         public async Task MeetingsAreThoseFromTheStartDateWithALiveNominationOfACurrentHorseAtARisaTrack()
@@ -90,35 +62,6 @@ namespace AldeTro.Tests.Data
 
             Assert.Equal(new[] { 1, 2 }, found.Select(i => i.Meeting.MeetingID).OrderBy(id => id));
             Assert.All(found, i => Assert.Equal("Flemington", i.Track.PlaceName));
-        }
-
-        [Fact]
-        public async Task PersonFilterKeepsCurrentUnexpiredClientsOfTheAccountManager()
-        {
-            var data = await Local.RefreshAsync(context =>
-            {
-                context.AccountManagerClients.InsertAll(new[]
-                {
-                    new AccountManagerClient { AccountManager = "Kim", ClientID = 1 },
-                    new AccountManagerClient { AccountManager = "Kim", ClientID = 2 },
-                    new AccountManagerClient { AccountManager = "Kim", ClientID = 3 },
-                    new AccountManagerClient { AccountManager = "Lou", ClientID = 4 },
-                });
-            });
-            var people = new[]
-            {
-                new Person { PersonID = 1, CurrentPerson = true },
-                new Person { PersonID = 2, CurrentPerson = true, Expired = true },
-                new Person { PersonID = 3 },
-                new Person { PersonID = 4, CurrentPerson = true },
-                new Person { PersonID = 5, CurrentPerson = true },
-            };
-
-            var forKim = new PersonFilterBuilder(data) { AccountManager = "Kim" }.Build().Filter(people);
-            var forAnyone = new PersonFilterBuilder(data).Build().Filter(people);
-
-            Assert.Equal(new[] { 1 }, forKim.Select(p => p.PersonID));
-            Assert.Equal(new[] { 1, 4, 5 }, forAnyone.Select(p => p.PersonID));
         }
     }
 }

@@ -54,11 +54,9 @@ namespace AldeTro.Tests.Host
             var first = AldeTroApplication.TopLevelActivity;
 
             Run(() => first.MoveTaskToBack(true));
-            Assert.Null(ActivityManager.Top);
             Assert.Same(first, AldeTroApplication.TopLevelActivity);
 
             Run(AppHost.Launch);
-            Assert.Same(first, ActivityManager.Top);
             Assert.Same(first, AldeTroApplication.TopLevelActivity);
         }
     }

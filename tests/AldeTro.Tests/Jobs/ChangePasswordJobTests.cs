@@ -4,7 +4,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J4: the password changed on its screen is the one the Server takes at the next login.
+    /// The password changed on its screen is the one the Server takes at the next login.
     /// </summary>
     public class ChangePasswordJobTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
 	/// <summary>
-	/// J14: the trainer row of a horse's Main tab changes the horse's trainer on the server.
+	/// The trainer row of a horse's Main tab changes the horse's trainer on the server.
 	/// </summary>
 	public class ChangeTrainerTests
 	{

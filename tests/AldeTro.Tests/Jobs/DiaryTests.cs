@@ -7,7 +7,7 @@ using static AldeTro.Tests.Jobs.ProcedureEntryTests;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J21: the month's counts, a day's procedures, the days either side, and a pending item
+    /// The month's counts, a day's procedures, the days either side, and a pending item
     /// edited and deleted from the day, queued for a Deferred-sync user until the upload.
     /// </summary>
     public class DiaryTests

@@ -7,7 +7,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J5: each main-menu filter sets its setting, and the horse lists (or the runners, for the
+    /// Each main-menu filter sets its setting, and the horse lists (or the runners, for the
     /// state) then show only the matching horses. Some filters are offered only to some
     /// provider types: hill is a VJ provider, coast a FenteNo one.
     /// </summary>

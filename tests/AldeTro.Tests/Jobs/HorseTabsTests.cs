@@ -7,7 +7,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
 	/// <summary>
-	/// J13: a horse's tabs, Main, Notes and Procedures, as a user opens them from the horse list.
+	/// A horse's tabs, Main, Notes and Procedures, as a user opens them from the horse list.
 	/// </summary>
 	public class HorseTabsTests
 	{

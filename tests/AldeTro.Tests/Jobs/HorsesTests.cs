@@ -4,8 +4,8 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// The horse jobs: the horse lists by view with sort and filter (J9), the horse search that
-    /// reaches the Server (J10) and adding a horse (J12).
+    /// The horse jobs: the horse lists by view with sort and filter, the horse search that
+    /// reaches the Server and adding a horse.
     /// </summary>
     public class HorsesTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J23: a lameness scoring from a horse's menu is saved through the procedure-history and
+    /// A lameness scoring from a horse's menu is saved through the procedure-history and
     /// lameness managers (straight to the Server in Immediate mode, through the queue in Deferred
     /// mode), listed with its maximum score, and deleted.
     /// </summary>

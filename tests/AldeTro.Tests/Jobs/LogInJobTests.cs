@@ -8,8 +8,8 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J1 resume, J2 log in, J3 log off, J7 new-version notice and the background re-login,
-    /// driven from the login page as a user does.
+    /// Resuming the saved session, logging in, logging off, the new-version notice and the
+    /// background re-login, driven from the login page as a user does.
     /// </summary>
     public class LogInJobTests
     {

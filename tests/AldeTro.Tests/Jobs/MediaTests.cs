@@ -54,7 +54,7 @@ namespace AldeTro.Tests.Jobs
     }
 
     /// <summary>
-    /// J29–J33: documents and images, photos, videos and recent media of a horse.
+    /// Documents and images, photos, videos and recent media of a horse.
     /// </summary>
     public class MediaTests : IDisposable
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J24: the race-day vet check. Meetings of the last six months at acceptances or later; their
+    /// The race-day vet check. Meetings of the last six months at acceptances or later; their
     /// runners on the All, Fit, Unfit, ToDo and Check tabs; the Fit button and an unfit procedure
     /// added from a runner's context actions save procedure items for the runner's nomination.
     /// </summary>

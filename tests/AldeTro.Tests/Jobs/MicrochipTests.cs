@@ -6,8 +6,8 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// The microchip jobs: the typed look-up from the horse list (J11) and the Bluetooth scanner
-    /// (J8), whose reads open the horse or go to the screen that takes them.
+    /// The microchip jobs: the typed look-up from the horse list and the Bluetooth scanner,
+    /// whose reads open the horse or go to the screen that takes them.
     /// </summary>
     public class MicrochipTests
     {

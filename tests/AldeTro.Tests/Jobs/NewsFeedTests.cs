@@ -5,7 +5,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J41: the stable news feed of the user's horses, newest first, refreshed from the menu; a
+    /// The stable news feed of the user's horses, newest first, refreshed from the menu; a
     /// race event opens its field and a photo event its picture.
     /// </summary>
     public class NewsFeedTests

@@ -7,7 +7,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
 	/// <summary>
-	/// J15: a horse's owners are changed by adding and selling shares, and saved to the server.
+	/// A horse's owners are changed by adding and selling shares, and saved to the server.
 	/// Kingsford (206) starts with Peter Nguyen holding 75% (share 806) and a quarter unowned.
 	/// </summary>
 	public class OwnershipTests

@@ -6,7 +6,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J35-J39: the people and firms list, person search, a person's tabs, adding and editing a
+    /// The people and firms list, person search, a person's tabs, adding and editing a
     /// person, and a person's notes with the note registry off (jane) and on (vet), driven as a
     /// user drives them on the Phone.
     /// </summary>
@@ -35,7 +35,7 @@ namespace AldeTro.Tests.Jobs
         }
 
         [Fact]
-        public void J35_ViewsSortAndFilterThePeopleAndATapOpensThePerson()
+        public void PeopleAndFirmsListViewsSortAndFilterThePeopleAndATapOpensThePerson()
         {
             Session.LogIn("jane", "grange20");
             try
@@ -53,7 +53,8 @@ namespace AldeTro.Tests.Jobs
 
                 screen = Do("menu View by", "choose Suppliers");
                 Assert.Contains("#0 Equine Supplies Co", screen);
-                Assert.DoesNotContain("#1 ", screen);
+                Assert.DoesNotContain("Mary Collins", screen);
+                Assert.DoesNotContain("Hillview Agistment", screen);
 
                 screen = Do("menu View by", "choose All people and firms", "menu Sort", "choose Surname");
                 InOrder(screen, "-- - --", "Hillview Agistment", "-- B --", "Tom Baxter", "Mary Collins", "Jim Walsh");
@@ -71,7 +72,7 @@ namespace AldeTro.Tests.Jobs
         }
 
         [Fact]
-        public void J36_TypingNarrowsTheSearchByDisplayNameAndATapOpensThePerson()
+        public void TypingNarrowsThePersonSearchByDisplayNameAndATapOpensThePerson()
         {
             Session.LogIn("jane", "grange20");
             try
@@ -95,7 +96,7 @@ namespace AldeTro.Tests.Jobs
         }
 
         [Fact]
-        public void J37_APersonShowsDetailsHorsesAndNotesAndHandsCallsAndMailToThePhone()
+        public void APersonShowsDetailsHorsesAndNotesOnItsTabsAndHandsCallsAndMailToThePhone()
         {
             Session.LogIn("jane", "grange20");
             try
@@ -127,7 +128,7 @@ namespace AldeTro.Tests.Jobs
         }
 
         [Fact]
-        public void J38_APersonIsAddedAndEditedThroughTheServerAndTheListAndTabsShowIt()
+        public void APersonIsAddedAndEditedThroughTheServerAndThePeopleListAndTabsShowIt()
         {
             Session.LogIn("jane", "grange20");
             try
@@ -175,7 +176,7 @@ namespace AldeTro.Tests.Jobs
         }
 
         [Fact]
-        public void J39_NotesWithoutTheRegistryAreAddedFollowedEditedAndDeleted()
+        public void PersonNotesWithoutTheRegistryAreAddedFollowedEditedAndDeleted()
         {
             Session.LogIn("jane", "grange20");
             try
@@ -206,7 +207,7 @@ namespace AldeTro.Tests.Jobs
         }
 
         [Fact]
-        public void J39_RegistryNotesAreMarkedCompleteAndIncompleteAddedWithAHorseAndDeleted()
+        public void PersonRegistryNotesAreMarkedCompleteAndIncompleteAddedWithAHorseAndDeleted()
         {
             Session.LogIn("vet", "river10");
             try

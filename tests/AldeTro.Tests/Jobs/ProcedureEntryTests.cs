@@ -6,7 +6,7 @@ using AldeTro.Tests.Host;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J17: a procedure entered, edited, copied and deleted, reaching the Server at once for an
+    /// A procedure entered, edited, copied and deleted, reaching the Server at once for an
     /// Immediate-sync user and with the sync job for a Deferred-sync user.
     /// </summary>
     public class ProcedureEntryTests

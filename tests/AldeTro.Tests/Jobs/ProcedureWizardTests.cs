@@ -6,7 +6,7 @@ using static AldeTro.Tests.Jobs.ProcedureEntryTests;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J19: one procedure of a batch-entry type for the chosen horses, queued for a Deferred-sync
+    /// One procedure of a batch-entry type for the chosen horses, queued for a Deferred-sync
     /// user until the upload.
     /// </summary>
     public class ProcedureWizardTests

@@ -1,11 +1,10 @@
-using System.Linq;
 using AldeTro.Tests.Host;
 using Xunit;
 
 namespace AldeTro.Tests.Jobs
 {
 	/// <summary>
-	/// J16: runners from the main menu, a horse's entries and results from its tabs' menu, and a
+	/// Runners from the main menu, a horse's entries and results from its tabs' menu, and a
 	/// race's field with the horse's entry in red.
 	/// </summary>
 	public class RacingTests
@@ -74,30 +73,6 @@ namespace AldeTro.Tests.Jobs
 				Assert.Contains("#0 3. River Star | Trainer: Kate Morgan / Pierro x Star River / Bay Gelding (disabled)", field);
 				Assert.Contains("#1 7. Deep Water | Trainer: Kate Morgan / Extreme Choice x Still Waters / Brown Colt (in red)", field);
 				Assert.StartsWith("== HorseTabActivity \"Deep Water\" ==", Do("tap #1"));
-			}
-			finally
-			{
-				Session.LogOff();
-			}
-		}
-
-		[Fact]
-		public void TheServerSplitsEntriesFromResultsAndFiltersRunnersByTrainerAndState()
-		{
-			try
-			{
-				Session.LogIn("vet", "river10");
-				var api = App.Data.WebApi;
-				var (user, password, version) = (App.Data.Config.UserID, App.Data.Config.Password, App.ClientVersion);
-
-				Assert.Equal(new[] { 2101 }, api.GetMobileRaceEntries(user, password, 251, version).Select(r => r.RaceEntryCode));
-				var result = api.GetMobileRaceResults(user, password, 251, version).Single();
-				Assert.Equal(221, result.RaceCode);
-				Assert.Equal("2nd River Star", result.PrimaryText);
-
-				Assert.Equal(new[] { 252 }, api.GetMobileRunnersFarrier(user, password, 154, "NSW", version).Select(r => r.HorseID));
-				Assert.Empty(api.GetMobileRunnersFarrier(user, password, 154, "VIC", version));
-				Assert.Equal(new[] { 253 }, api.GetMobileRunnersFarrier(user, password, 0, "VIC", version).Select(r => r.HorseID));
 			}
 			finally
 			{

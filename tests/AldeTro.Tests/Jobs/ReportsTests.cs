@@ -8,7 +8,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J40: ad-hoc reports from the main menu and from "Reports", as grids of the rows the Server
+    /// Ad-hoc reports from the main menu and from "Reports", as grids of the rows the Server
     /// computes, as lists, and as downloaded PDFs handed to a viewer.
     /// </summary>
     public class ReportsTests

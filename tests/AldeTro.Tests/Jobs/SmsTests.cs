@@ -5,7 +5,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J34: a text message to a horse's current owners and interested parties.
+    /// A text message to a horse's current owners and interested parties.
     /// </summary>
     public class SmsTests : IDisposable
     {

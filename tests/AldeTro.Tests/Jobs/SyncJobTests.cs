@@ -8,8 +8,8 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J6 for the Deferred provider (vet): a queued change goes up with "Upload Changes Only",
-    /// a reload downloads again, and a failed upload offers to retry.
+    /// The sync for the Deferred provider (vet): a queued change goes up with "Upload Changes
+    /// Only", a reload downloads again, and a failed upload offers to retry.
     /// </summary>
     public class SyncJobTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J26: a text note on a horse, with an attachment picked from its documents.
+    /// A text note on a horse, with an attachment picked from its documents.
     /// </summary>
     public class TextNoteTests : IDisposable
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J25: the work entry page of a runner records work with the procedure-type buttons, clears
+    /// The work entry page of a runner records work with the procedure-type buttons, clears
     /// it, copies past work and opens the race field of a racing entry; Prev and Next move between
     /// the page's horses.
     /// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J22: the Treatments screen of the main menu lists the Server's treatments of the chosen type
+    /// The Treatments screen of the main menu lists the Server's treatments of the chosen type
     /// for the month up to the chosen date, grouped by date and provider.
     /// </summary>
     public class TreatmentsTests

@@ -7,7 +7,7 @@ using static AldeTro.Tests.Jobs.ProcedureEntryTests;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J18: the unapproved procedures, by date and filtered by the practitioner, business and
+    /// The unapproved procedures, by date and filtered by the practitioner, business and
     /// trainer settings, with the long-press actions.
     /// </summary>
     public class UnapprovedProceduresTests

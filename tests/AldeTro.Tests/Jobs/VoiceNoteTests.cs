@@ -12,7 +12,7 @@ using Xunit;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J27 and J28: recording voice notes on the device and publishing them to the voice-notes API.
+    /// Recording voice notes on the device and publishing them to the voice-notes API.
     /// </summary>
     public class VoiceNoteTests : IDisposable
     {

@@ -7,7 +7,7 @@ using static AldeTro.Tests.Jobs.ProcedureEntryTests;
 namespace AldeTro.Tests.Jobs
 {
     /// <summary>
-    /// J20: a horse's weight entered on the To do tab moves to Done, where it is edited and
+    /// A horse's weight entered on the To do tab moves to Done, where it is edited and
     /// deleted; each change reaches the Server at once for an Immediate-sync user.
     /// </summary>
     public class WeightsTests

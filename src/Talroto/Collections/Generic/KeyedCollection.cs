@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: a collection of one item per key.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: the table of entities.
 using System.Collections.Generic;
 
 namespace Talroto.Collections.Tables

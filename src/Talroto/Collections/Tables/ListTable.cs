@@ -1,3 +1,4 @@
+// Talroto replacement, written from the app's calls to the maker's library: the in-memory table backed by a list.
 using System;
 using System.Collections;
 using System.Collections.Generic;
