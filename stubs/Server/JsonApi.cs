@@ -291,8 +291,9 @@ namespace AldeTro.Server
 		#region People
 
 		/// <summary>
-		/// Saves the person, their address (in place of their stored primary one), roles and numbers, deletes the numbers named, and
-		/// answers the person as now stored: every role and number of theirs with the IDs given.
+		/// Saves the person, their address (in place of their stored primary one), roles and numbers,
+		/// deletes the numbers named, and answers the person as now stored: every role and number of
+		/// theirs with the IDs given.
 		/// </summary>
 		JsonNode AddOrUpdatePersonData(Call c)
 		{
