@@ -2,13 +2,13 @@ namespace AldeTro
 {
     /// <summary>
     /// Service providers with screens of their own, by the ID compared with
-    /// Config.ServiceProviderID. The values differ from every provider ID the code names as a
-    /// number, so no provider takes another's branches.
+    /// Config.ServiceProviderID. FenteNo is provider 452, whose racing data the device keeps and
+    /// whose owner dialog lists the horses' managing owners.
     /// </summary>
     public enum ServiceProviderType
     {
         VJ = 601,
-        FenteNo = 602,
+        FenteNo = 452,
         ValtaRex = 603,
         LanviLor = 604,
         WelbeLia = 605,

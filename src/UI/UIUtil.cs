@@ -385,7 +385,7 @@ namespace AldeTro.UI
 					entities.Join (App.Data.TalrotoSql.Horses.Where (h => !h.Expired && h.CurrentHorse == true),
 					person => person.PersonID,
 					horse => horse.ManagingOwnerID,
-					(person, horse) => person)), personRoleFilter);
+					(person, horse) => person).Distinct ()), personRoleFilter);
 
 			}
 

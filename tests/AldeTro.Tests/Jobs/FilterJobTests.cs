@@ -1,3 +1,4 @@
+using System;
 using System.Reflection;
 using AldeTro.Tests.Host;
 using AldeTro.UI.Activities;
@@ -93,12 +94,24 @@ namespace AldeTro.Tests.Jobs
         {
             try
             {
-                var menu = Session.LogIn("coast", "coast602");
-                Assert.Contains("Meeting Filter", menu);
-
-                Pick("Owner Filter", "Ned Cove");
-                Assert.Equal(643, App.Settings.ManagingOwnerID);
+                Session.LogIn("coast", "coast602");
+                var dialog = Do("tap Meeting Filter");
+                var coming = DateTime.Today.AddDays(4).ToShortDateString() + " - Gold Coast (Acceptances), Provincial";
+                Assert.True(dialog.IndexOf(coming) < dialog.IndexOf(DateTime.Today.AddDays(-20).ToShortDateString() + " - Gold Coast (Results)"));
+                Do("choose " + coming);
+                Assert.Contains("Meeting Filter | " + coming, Do("show"));
                 var list = Horses();
+                Assert.Contains("Tide Turner", list);
+                Assert.Contains("Salt Spray", list);
+                Assert.DoesNotContain("Sea Breeze", list);
+                Pick("Meeting Filter", "None");
+                Assert.Contains("Sea Breeze", Horses());
+
+                dialog = Do("tap Owner Filter");
+                Assert.Single(System.Text.RegularExpressions.Regex.Matches(dialog, "Ned Cove"));
+                Do("choose Ned Cove");
+                Assert.Equal(643, App.Settings.ManagingOwnerID);
+                list = Horses();
                 Assert.Contains("Tide Turner", list);
                 Assert.Contains("Salt Spray", list);
                 Assert.DoesNotContain("Sea Breeze", list);

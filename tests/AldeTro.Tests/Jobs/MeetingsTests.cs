@@ -81,6 +81,12 @@ namespace AldeTro.Tests.Jobs
                 Assert.Contains(pending, p => p.ProcedureID == 521 && p.HorseID == 253 && p.NominationID == 2102 && p.Expired);
                 Assert.Contains(pending, p => p.ProcedureID == 522 && p.HorseID == 252 && p.NominationID == 2103 && p.Expired);
                 Assert.Contains(pending, p => p.ProcedureID == 521 && p.HorseID == 252 && p.NominationID == 2103 && p.Expired);
+
+                // Provider 452's race-club flags show right after log-in.
+                Session.LogOff();
+                Session.LogIn("coast", "coast602");
+                phone.Execute("tap Meetings");
+                Assert.Contains("Needs barrier trial", phone.Execute("tap #0"));
             }
             finally
             {

@@ -330,6 +330,10 @@ namespace AldeTro.Data.Refresh.Internal
 					newContext.AdHocReports.Cache.SetMemory(context.AdHocReports, false);
 				}
 				newContext.Horses.Cache.SetMemory(context.Horses, false);
+				if (config.ServiceProviderID == 452)
+				{
+					newContext.HorsesRaceClub.Cache.SetMemory(context.HorsesRaceClub, false);
+				}
 				newContext.LocationStatuses.Cache.SetMemory(context.LocationStatuses, false);
 				newContext.Paddocks.Cache.SetMemory(context.Paddocks, false);
 				newContext.Parms.Cache.SetMemory(context.Parms, false);
