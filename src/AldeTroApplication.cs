@@ -7,7 +7,7 @@ using Plugin.CurrentActivity;
 
 namespace AldeTro
 {
-	[Application(Debuggable = true)]
+	[Application]
 	public class AldeTroApplication : Application
 	{
 		/// <summary>
