@@ -66,10 +66,13 @@ namespace AldeTro
 				int result;
 				if (char.IsDigit(xArray[0]) && char.IsDigit(yArray[0]))
 				{
-					// int.Parse throws on a digit run too large for an int, such as eleven nines.
-					var xNumber = int.Parse(xString);
-					var yNumber = int.Parse(yString);
-					result = xNumber.CompareTo(yNumber);
+					// Digit runs compare by length once leading zeros are dropped, then digit by digit,
+					// so runs of any length are handled.
+					var xNumber = new string(xArray, 0, xArrayIndex).TrimStart('0');
+					var yNumber = new string(yArray, 0, yArrayIndex).TrimStart('0');
+					result = xNumber.Length != yNumber.Length
+						? xNumber.Length.CompareTo(yNumber.Length)
+						: string.CompareOrdinal(xNumber, yNumber);
 				}
 				else
 				{
