@@ -1546,11 +1546,8 @@ namespace AldeTro.Api.Client
 			public static string ResolveWebApiMethodName(string methodName)
 			{
 				var s = default(string);
-				if (WebApiUrisForMethodNames.TryGetValue(methodName, out s))             // No lock for this initial, speed test
-					return s;
-
 				lock (WebApiUrisForMethodNames) {
-					if (WebApiUrisForMethodNames.TryGetValue(methodName, out s))         // this makes only the first lock slower
+					if (WebApiUrisForMethodNames.TryGetValue(methodName, out s))         // the lookup and the first add share one lock
 						return s;
 
 					s = typeof(IAldeTroDataApi).GetMethod(methodName).GetCustomAttribute<System.ServiceModel.Web.WebInvokeAttribute>().UriTemplate.Split(new[] { '?' })[0].TrimStart('/');
