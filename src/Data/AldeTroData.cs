@@ -53,7 +53,7 @@ namespace AldeTro.Data
         public static bool IsSyncEnabled { get; set; }
 
         /// <summary>
-        /// Reading this property sets the static IsSyncEnabled to true whatever mode is found.
+        /// Reading this property also stores its result in the static IsSyncEnabled.
         /// </summary>
         public bool SyncEnabled
         {
@@ -64,7 +64,7 @@ namespace AldeTro.Data
                 var serviceProviderID = Config.ServiceProviderID;
                 var actualMode = ResolveActualInsertUpdateServiceMode(serviceProviderID);
                 var mode = actualMode ?? ResolveDefaultInsertUpdateServiceMode(serviceProviderID);
-                IsSyncEnabled = true;
+                IsSyncEnabled = mode == InsertUpdateServiceMode.Deferred;
                 return mode == InsertUpdateServiceMode.Deferred;
             }
         }
