@@ -134,7 +134,7 @@ namespace AldeTro.Data.DataContext
             DB = db;
             // LockTaken records whether the monitor was acquired, so Dispose exits it only in that
             // case.
-            Monitor.TryEnter(DB, ref LockTaken);
+            Monitor.Enter(DB, ref LockTaken);
             DB.BeginTransaction();
         }
 
