@@ -134,8 +134,8 @@ namespace AldeTro.Data.Tables
                 var tableMapping = this.Table.DB.GetMapping(typeof(TEntity));
 
                 // Drops and recreates the table instead of deleting rows, so the schema follows
-                // the current TEntity mapping. The DROP fails if the table does not exist.
-                this.Table.DB.Execute("DROP TABLE " + tableMapping.TableName + ";");
+                // the current TEntity mapping. The DROP does nothing if the table does not exist.
+                this.Table.DB.Execute("DROP TABLE IF EXISTS " + tableMapping.TableName + ";");
                 this.Table.DB.CreateTable<TEntity>();
                 // true runs all inserts in one transaction, so either every row is stored or none
                 // is.
