@@ -171,7 +171,8 @@ namespace AldeTro.Data.Tables
 		{
 			// All(p) is computed as "no row fails p", so an empty table gives true.
 			Expression<Func<TEntity, bool>> inverse = predicate.Not();
-			return !DbQuery().Where(inverse).Any();
+			lock (DB)
+				return !DbQuery().Where(inverse).Any();
 		}
 
 		// http://msdn.microsoft.com/en-us/library/db1adb3c.aspx
