@@ -52,8 +52,8 @@ public static class BreedingValidation
 			}
 		}
 
-		// SingleOrDefault throws if the mare has more than one live booking in the season.
-		if (data.TalrotoSql.StallionBookings.Where(b => b.MareID == mareID && b.Season == currentSeason && !b.Expired).SingleOrDefault() == null)
+		// The mare needs at least one live booking in the season.
+		if (data.TalrotoSql.StallionBookings.Where(b => b.MareID == mareID && b.Season == currentSeason && !b.Expired).FirstOrDefault() == null)
 		{
 			message = $"This Mare ({horse.Name}) has not been booked to a stallion for season {currentSeason}.";
 			return false;

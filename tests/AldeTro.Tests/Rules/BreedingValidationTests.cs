@@ -43,6 +43,8 @@ namespace AldeTro.Tests.Rules
                 });
                 context.StallionBookings.Insert(new StallionBooking { BookingID = 1, MareID = 12, Season = 2025, Expired = true });
                 context.StallionBookings.Insert(new StallionBooking { BookingID = 2, MareID = 13, Season = 2025 });
+                // Re-booked to another stallion: two live bookings still count as booked.
+                context.StallionBookings.Insert(new StallionBooking { BookingID = 3, MareID = 13, Season = 2025 });
             }, new[] { "HorsesOnFarm" });
             Settings.BusinessID = 1;
             return data;
