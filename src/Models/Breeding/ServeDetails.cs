@@ -771,7 +771,7 @@ namespace AldeTro.Models.Breeding
                 if (result.IndexOf(negativeScans, StringComparison.OrdinalIgnoreCase) > -1
                         || result.IndexOf(served, StringComparison.OrdinalIgnoreCase) > -1)
                 {
-                    if (App.Data.TalrotoSql.ProcedureHistory.
+                    if (mareServedProcedure != null && App.Data.TalrotoSql.ProcedureHistory.
                         Any(ph => ph.Season == CurrentSeason && ph.ProcedureID == mareServedProcedure.ProcedureID && ph.HorseID == mareID && !ph.Expired))
                         return PregnancyScanType.MareServed;
 
@@ -810,7 +810,7 @@ namespace AldeTro.Models.Breeding
                     }
                 }
             }
-            else if (App.Data.TalrotoSql.ProcedureHistory.
+            else if (mareServedProcedure != null && App.Data.TalrotoSql.ProcedureHistory.
                 Any(ph => ph.Season == CurrentSeason && ph.ProcedureID == mareServedProcedure.ProcedureID && ph.HorseID == mareID && !ph.Expired))
                 return PregnancyScanType.MareServed;
 
