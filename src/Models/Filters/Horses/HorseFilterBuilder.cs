@@ -383,9 +383,8 @@ namespace AldeTro.Models.Filters.Horses
             // Runs on App.Data.TalrotoSql, not on this filter's TalrotoSql property.
             var shares = App.Data.TalrotoSql.Query<Share>(query, role.RoleID, DateTime.MinValue, DateTime.MinValue);
 
-            // The join gives one row per matching share, so a horse with two qualifying shares
-            // appears twice.
-            return entities.Join(shares, h => h.HorseID, s => s.HID, (h, s) => h);
+            // Each horse with at least one qualifying share appears once, however many it holds.
+            return entities.Where(h => shares.Any(s => s.HID == h.HorseID));
         }
     }
 
