@@ -26,7 +26,7 @@ namespace AldeTro.Models.ProcedureLinking
             }
             set
             {
-                Description = value;
+                // The text is derived from Count and IntervalType; an assigned value is not stored.
             }
         }
 
@@ -91,7 +91,7 @@ namespace AldeTro.Models.ProcedureLinking
         {
             if (ReferenceEquals(other, this)) return true;
             if (ReferenceEquals(other, null)) return false;
-            if (Count == 0) return true;
+            if (Count == 0 && other.Count == 0) return true;
             return (this.Count == other.Count && this.IntervalType == other.IntervalType);
         }
 
