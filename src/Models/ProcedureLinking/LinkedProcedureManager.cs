@@ -82,16 +82,15 @@ namespace AldeTro.Models.ProcedureLinking
         public void SetProcedure(int procedureID)
         {
             var procedure = App.Data.TalrotoSql.Procedures.SingleOrDefault(p => p.ProcedureID == procedureID);
-            // If the procedure lookup fails, procedure is null and the next line's
-            // InternalProcedureDescription read throws. Templates are reloaded and reapplied even
-            // when the procedure has not changed. Because instances are cleared only on a change,
-            // calling this again with the same ID adds a second set of instances.
+            // If the procedure lookup fails, procedure is null and it is not treated as Mare Foaled.
+            // Templates are reloaded and reapplied only when the procedure has changed, so calling
+            // this again with the same ID keeps the existing instances.
             if (procedure == null || ProcedureID != procedure.ProcedureID)
             {
                 LinkedProcedures.Clear(); // something changed so clear out any LPs because they no longer apply
 
                 Procedure = procedure;
-                IsMareFoaledProcedure = string.Equals(procedure.InternalProcedureDescription, "Mare Foaled", 
+                IsMareFoaledProcedure = string.Equals(procedure?.InternalProcedureDescription, "Mare Foaled", 
                     StringComparison.OrdinalIgnoreCase);
 
                 if (IsMareFoaledProcedure)
@@ -102,9 +101,9 @@ namespace AldeTro.Models.ProcedureLinking
                 {
                     RemoveProvisionalFoals();
                 }
+                LoadLinkedProcedureTemplates();
+                ApplyTemplatesToHorses();
             }
-            LoadLinkedProcedureTemplates();
-            ApplyTemplatesToHorses();
         }
 
         public event CreateLinkedProcedureProgressDelegate CreateLinkedProcedureProgress;
@@ -139,9 +138,8 @@ namespace AldeTro.Models.ProcedureLinking
                 .ForEach(bm =>
                 {
                     var foal = CreateProvisionalFoal(bm.ID);
-                    // Every provisional foal has ID 0 until it is saved, so a second broodmare
-                    // would make a foal that collides with the first. Only the first such foal is
-                    // added and linked. Any later mare keeps LinkedHorse 0.
+                    // Each provisional foal has a temporary negative ID from its mare until it is
+                    // saved, so foals of different broodmares do not collide.
                     if (!Horses.ContainsKey(foal.ID)) // it may already exist if the PF is being edited
                     {                        
                         Horses.Add(foal.ID, foal);
@@ -283,7 +281,7 @@ namespace AldeTro.Models.ProcedureLinking
         {
             return new HorseStub
             {
-                ID = 0,     // Will be updated when record is committed
+                ID = -mareID,     // Unique per mare; will be updated when record is committed
                 Name = GenerateFoalName(mareID, ProcedureDate),
                 TypeOfHorse = "Foal",
                 IsProvisional = true
