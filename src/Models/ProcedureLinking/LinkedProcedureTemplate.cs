@@ -99,16 +99,17 @@ namespace AldeTro.Models.ProcedureLinking
         /// </summary>
         public override DateTime ToDate()
         {
-            // 29 Feb cannot be built in a common year, so Day is rewritten to 28 before the date
+            // 29 Feb cannot be built in a common year, so the day is taken as 28 before the date
             // is built. For example, a base of 10 Mar 2023 gives 28 Feb 2023, which rolls to 28
             // Feb 2024 and then moves to 29 Feb 2024 because 2024 is a leap year.
             var isLeapYear23FebCase = Day == 29 && Month == 2;
+            var day = Day;
             if (isLeapYear23FebCase)
             {
-                Day = 28;
+                day = 28;
             }
 
-            var adjustedDate = new DateTime(BaseDate.Year, Month, Day);
+            var adjustedDate = new DateTime(BaseDate.Year, Month, day);
             if (adjustedDate < BaseDate)
             {
                 adjustedDate = adjustedDate.AddYears(1);
@@ -190,7 +191,7 @@ namespace AldeTro.Models.ProcedureLinking
                 return false;
             }
 
-            return true;
+            return ID == other.ID && Name == other.Name && Days == other.Days && Months == other.Months;
         }
 
         public override int GetHashCode() => base.GetHashCode();
