@@ -112,13 +112,15 @@ namespace AldeTro.Models.Procedures.Trackwork
         {
             try
             {
+                var works = new List<ProcedureItemDetail>();
                 foreach (var horse in horses)
                 {
-                    // Each pass replaces the previous result, so the method returns the result for
-                    // the last horse only. An empty array returns the property's earlier value.
-                    scheduleworkList = ScheduledWork(horse, procedureDate, nominationID, includeGear, workProfile, entryScreen);
+                    // Each pass adds that horse's result, so the method returns the work for every
+                    // horse. An empty array returns an empty list.
+                    works.AddRange(ScheduledWork(horse, procedureDate, nominationID, includeGear, workProfile, entryScreen));
                 }
 
+                scheduleworkList = works;
                 return scheduleworkList;
             }
 
@@ -318,8 +320,8 @@ namespace AldeTro.Models.Procedures.Trackwork
 
             HashSet<int> allowedWorkProfileIDs = null;
             // The allowed set is built only when sales are supported or work profiles are
-            // configured. When it stays null, the first condition below evaluates to false and no
-            // rows are returned.
+            // configured. When it stays null, the first condition below evaluates to true and no
+            // rows are filtered by work profile.
             if (App.Data.Config.SalesSupported() || (App.Data.Config.WorkProfiles != null && App.Data.Config.WorkProfiles.Length > 0))
             {
                  allowedWorkProfileIDs =
@@ -334,7 +336,7 @@ namespace AldeTro.Models.Procedures.Trackwork
                         on a.p.ProcedureTypeID equals pt.ProcedureTypeID
                          where
                              // exclude work profiles that have been provided by WorkProfiles.
-                             !(allowedWorkProfileIDs?.Contains(pt.WorkProfileID) ?? true) &&
+                             !(allowedWorkProfileIDs?.Contains(pt.WorkProfileID) ?? false) &&
                              // procedures without a work profile are hidden unless sales are supported
                              ((pt.WorkProfileID != 0 || App.Data.Config.SalesSupported()) ||
                              // include wp null procedures that are loose procedures
@@ -422,8 +424,9 @@ namespace AldeTro.Models.Procedures.Trackwork
         public static IEnumerable<ProcedureItemDetail> Schedules(Horse[] horse, DateTime procedureDate, int nominationID = 0, WorkProfile workProfile = null)
         {
 
-            // proceduresPending is overwritten on every pass, so the items built after the loop
-            // come only from the last horse. An empty array leaves the field as it was.
+            // Each horse's pending rows are gathered into one list, which then replaces
+            // proceduresPending before the items are built.
+            var allPending = new List<ProcedurePending>();
             foreach (var item in horse)
             {
                 // Helpers
@@ -472,7 +475,9 @@ namespace AldeTro.Models.Procedures.Trackwork
 
                     proceduresPending = mainProceduresPending.Union(extraProceduresPending);
                 }
+                allPending.AddRange(proceduresPending);
             }
+            proceduresPending = allPending;
             // This also overwrites the shared static procedureItems field.
             procedureItems = (from pi in (from pp in proceduresPending select new ProcedurePendingItem(pp))
                               where pi.Procedure != null
