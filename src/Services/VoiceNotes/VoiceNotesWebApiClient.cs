@@ -68,9 +68,8 @@ namespace AldeTro.Services.VoiceNotes
             if (mediaDate == DateTime.MinValue)
                 throw new ArgumentException("Invalid MediaDate.");
 
-            // audioFileName goes into the query string without URL encoding, so characters such as
-            // & or # change the request.
-            var relativeURL = string.Format("progress?horseID={0}&audioFileName={1}&mediaDate={2:yyyy-MM-dd}&createNote={3}", horseID, audioFileName, mediaDate, sendNote);
+            // audioFileName is URL encoded before it goes into the query string.
+            var relativeURL = string.Format("progress?horseID={0}&audioFileName={1}&mediaDate={2:yyyy-MM-dd}&createNote={3}", horseID, Uri.EscapeDataString(audioFileName), mediaDate, sendNote);
 
             // 0 means no signature, and the parameter is left out.
             if (signatureID != 0)
@@ -96,7 +95,7 @@ namespace AldeTro.Services.VoiceNotes
             if (mediaDate == DateTime.MinValue)
                 throw new ArgumentException("Invalid MediaDate.");
 
-            var relativeURL = string.Format("prerace?nominationID={0}&audioFileName={1}&mediaDate={2:yyyy-MM-dd}&createNote={3}", nominationID, audioFileName, mediaDate, sendNote);
+            var relativeURL = string.Format("prerace?nominationID={0}&audioFileName={1}&mediaDate={2:yyyy-MM-dd}&createNote={3}", nominationID, Uri.EscapeDataString(audioFileName), mediaDate, sendNote);
 
             if (signatureID != 0)
                 relativeURL += "&signatureID=" + signatureID;
@@ -121,7 +120,7 @@ namespace AldeTro.Services.VoiceNotes
             if (mediaDate == DateTime.MinValue)
                 throw new ArgumentException("Invalid MediaDate.");
 
-            var relativeURL = string.Format("postrace?nominationID={0}&audioFileName={1}&mediaDate={2:yyyy-MM-dd}&createNote={3}", nominationID, audioFileName, mediaDate, sendNote);
+            var relativeURL = string.Format("postrace?nominationID={0}&audioFileName={1}&mediaDate={2:yyyy-MM-dd}&createNote={3}", nominationID, Uri.EscapeDataString(audioFileName), mediaDate, sendNote);
 
             if (signatureID != 0)
                 relativeURL += "&signatureID=" + signatureID;

@@ -109,6 +109,8 @@ namespace AldeTro.Tests.Jobs
             }
             using (var audio = new MemoryStream(new byte[] { 5 }))
                 Assert.Equal(201, client.PublishPostRaceVoiceNote(1201, "comet.mp3", audio, DateTime.Today, 0, false).HorseID);
+            using (var audio = new MemoryStream(new byte[] { 5 }))
+                Assert.Equal("Salt_&_Pepper_#1.mp3", client.PublishPreRaceVoiceNote(1101, "Salt_&_Pepper_#1.mp3", audio, DateTime.Today, 0, false).FileName);
 
             Assert.Throws<ArgumentException>(() => client.PublishPreRaceVoiceNote(0, "x.mp3", new MemoryStream(), DateTime.Today));
             var refused = new VoiceNotesWebApiClient { Credentials = new NetworkCredential("jane", "wrong") };
