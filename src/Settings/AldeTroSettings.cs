@@ -25,12 +25,12 @@ namespace AldeTro.Settings
             /// A null or empty string reads back as DateTime.MinValue, the same value that
             /// DateToString stores as null.
             /// </summary>
-            public static DateTime StringToDate(string dateString) => !string.IsNullOrEmpty(dateString) ? DateTime.ParseExact(dateString, Format, null) : DateTime.MinValue;
+            public static DateTime StringToDate(string dateString) => !string.IsNullOrEmpty(dateString) ? DateTime.ParseExact(dateString, Format, System.Globalization.CultureInfo.InvariantCulture) : DateTime.MinValue;
             /// <summary>
             /// MinValue is stored as null rather than as text, so "never set" and "cleared" look
             /// identical when read back.
             /// </summary>
-            public static string DateToString(DateTime date) => (date != DateTime.MinValue) ? date.ToString(Format) : null;
+            public static string DateToString(DateTime date) => (date != DateTime.MinValue) ? date.ToString(Format, System.Globalization.CultureInfo.InvariantCulture) : null;
         }
 
         /// <summary>
