@@ -76,7 +76,12 @@ namespace AldeTro.UI.Activities
             else
             {
                 // An index beyond the list, for example after the process restarted and the static
-                // list was emptied, throws here.
+                // list was emptied, closes the screen because the horse is no longer available.
+                if (index >= HORSES.Count)
+                {
+                    this.Finish();
+                    return;
+                }
                 Horse sourceHorse = HORSES[index];
                 if (sourceHorse == null)
                 {
