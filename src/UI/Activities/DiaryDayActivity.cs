@@ -76,9 +76,9 @@ namespace AldeTro.UI.Activities
                 var horse = item.Horse;
                 var pp = item.ProceduresPending;
                 
-                // Throws if no procedure with this id exists locally, because FirstOrDefault
+                // Gives null if no procedure with this id exists locally, because FirstOrDefault
                 // returns null.
-                var proceduresPending = App.Data.TalrotoSql.Procedures.FirstOrDefault(p => p.ProcedureID == pp.ProcedureID).Description;
+                var proceduresPending = App.Data.TalrotoSql.Procedures.FirstOrDefault(p => p.ProcedureID == pp.ProcedureID)?.Description;
                
                 if (pp.Qty != 1m)
                 {
@@ -164,7 +164,7 @@ namespace AldeTro.UI.Activities
                 var horse = item.Horse;
                 var ph = item.ProcedureHistory;
                 
-                var productionDisplay = App.Data.TalrotoSql.Procedures.FirstOrDefault(p => p.ProcedureID == ph.ProcedureID).Description;
+                var productionDisplay = App.Data.TalrotoSql.Procedures.FirstOrDefault(p => p.ProcedureID == ph.ProcedureID)?.Description;
 
                 if (ph.Quantity != 1m)
                 {
