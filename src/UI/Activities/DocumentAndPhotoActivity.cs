@@ -153,10 +153,14 @@ namespace AldeTro.UI.Activities {
 				// the finished table by then.
 				this.Root.NotifyDataSetChanged();
 			} else {
-				var bitmap = await Task.Run(() => UIUtil.GetImageFromUrlWithSize(UIUtil.GetPhotoUrl(photoID), 128, 128));
-				listItem.Bitmap = bitmap;
-				this.CachedThumbnails[photoID] = bitmap;
-				this.Root.NotifyDataSetChanged();
+				try {
+					var bitmap = await Task.Run(() => UIUtil.GetImageFromUrlWithSize(UIUtil.GetPhotoUrl(photoID), 128, 128));
+					listItem.Bitmap = bitmap;
+					this.CachedThumbnails[photoID] = bitmap;
+					this.Root.NotifyDataSetChanged();
+				} catch (Exception ex) {
+					Insights.Report(ex);
+				}
 			}
 		}
 
