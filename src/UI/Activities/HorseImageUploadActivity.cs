@@ -30,13 +30,13 @@ namespace AldeTro.UI.Activities
         {
             var section = new TableSection("");
             // Each queued image becomes one row, and the row keeps its HorseImage so the tap,
-            // delete and publish handlers act on that record. The horse lookup assumes the horse
-            // is still in the local Horses table; if it is not, FirstOrDefault returns null and
-            // reading Name throws.
+            // delete and publish handlers act on that record. The horse lookup expects the horse
+            // to be in the local Horses table; if it is not, FirstOrDefault returns null and
+            // the row gets an empty caption.
             foreach (HorseImage horseImage in App.Data.Local.HorseImages)
             {
                 var horseImageItem = new HorseImageItem(
-                    App.Data.TalrotoSql.Horses.FirstOrDefault(h => h.HorseID == horseImage.HorseID).Name,
+                    App.Data.TalrotoSql.Horses.FirstOrDefault(h => h.HorseID == horseImage.HorseID)?.Name ?? string.Empty,
                     horseImage.CaptureDate.ToString("dd/MM/yyyy HH:mm"),
                     horseImage);
 
