@@ -95,27 +95,32 @@ namespace AldeTro.UI.Activities {
                     UIUtil.ItemSelected trainerSel = null;
 
                     trainerItem.Tapped += () => {
-                        UIUtil.PersonSelectDialog(this, roleId, "Change Trainer", Horse.TrainerID, trainerSel ?? (trainerSel = (id, name) => {
-                            trainerItem.Caption = name;
+                        UIUtil.PersonSelectDialog(this, roleId, "Change Trainer", Horse.TrainerID, trainerSel ?? (trainerSel = async (id, name) => {
+                            try {
+                                // The horse is fetched fresh from the server before changing only
+                                // TrainerID, so other fields are sent back as the server has them
+                                // rather than as this screen's copy.
+                                var horse = await Task.Run(() => App.Data.WebApi.GetHorseById(App.Data.Config.UserID, App.Data.Config.Password, Horse.HorseID, App.ClientVersion));
+                                if (horse == null)
+                                    return;
 
-                            // The horse is fetched fresh from the server before changing only
-                            // TrainerID, so other fields are sent back as the server has them
-                            // rather than as this screen's copy.
-                            var horse = App.Data.WebApi.GetHorseById(App.Data.Config.UserID, App.Data.Config.Password, Horse.HorseID, App.ClientVersion);
+                                horse.TrainerID = id;
+                                var newHorse = await Task.Run(() => App.Data.WebApi.UpdateHorse(App.Data.Config.UserID, App.Data.Config.Password, horse, App.ClientVersion));
 
-                            horse.TrainerID = id;
-                            var newHorse = App.Data.WebApi.UpdateHorse(App.Data.Config.UserID, App.Data.Config.Password, horse, App.ClientVersion);
+                                // The server's returned horse is written to the local database so
+                                // other screens see the new trainer.
+                                App.Data.TalrotoSql.Horses.Update(newHorse);
 
-                            // The server's returned horse is written to the local database so
-                            // other screens see the new trainer.
-                            App.Data.TalrotoSql.Horses.Update(newHorse);
+                                trainerItem.Caption = name;
+                                root.NotifyDataSetChanged();
 
-                            root.NotifyDataSetChanged();
-
-                            // Rewriting the activity's own intent extras lets the updated horse
-                            // and a changed flag be read back from this intent later.
-                            Intent.PutExtra(Args.HorseSerialized, JsonConvert.SerializeObject(newHorse));
-                            Intent.PutExtra(Args.HorseDataChanged, true);
+                                // Rewriting the activity's own intent extras lets the updated horse
+                                // and a changed flag be read back from this intent later.
+                                Intent.PutExtra(Args.HorseSerialized, JsonConvert.SerializeObject(newHorse));
+                                Intent.PutExtra(Args.HorseDataChanged, true);
+                            } catch (Exception ex) {
+                                MessageBox.Show("Failed to Update Horse\n" + ex.Message);
+                            }
                         }));
                     };
                 }
