@@ -100,7 +100,7 @@ namespace AldeTro.UI.Activities
 
                 // A null or non-array result, such as an empty reply, leaves an empty section
                 // rather than failing.
-                var arrResults = e.Result as Horse[];
+                var arrResults = e.Error == null ? e.Result as Horse[] : null;
                 if (arrResults != null)
                 {
                     foreach (var horse in arrResults)
@@ -166,14 +166,24 @@ namespace AldeTro.UI.Activities
                 progress.SetMessage("Matching horse...");
                 progress.Show();
 
+                Horse serverHorse = null;
                 var bg = new BackgroundWorker();
                 bg.DoWork += (sender, e) =>
                 {
-                    e.Result = App.Data.WebApi.MatchHorse(App.Data.Config.UserID, App.Data.Config.Password, horse.HorseID, horse.Microchip, horse.Name, horse.Sire, horse.Dam, horse.DOB, App.ClientVersion);
+                    var matched = App.Data.WebApi.MatchHorse(App.Data.Config.UserID, App.Data.Config.Password, horse.HorseID, horse.Microchip, horse.Name, horse.Sire, horse.Dam, horse.DOB, App.ClientVersion);
+                    if (matched != null)
+                        serverHorse = App.Data.WebApi.GetHorseById(App.Data.Config.UserID, App.Data.Config.Password, matched.HorseID, App.ClientVersion);
+                    e.Result = matched;
                 };
                 bg.RunWorkerCompleted += (sender, e) =>
                 {
                     progress.Dismiss();
+
+                    if (e.Error != null)
+                    {
+                        MessageBox.Show("Failed to Match Horse\n" + e.Error.ToString());
+                        return;
+                    }
 
                     // A null result means the server found no match, so the user is asked whether
                     // to add the horse.
@@ -204,7 +214,7 @@ namespace AldeTro.UI.Activities
                         else
                         {
                             //Refresh the local horse with the server's copy
-                            TypeMapping.Map(App.Data.WebApi.GetHorseById(App.Data.Config.UserID, App.Data.Config.Password, localHorse.HorseID, App.ClientVersion), localHorse);
+                            TypeMapping.Map(serverHorse, localHorse);
                             App.Data.TalrotoSql.Horses.Update(localHorse);
                             // The search result's name, which may be generated, is compared with
                             // the refreshed local name.
@@ -225,25 +235,34 @@ namespace AldeTro.UI.Activities
                                     progress2.SetMessage("Updating horse...");
                                     progress2.Show();
 
-                                    try
+                                    // The name is set before the upload so the server receives
+                                    // it; the server reply is then mapped back and saved.
+                                    localHorse.Name = horse.Name;
+                                    var bg2 = new BackgroundWorker();
+                                    bg2.DoWork += (s2, e2) =>
                                     {
-                                        // The name is set before the upload so the server receives
-                                        // it; the server reply is then mapped back and saved.
-                                        localHorse.Name = horse.Name;
-                                        TypeMapping.Map(App.Data.WebApi.UpdateHorse(App.Data.Config.UserID, App.Data.Config.Password, localHorse, App.ClientVersion), localHorse);
-                                        App.Data.TalrotoSql.Horses.Update(localHorse);
-                                    }
-                                    catch (Exception ex)
+                                        e2.Result = App.Data.WebApi.UpdateHorse(App.Data.Config.UserID, App.Data.Config.Password, localHorse, App.ClientVersion);
+                                    };
+                                    bg2.RunWorkerCompleted += (s2, e2) =>
                                     {
-                                        MessageBox.Show("Failed to Update Horse\n" + ex.ToString());
-                                    }
-                                    finally
-                                    {
-                                        progress2.Dismiss();
-                                    }
-                                    // The horse opens even if the update failed, showing the local
-                                    // copy.
-                                    HorseTabActivity.Start(this, localHorse.HorseID);
+                                        try
+                                        {
+                                            TypeMapping.Map(e2.Result as Horse, localHorse);
+                                            App.Data.TalrotoSql.Horses.Update(localHorse);
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            MessageBox.Show("Failed to Update Horse\n" + ex.ToString());
+                                        }
+                                        finally
+                                        {
+                                            progress2.Dismiss();
+                                        }
+                                        // The horse opens even if the update failed, showing the local
+                                        // copy.
+                                        HorseTabActivity.Start(this, localHorse.HorseID);
+                                    };
+                                    bg2.RunWorkerAsync();
                                 };
                                 updateHorseName.SetPositiveButton("Yes", positiveOnClick);
                                 updateHorseName.Show();
@@ -286,9 +305,14 @@ namespace AldeTro.UI.Activities
             bg.RunWorkerCompleted += (sender, e) =>
             {
                 progress.Dismiss();
-                var insertedHorse = e.Result as Horse;
+                var insertedHorse = e.Error == null ? e.Result as Horse : null;
 
-                // Assumes the insert returned a Horse; a failed call leaves null here.
+                // A failed call leaves null here, and nothing is stored.
+                if (insertedHorse == null)
+                {
+                    MessageBox.Show("Failed to Add Horse");
+                    return;
+                }
                 App.Data.TalrotoSql.Horses.Insert(insertedHorse);
                 ViewByBaseActivity<Horse, HorseList.HorseViewBy, HorseList.HorseOrderBy, HorseList.HorseListItemTemplate>.ClearListCache(); //Otherwise horse lists (e.g. trainer's horses) may not include the newly inserted horse.
                 HorseTabActivity.Start(this, insertedHorse.HorseID);
