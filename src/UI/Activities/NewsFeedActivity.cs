@@ -115,6 +115,10 @@ namespace AldeTro.UI.Activities
 				ListAdapter = tableRoot;
 				Root = tableRoot;
 			}
+			catch(OperationCanceledException)
+			{
+				throw;
+			}
 			catch(Exception x)
 	        {
 				var tableRoot = new AldeTro.UI.ListTemplate.TableRoot();
@@ -172,8 +176,8 @@ namespace AldeTro.UI.Activities
 			{
 				var url = string.Format("{0}/NewsFeedXml?u={1}&p={2}&breed={3}&v={4}",
 						App.Data.WebApi.ServiceUrl,
-						App.Data.Config.UserID,
-						App.Data.Config.Password,
+						Uri.EscapeDataString(App.Data.Config.UserID ?? string.Empty),
+						Uri.EscapeDataString(App.Data.Config.Password ?? string.Empty),
 						App.Settings.Breed,
 						App.ClientVersion);
 				var xmlString = await client.DownloadStringTaskAsync(url).ConfigureAwait(false);
