@@ -174,6 +174,7 @@ namespace AldeTro.UI.Activities
             if (!__lockHorseAndProcedure)
             {
                 _horseIDs = new[] { horse.HorseID };
+                _personIDs = Array.Empty<int>();
                 BuildTable();
             }
             return true;
@@ -1253,11 +1254,10 @@ namespace AldeTro.UI.Activities
 
         string ValidateForm()
         {
-            // This check passes if either array is null. After the ?. operator, null == 0 is
-            // false.
+            // A null array counts as no selection.
             if (
-                _horseIDs?.Length == 0 &&
-                _personIDs?.Length == 0)
+                (_horseIDs?.Length ?? 0) == 0 &&
+                (_personIDs?.Length ?? 0) == 0)
                 return "You need to select a horse/client before you press 'Save'";
             if (_procedureID == 0)
                 return "You need to select a procedure before you press 'Save'";

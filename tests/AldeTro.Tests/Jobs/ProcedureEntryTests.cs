@@ -92,6 +92,19 @@ namespace AldeTro.Tests.Jobs
                 Assert.DoesNotContain(note + " copy", Do("choose Delete"));
                 Assert.True(OnServer().Single(p => p.ProcedurePendingID == copy.ProcedurePendingID).Expired);
 
+                // Added from the horse, the horse is cleared by the save, so a second Save is refused.
+                Do("menu Add procedure");
+                Do("tap #3");
+                Do("tap Veterinary");
+                Do("tap Phenylbutazone 5 days");
+                Do("tap Comments");
+                Do("type Comments " + note + " again");
+                Do("choose OK");
+                Assert.Contains("Toast: Saved!", Do("menu Save"));
+                Assert.Contains("Toast: You need to select a horse/client before you press 'Save'", Do("menu Save"));
+                Assert.Single(OnServer(), p => p.Comments == note + " again");
+                Do("back");
+
                 // A serve is refused for a mare already in foal.
                 Do("back");
                 Do("back");
