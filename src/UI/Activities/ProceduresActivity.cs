@@ -100,7 +100,7 @@ namespace AldeTro.UI.Activities
                             // The "#.#" format drops trailing zeros and shows at most one decimal:
                             // 2 gives "2", 1.25 gives "1.3". A quantity of 0 gives an empty
                             // string.
-                            var pendingLine = procedurePending.Qty.ToString("#.#") + " x " + procedure.Description;
+                            var pendingLine = procedurePending.Qty.ToString("#.#") + " x " + procedure?.Description;
                             if (!string.IsNullOrWhiteSpace(procedurePending.Comments))
                             {
                                 pendingLine += " - " + procedurePending.Comments;
@@ -154,7 +154,7 @@ namespace AldeTro.UI.Activities
                         if (person != null)
                         {
                             var procedure = App.Data.TalrotoSql.Procedures.SingleOrDefault(p => p.ProcedureID == procedurePending.ProcedureID);
-                            var pendingLine = procedurePending.Qty.ToString("#.#") + " x " + procedure.Description;
+                            var pendingLine = procedurePending.Qty.ToString("#.#") + " x " + procedure?.Description;
                             if (!string.IsNullOrWhiteSpace(procedurePending.Comments))
                             {
                                 pendingLine += " - " + procedurePending.Comments;
