@@ -137,7 +137,7 @@ namespace AldeTro.UI.Activities
 			var groups =
 				from h in people.OrderBy(h => h.DisplayName)
 				group h by (h.DisplayName is object && h.DisplayName.Length != 0 ? char.ToUpperInvariant(h.DisplayName[0]).ToString() : "-");
-			var damFirst = App.Data.TalrotoSql.Parms.Find(App.Settings.BusinessID).UnnamedDamFirst;
+			var damFirst = App.Data.TalrotoSql.Parms.Find(App.Settings.BusinessID)?.UnnamedDamFirst ?? false;
 			foreach (var group in groups)
 			{
 				var section = new TableSection(group.Key);
