@@ -169,10 +169,17 @@ namespace AldeTro.UI.Activities
 			}
 
 			// The download runs off the UI thread and asks for a 128 by 128 image.
-			var image = await Task.Run(() => UIUtil.GetImageFromUrlWithSize(UIUtil.GetPhotoUrl(photoID), 128, 128));
-			listItem.Bitmap = image;
-			CachedThumbnails[photoID] = image;
-			Root.NotifyDataSetChanged();
+			try
+			{
+				var image = await Task.Run(() => UIUtil.GetImageFromUrlWithSize(UIUtil.GetPhotoUrl(photoID), 128, 128));
+				listItem.Bitmap = image;
+				CachedThumbnails[photoID] = image;
+				Root?.NotifyDataSetChanged();
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine("Unable to load thumbnail: " + ex.Message);
+			}
 		}
 	}
 }
