@@ -65,8 +65,8 @@ namespace AldeTro.UI.Activities
 
             ListAdapter = new LoadingSection();
 
-            // The web call runs off the UI thread. If the call throws, t.Result rethrows it inside
-            // the UI callback.
+            // The web call runs off the UI thread. If the call throws, the UI callback shows a
+            // message instead of reading t.Result.
             Task.Factory.StartNew(() =>
             {
                 using (var webservices = new Services.RacingData.RacingDataService())
@@ -77,6 +77,12 @@ namespace AldeTro.UI.Activities
             {
                 RunOnUiThread(() =>
                 {
+                    if (t.IsFaulted || t.IsCanceled)
+                    {
+                        Toast.MakeText(this, "Unable to load the field.", ToastLength.Long).Show();
+                        return;
+                    }
+
                     var ds = t.Result;
 
                     // Table 0, row 0 is read as the race name and the prize money. Table 1 holds
