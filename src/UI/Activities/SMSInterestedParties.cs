@@ -155,7 +155,8 @@ namespace AldeTro.UI.Activities
             {
                 try
                 {
-                    smsManager.SendTextMessage(destinationAddress, null, MessageContents, null, null);
+                    var parts = smsManager.DivideMessage(MessageContents);
+                    smsManager.SendMultipartTextMessage(destinationAddress, null, parts, null, null);
                     sent += 1;
                 }
                 catch (Exception)
