@@ -68,6 +68,7 @@ namespace AldeTro.UI.Activities
                 // in.
                 mainMenuIntent.PutExtra(Args.PersonID, 0);
                 this.SetResult(Result.Ok, mainMenuIntent);
+                this.Finish();
             };
             allSection.Add(allCell);
 
@@ -89,6 +90,7 @@ namespace AldeTro.UI.Activities
                         var mainMenuIntent = new Intent(this, typeof(MainMenuActivity));
                         mainMenuIntent.PutExtra(Args.PersonID, personCopy.PersonID);
                         this.SetResult(Result.Ok, mainMenuIntent);
+                        this.Finish();
                     };
                     personsSection.Add(personCell);
                 }
