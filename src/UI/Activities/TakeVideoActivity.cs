@@ -41,6 +41,7 @@ namespace AldeTro.UI.Activities
         private Camera Cam;
         private bool IsRecorderPrepared;
         private bool IsRecording;
+        private bool HasSurface;
         private ISurfaceHolder SurfaceHolder;
         const int BitRate = 400000;
         const int Width = 640;
@@ -90,6 +91,16 @@ namespace AldeTro.UI.Activities
         {
             base.OnPause();
             DisposeCamera();
+        }
+
+        /// <summary>
+        /// The camera released on pause is opened again while the preview surface still exists.
+        /// </summary>
+        protected override void OnResume()
+        {
+            base.OnResume();
+            if (HasSurface)
+                PrepareRecorder();
         }
 
         /// <summary>
@@ -155,6 +166,10 @@ namespace AldeTro.UI.Activities
         {
             if (!IsRecorderPrepared)
             {
+                if (Recorder != null)
+                {
+                    Recorder.Release();
+                }
                 Recorder = new MediaRecorder();
                 try
                 {
@@ -214,7 +229,9 @@ namespace AldeTro.UI.Activities
                 {
                     tryingCam.Lock();
                     tryingCam.StopPreview();
+                    tryingCam.Release();
                     Cam = null;
+                    IsRecorderPrepared = false;
                 }
             }
             catch (Exception ex)
@@ -289,7 +306,7 @@ namespace AldeTro.UI.Activities
                     else
                     {
                         Intent intent = new Intent(Intent.ActionView);
-                        Android.Net.Uri uri = Android.Net.Uri.Parse(FileLocation);
+                        Android.Net.Uri uri = Android.Net.Uri.FromFile(new Java.IO.File(FileLocation));
                         intent.SetDataAndType(uri, "video/mp4");
                         this.StartActivity(intent);
                     }
@@ -339,6 +356,7 @@ namespace AldeTro.UI.Activities
         /// </summary>
         public void SurfaceCreated(ISurfaceHolder surfaceHolder)
         {
+            HasSurface = true;
             PrepareRecorder();
         }
 
@@ -346,6 +364,7 @@ namespace AldeTro.UI.Activities
         {
             // A destroyed surface cannot serve as the preview, so the next recording has to
             // prepare a new recorder.
+            HasSurface = false;
             IsRecorderPrepared = false;
             DisposeCamera();
         }

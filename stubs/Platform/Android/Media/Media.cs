@@ -159,6 +159,10 @@ namespace Android.Hardware
 		{
 		}
 
+		public void Release()
+		{
+		}
+
 		public void SetPreviewDisplay(Android.Views.ISurfaceHolder holder)
 		{
 		}
