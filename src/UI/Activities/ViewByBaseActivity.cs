@@ -39,7 +39,7 @@ namespace AldeTro.UI.Activities
         private static TableRoot CachedListAdapter;
 
         /// <summary>
-        /// Guarded by __ctsLock. It is non-null only while a fresh query is running.
+        /// Guarded by __ctsLock. It is non-null only while a load is running.
         /// </summary>
         private CancellationTokenSource CTS;
 
@@ -188,7 +188,7 @@ namespace AldeTro.UI.Activities
                     {
                         // Sorting needs a view because the choices come from it.
                         if (this.ViewBy == null)
-                            throw new Exception("View By is not set.");
+                            return true;
 
                         var orderByStrings = new List<string>();
                         var currentOrderByString = string.Empty;
@@ -268,9 +268,10 @@ namespace AldeTro.UI.Activities
                 Title = $"{RootTitle} ({viewBy.Title})";
 
                 bool reuseItems = false;
-                // Stubs are reused only for the same view. Otherwise ViewBy and OrderBy are
-                // cleared, so the cache check fails until the new load finishes.
-                if (ViewBy == viewBy && Stubs!=null) //no point requerying the same data, re-ordering will be enough
+                // Stubs are reused only for the same view with no load running, since a running
+                // load is cancelled below. Otherwise ViewBy and OrderBy are cleared, so the cache
+                // check fails until the new load finishes.
+                if (ViewBy == viewBy && Stubs!=null && this.CTS == null) //no point requerying the same data, re-ordering will be enough
                 {
                     reuseItems = true;
                 }
@@ -279,17 +280,17 @@ namespace AldeTro.UI.Activities
                     //dispose of the list when this view/order by is requested
                     this.ViewBy = null;
                     this.OrderBy = null;
-
-                    //cancel any other cancellations that we might already have begun. They are obsolete.
-                    if(this.CTS!=null)
-                       this.CTS.Cancel();
-
-                    this.CTS = new CancellationTokenSource();
                 }
 
-                // During a reorder CTS may already be disposed and null, so the load runs with no
-                // cancellation.
-                var token = this.CTS == null ? CancellationToken.None : this.CTS.Token;
+                //cancel any other cancellations that we might already have begun. They are obsolete.
+                if(this.CTS!=null)
+                   this.CTS.Cancel();
+
+                this.CTS = new CancellationTokenSource();
+
+                // Every load, reorders included, has its own source so a later load can cancel it.
+                var cts = this.CTS;
+                var token = cts.Token;
 
                 Task.Factory.StartNew(() =>
                 {
@@ -339,9 +340,9 @@ namespace AldeTro.UI.Activities
                             finally
                             {
                                 //cleanup the cancellation token source
-                                if (this.CTS != null)
+                                cts.Dispose();
+                                if (this.CTS == cts)
                                 {
-                                    this.CTS.Dispose();
                                     this.CTS = null;
                                 }
                             }
@@ -399,9 +400,10 @@ namespace AldeTro.UI.Activities
 
                 var cell = new TextCell(stub.PrimaryText, stub.SecondaryText);
 
-                // A local copy so each Tapped handler keeps its own entity.
+                // A local copy so each Tapped handler keeps its own entity. The cached list outlives
+                // this activity, so a tap goes to the activity on top.
                 var entity = stub.Entity;
-                cell.Tapped += () => this.OnEntitySelected(entity);
+                cell.Tapped += () => (AldeTroApplication.TopLevelActivity as ViewByBaseActivity<TEntity, TViewBy, TOrderBy, TListItemTemplate>)?.OnEntitySelected(entity);
 
                 tableSection.Add(cell);
             }
