@@ -257,8 +257,9 @@ namespace AldeTro.UI.Activities
                     decimal enteredValue;
                     // An empty editor falls back to the hint, so tapping OK without typing saves
                     // the last known weight, or 500 when there is none.
-                    if (decimal.TryParse(editor.Text, out enteredValue) ||
-                        decimal.TryParse(editor.Hint, out enteredValue))
+                    if (string.IsNullOrEmpty(editor.Text)
+                        ? decimal.TryParse(editor.Hint, out enteredValue)
+                        : decimal.TryParse(editor.Text, out enteredValue))
                         onUpdate(enteredValue);
                     else
                         Toast.MakeText(this, "Invalid value", ToastLength.Short).Show();

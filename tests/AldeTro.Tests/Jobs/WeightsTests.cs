@@ -20,6 +20,11 @@ namespace AldeTro.Tests.Jobs
             {
                 Do("tap Weights");
                 Assert.Contains("(hint \"500\")", Do("tap Midnight Express"));
+                Do("type editor .");
+                var screen = Do("choose OK");
+                Assert.Contains("Toast: Invalid value", screen);
+                Assert.Contains("Midnight Express", screen);
+                Do("tap Midnight Express");
                 Do("type editor 612");
                 Assert.DoesNotContain("Midnight Express", Do("choose OK"));
                 Assert.Contains("Midnight Express | 612 kg", Do("tap Done"));
