@@ -135,8 +135,8 @@ namespace AldeTro.UI
 
 			using (var builder = CreateBuilder(awaitable))
 			{
-				// The dialog is owned by Android once shown; the awaited result comes only from a
-				// button or list item, and a cancel only runs DefaultButton.DoClicked.
+				// The dialog is owned by Android once shown; the awaited result comes from a
+				// button or list item, or from a cancel, which completes with DefaultButton.
 				builder.Show();
 				return await awaitable.Task;
 			}
@@ -170,7 +170,19 @@ namespace AldeTro.UI
 			if (DefaultButton != null)
 			{
 				builder.SetCancelable(true);
-				var cancelHandler = new CustomCancelListener(DefaultButton.DoClicked);
+				var defaultButton = DefaultButton;
+				var cancelHandler = new CustomCancelListener(() =>
+				{
+					try
+					{
+						defaultButton.DoClicked();
+						tcs.SetResult(defaultButton);
+					}
+					catch (Exception ex)
+					{
+						tcs.SetException(ex);
+					}
+				});
 				builder.SetOnCancelListener(cancelHandler);
 			}
 
