@@ -43,6 +43,7 @@ namespace AldeTro.UI.Dialogues
             CancelEvent += (s, e) => 
             {
                 CancellationTokenSource.Cancel();
+                CtSource?.Cancel();
             };
 
             SetCancelable(true);
@@ -58,7 +59,7 @@ namespace AldeTro.UI.Dialogues
             {
                 // CtSource only exists after LoadDataAsync starts, so a back press before that has
                 // nothing to cancel.
-                this.CtSource.Cancel();
+                this.CtSource?.Cancel();
                 this.Cancel();
                 return true;
             }
