@@ -319,15 +319,23 @@ namespace AldeTro.UI.Forms.Pages
                 return MicrochipRead(horse, false);
             }
 
+            async void PopToParentThenRead(Horse horse)
+            {
+                // Ensure we're on our parent page
+                while (Navigation.NavigationStack.Count != 0 && Navigation.NavigationStack.Last() != Parent) {
+                    await Navigation.PopAsync();
+                }
+                MicrochipRead(horse, false);
+            }
+
             public bool MicrochipRead(Horse horse, bool popChildrenIfFound)
             {
                 // Pages pushed on top are popped one at a time and each pop is waited for, until
-                // the tabbed parent is on top.
+                // the tabbed parent is on top; the read then runs there and counts as handled.
                 if (popChildrenIfFound) {
-                    // Ensure we're on our parent page
-                    while (Navigation.NavigationStack.Count != 0 && Navigation.NavigationStack.Last() != Parent) {
-                        Navigation.PopAsync().Wait();
-                    }
+                    if (TableView.Root == null) return false;
+                    PopToParentThenRead(horse);
+                    return true;
                 }
 
                 // Returns false while no rows have been built yet.
