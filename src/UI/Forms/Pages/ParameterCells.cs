@@ -43,8 +43,8 @@ namespace AldeTro.UI.Forms.Pages
             }
             set
             {
-                // A null value throws here rather than clearing the entry.
-                Entry.Text = value.ToString();
+                // A null value clears the entry.
+                Entry.Text = value?.ToString();
             }
         }
 
@@ -96,10 +96,11 @@ namespace AldeTro.UI.Forms.Pages
             }
             set
             {
-                // A bool is applied as is; any other type falls into the string path below.
+                // A bool is applied as is and null as false; any other type falls into the string
+                // path below.
                 try
                 {
-                    bool b = (bool)value;
+                    bool b = (bool)(value ?? false);
                     Switch.IsToggled = b;
                 }
                 catch (InvalidCastException)
@@ -167,7 +168,7 @@ namespace AldeTro.UI.Forms.Pages
                 DateTime d;
                 // Parses with the current culture; an unparseable value falls back to today rather
                 // than keeping the previous date.
-                bool success = DateTime.TryParse(value.ToString(), out d);
+                bool success = DateTime.TryParse(value?.ToString(), out d);
                 if (success)
                 {
                     DatePicker.Date = d;
@@ -243,7 +244,7 @@ namespace AldeTro.UI.Forms.Pages
                 try
                 {
                     var v = (Composites.AdHocValueListValue)value;
-                    ValueLabel.Text = v.Value;
+                    ValueLabel.Text = v?.Value;
                     SelectedItem = v;
                 }
                 catch (InvalidCastException)
