@@ -304,13 +304,13 @@ namespace AldeTro.UI.Forms.Pages
             }
 
             var dataRow = dataRows[0];
-            FieldsDictionary = JsonConvert.DeserializeObject<IDictionary<string, string>>(dataRow.FieldsJson);
+            FieldsDictionary = new Dictionary<string, string>(JsonConvert.DeserializeObject<IDictionary<string, string>>(dataRow.FieldsJson), StringComparer.OrdinalIgnoreCase);
         }
 
         private void InsertColumnEntry(AdHocReportField reportField)
         {
-            // FieldsDictionary keeps the service's original key case, so the Type lookup below
-            // throws when the configured key's case differs from the returned one.
+            // FieldsDictionary compares keys case-insensitively, so the Type lookup below works
+            // whatever case the service returned.
             var lowerKey = reportField.Key.ToLower();
 
             // CurrentColumn always equals Columns.Count here, so Insert behaves as an append and
