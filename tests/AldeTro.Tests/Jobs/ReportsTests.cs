@@ -83,6 +83,12 @@ namespace AldeTro.Tests.Jobs
                 Assert.Contains("#0 Old Timer | Retired", screen);
                 Assert.DoesNotContain("Silver Comet", screen);
                 Assert.Contains("Unable to open horse with ID 207", Do("tap Old Timer"));
+
+                // Harry has no report permissions, so only the reports allowed by default are listed.
+                Session.LogOff();
+                Session.LogIn("support:harry", "staff99");
+                Assert.Contains("Horse (2)", Do("tap Reports"));
+                Assert.DoesNotContain("Horse list", Do("tap Horse (2)"));
             }
             finally
             {

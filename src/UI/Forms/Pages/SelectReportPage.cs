@@ -133,7 +133,7 @@ namespace AldeTro.UI.Forms.Pages
             var allReportsInCategory = string.IsNullOrEmpty(Category) ?
                 App.Data.TalrotoSql.AdHocReports :
                 App.Data.TalrotoSql.AdHocReports.Where(r => string.Equals(r.Category, Category, sc));
-            if (App.Data.Config.AdHocReportsSupported()) return allReportsInCategory;
+            if (!App.Data.Config.AdHocReportsSupported()) return allReportsInCategory;
             var userPermissions = App.Data.TalrotoSql.AdHocReportPermissions.Where(p => p.PersonID == App.Data.Config.PremierPersonID);
             // A report is visible when AllowByDefault is set or the user has at least one allowing
             // permission row for it.
