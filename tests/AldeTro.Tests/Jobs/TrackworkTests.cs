@@ -81,6 +81,7 @@ namespace AldeTro.Tests.Jobs
                 Assert.Contains("#0 Label \"Quiet Achiever\\nCapitalist / Silent Type", screen);
 
                 screen = phone.Execute("menu Next");
+                Assert.StartsWith("== TrackworkEntryPage \"River Star\"", screen);
                 Assert.Contains("#0 Label \"River Star\\nPierro / Star River", screen);
                 var past = DateTime.Today.AddDays(-2);
                 Assert.Contains("-- Last 14 days --\n    #4 Label \"" + past.DayOfWeek.ToString().Substring(0, 3) + " " + past.ToString("dd MMM") + "\" | Label \"Fast work 800m", screen);

@@ -128,6 +128,7 @@ namespace AldeTro.UI.Forms.Pages
             var horse = SelectedHorse;
             var procedureDate = ProcedureDate;
 
+            Title = horse.Name ?? string.Empty;
             var root = new TableRoot(horse.Name ?? string.Empty);
             ButtonViewStringElement nameCell;
             {
