@@ -335,6 +335,10 @@ namespace AldeTro.UI.Forms.Pages
                     {
                         await PublishAsync(true);
                     }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show("Upload failed: " + ex.Message);
+                    }
                     finally
                     {
                         publishAndSendButton.IsEnabled = true;
@@ -356,6 +360,10 @@ namespace AldeTro.UI.Forms.Pages
                 try
                 {
                     await PublishAsync(false);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Upload failed: " + ex.Message);
                 }
                 finally
                 {
