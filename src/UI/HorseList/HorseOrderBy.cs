@@ -99,16 +99,15 @@ namespace AldeTro.UI.HorseList
         {
             public int Compare(HorseListItemTemplate x, HorseListItemTemplate y)
             {
-                // Items that do not implement IHaveHorseSale get a null lot, and every lifted
-                // comparison with null is false, so they fall through to the name comparison and
-                // compare equal on lot to everything.
+                // Items that do not implement IHaveHorseSale get a null lot, and Nullable.Compare
+                // sorts a null lot before any lot, so those items group first.
                 int? xKey = (x as IHaveHorseSale)?.GetHorseSaleLot();
                 int? yKey = (y as IHaveHorseSale)?.GetHorseSaleLot();
 
-                // For example lots 12 and 7 return 1, but lot 12 against a null lot returns
-                // neither 1 nor -1, so null lots are not kept at either end consistently.
-                if (xKey > yKey) return 1;
-                if (xKey < yKey) return -1;
+                // For example lots 12 and 7 return 1, and lot 12 against a null lot also
+                // returns 1, so null lots are kept at the start consistently.
+                int lotCompare = Nullable.Compare(xKey, yKey);
+                if (lotCompare != 0) return lotCompare;
 
                 // The lots might be the same, so sort by name as well.
                 return string.Compare(x.Entity.Name, y.Entity.Name, true);
