@@ -44,7 +44,7 @@ namespace AldeTro.UI
 		public static String GetPhotoUrl (int photoID)
 		{
 			return String.Format (App.Data.WebApi.ServiceUrl + "StreamFileOrRedirect?u={0}&p={1}&fileid={2}&v={3}", 
-				App.Data.Config.UserID, App.Data.Config.Password, photoID, System.Uri.EscapeUriString(App.ClientVersion));
+				App.Data.Config.UserID, System.Uri.EscapeDataString(App.Data.Config.Password ?? ""), photoID, System.Uri.EscapeUriString(App.ClientVersion));
 		}
 
 		/// <summary>
@@ -68,13 +68,13 @@ namespace AldeTro.UI
 					var newWidth = maxWidth;
 					var newHeight = maxHeight;
 					if (width > height) {
-						var sample = Math.Max (1, width / newHeight);
+						var sample = Math.Max (1, width / newWidth);
 						options.InSampleSize = GetPreviousPowerOfTwo (sample);
-						newWidth = height / sample;
+						newHeight = (int)((long)height * newWidth / width);
 					} else {
-						var sample = Math.Max (1, height / newWidth);
+						var sample = Math.Max (1, height / newHeight);
 						options.InSampleSize = GetPreviousPowerOfTwo (sample);
-						newHeight = width / sample;
+						newWidth = (int)((long)width * newHeight / height);
 					}
 					options.InJustDecodeBounds = false;
 					Bitmap bm = BitmapFactory.DecodeByteArray (imageData, 0, imageData.Length, options);
@@ -762,7 +762,7 @@ namespace AldeTro.UI
 
 		public static string GetBrandUrl (int brandID)
 		{
-			var path = $"GetBrandImage?u={App.Data.Config.UserID}&p={App.Data.Config.Password}&brandID={brandID}&v={System.Uri.EscapeUriString(App.ClientVersion)}";
+			var path = $"GetBrandImage?u={App.Data.Config.UserID}&p={System.Uri.EscapeDataString(App.Data.Config.Password ?? "")}&brandID={brandID}&v={System.Uri.EscapeUriString(App.ClientVersion)}";
 			return UrlUtil.Combine (App.Data.WebApi.ServiceUrl, path);
 		}
 	}
