@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace AldeTro.Util
 {
@@ -56,7 +58,12 @@ namespace AldeTro.Util
 		/// <param name="obj">The object containing properties to make UTC.</param>
 		public static void MakeUtc(object obj)
 		{
-			if (obj == null)
+			MakeUtc(obj, new HashSet<object>(ReferenceComparer.Instance));
+		}
+
+		private static void MakeUtc(object obj, HashSet<object> visited)
+		{
+			if (obj == null || !visited.Add(obj))
 			{
 				return;
 			}
@@ -68,7 +75,7 @@ namespace AldeTro.Util
 			{
 				foreach (object entity in enumerable)
 				{
-					MakeUtc(entity);
+					MakeUtc(entity, visited);
 				}
 
 				return;
@@ -95,11 +102,11 @@ namespace AldeTro.Util
 					}
 				}
 
-				// There is no cycle check, so an object graph that refers back to itself recurses
-				// until the stack overflows.
+				// Objects already visited are skipped, so an object graph that refers back to
+				// itself is walked only once.
 				if (property.PropertyType.IsClass)
 				{
-					MakeUtc(property.GetValue(obj, null));
+					MakeUtc(property.GetValue(obj, null), visited);
 				}
 			}
 		}
@@ -172,6 +179,21 @@ namespace AldeTro.Util
 				Start = thisWeek.Start.AddDays(7),
 				End = thisWeek.End.AddDays(7),
 			};
+		}
+
+		private sealed class ReferenceComparer : IEqualityComparer<object>
+		{
+			public static readonly ReferenceComparer Instance = new ReferenceComparer();
+
+			bool IEqualityComparer<object>.Equals(object x, object y)
+			{
+				return ReferenceEquals(x, y);
+			}
+
+			int IEqualityComparer<object>.GetHashCode(object obj)
+			{
+				return RuntimeHelpers.GetHashCode(obj);
+			}
 		}
 	}
 
