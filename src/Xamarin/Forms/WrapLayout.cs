@@ -90,9 +90,8 @@ namespace Xamarin.Forms
 			var minHeight = 0.0;
 			var maxColumnHeight = 0.0;
 			var index = -1;
-			// Unlike the horizontal pass and the layout pass, hidden children are counted here
-			// too.
-			foreach (var view in Children)
+			// As in the horizontal pass and the layout pass, hidden children take no space.
+			foreach (var view in Children.Where(c => c.IsVisible))
 			{
 				index++;
 
@@ -194,8 +193,6 @@ namespace Xamarin.Forms
 					var viewWidth = result.Request.Width;
 					var viewHeight = result.Request.Height;
 
-					maxColumnWidth = Math.Max(maxColumnWidth, viewWidth);
-
 					// Each child is measured against the full size; a column wraps when the next
 					// child would pass the bottom edge.
 					if (index != 0 && xPos + viewHeight > height)
@@ -206,6 +203,7 @@ namespace Xamarin.Forms
 						yPos += maxColumnWidth + Spacing;
 						maxColumnWidth = 0;
 					}
+					maxColumnWidth = Math.Max(maxColumnWidth, viewWidth);
 					var rect = new Rectangle(yPos, xPos, viewWidth, viewHeight);
 
 					LayoutChildIntoBoundingRegion(view, rect);
@@ -226,8 +224,6 @@ namespace Xamarin.Forms
 					var viewWidth = request.Request.Width;
 					var viewHeight = request.Request.Height;
 
-					maxRowHeight = Math.Max(maxRowHeight, viewHeight);
-
 					// Rows wrap by comparing against the full width.
 					if (index != 0 && rowXPos + viewWidth > width)
 					{
@@ -235,6 +231,8 @@ namespace Xamarin.Forms
 						rowYPos += maxRowHeight + Spacing;
 						maxRowHeight = 0;
 					}
+
+					maxRowHeight = Math.Max(maxRowHeight, viewHeight);
 
 					var rect = new Rectangle(rowXPos, rowYPos, viewWidth, viewHeight);
 
