@@ -265,9 +265,9 @@ namespace AldeTro.UI.Activities
                 string procDetail = string.Empty;
                 if (lastProcedure != null)
                 {
-                    // This assumes the procedure row still exists. SingleOrDefault returns null
-                    // when it does not, and reading Description then throws.
-                    procDetail = App.Data.TalrotoSql.Procedures.SingleOrDefault(p => p.ProcedureID == lastProcedure.ProcedureID).Description + " on " + lastProcedure.ProcedureDate.ToShortDateString();
+                    // SingleOrDefault returns null when the procedure row no longer exists, and the
+                    // description is then left blank.
+                    procDetail = App.Data.TalrotoSql.Procedures.SingleOrDefault(p => p.ProcedureID == lastProcedure.ProcedureID)?.Description + " on " + lastProcedure.ProcedureDate.ToShortDateString();
                 }
                 var checkBoxCell = new AldeTro.UI.ListTemplate.CheckBoxCell(horse.Name, procDetail);
                 if (SelectedHorseIDs.Contains(horse.HorseID))
