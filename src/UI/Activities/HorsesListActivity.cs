@@ -119,8 +119,9 @@ namespace AldeTro.UI.Activities
 
 				var cell = item.RedFlag ? new RightImageTextCell(item.PrimaryText, item.SecondaryText) { ImageResourceID = Resource.Drawable.Redflag } : new TextCell(item.PrimaryText, item.SecondaryText);
 
-				cell.Tapped += () => OnEntitySelected(horse);
-				cell.LongClick += () => OnLongEntitySelected(horse, horseIds);
+				// The cached list outlives this activity, so a tap goes to the activity on top.
+				cell.Tapped += () => (AldeTroApplication.TopLevelActivity as HorsesListActivity)?.OnEntitySelected(horse);
+				cell.LongClick += () => (AldeTroApplication.TopLevelActivity as HorsesListActivity)?.OnLongEntitySelected(horse, horseIds);
 				currentSection.Add(cell);
 			}
 
