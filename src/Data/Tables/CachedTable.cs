@@ -39,21 +39,24 @@ namespace AldeTro.Data.Tables
         public override void Insert(TEntity entity)
         {
             this.ThrowIfDisposed();
-            this.DB.Insert(entity);
+            lock (this.DB)
+                this.DB.Insert(entity);
             base.Insert(entity);
         }
 
         public override void Update(TEntity entity)
         {
             this.ThrowIfDisposed();
-            this.DB.Update(entity);
+            lock (this.DB)
+                this.DB.Update(entity);
             base.Update(entity);
         }
 
         public override void Delete(TEntity entity)
         {
             this.ThrowIfDisposed();
-            this.DB.Delete(entity);
+            lock (this.DB)
+                this.DB.Delete(entity);
             base.Delete(entity);
         }
 
