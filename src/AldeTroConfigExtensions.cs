@@ -128,7 +128,7 @@ namespace AldeTro
                 return false;
             }
 
-            if (config.ServiceProviderID == 452)
+            if (config.ServiceProviderID == (int)ServiceProviderType.FenteNo)
             {
                 return false;
             }

@@ -15,7 +15,7 @@ namespace AldeTro
                 return false;
             }
 
-            if (App.Config.ServiceProviderID == 452)
+            if (App.Config.ServiceProviderID == (int)ServiceProviderType.FenteNo)
             {
                 return true;
             }

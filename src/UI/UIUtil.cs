@@ -380,7 +380,7 @@ namespace AldeTro.UI
 										 select row;
 
 			ICollectionFilter<Person> personRoleFilter = new PersonRoleFilter (App.Data.TalrotoSql, roleID);
-			if (App.Data.Config.ServiceProviderID == 452 && String.Equals (App.Data.TalrotoSql.Roles.Find (roleID)?.RoleDescription, "Owner", StringComparison.OrdinalIgnoreCase)) {
+			if (App.Data.Config.ServiceProviderID == (int)ServiceProviderType.FenteNo && String.Equals (App.Data.TalrotoSql.Roles.Find (roleID)?.RoleDescription, "Owner", StringComparison.OrdinalIgnoreCase)) {
 				personRoleFilter = CollectionFilter.And (CollectionFilter.Create<Person> (entities => 
 					entities.Join (App.Data.TalrotoSql.Horses.Where (h => !h.Expired && h.CurrentHorse == true),
 					person => person.PersonID,

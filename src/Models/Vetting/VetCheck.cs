@@ -33,7 +33,7 @@ namespace AldeTro.Models.Vetting
 
 		private static Procedure FindFitToRaceProcedure()
 		{
-			if (App.Data.Config.ServiceProviderID == 452)
+			if (App.Data.Config.ServiceProviderID == (int)ServiceProviderType.FenteNo)
 			{
 				return App.Data.TalrotoSql.Procedures.Find(137);
 			}

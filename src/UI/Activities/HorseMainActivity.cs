@@ -76,7 +76,7 @@ namespace AldeTro.UI.Activities {
                 var trainerItem = new TextCell(trainerTxt, null);
                 // For this service provider the trainer cell opens the trainer's person screen
                 // instead of offering a trainer change.
-                if (App.Data.Config.ServiceProviderID == 452) {
+                if (App.Data.Config.ServiceProviderID == (int)ServiceProviderType.FenteNo) {
                     trainerItem.Tapped += () => {
                         PersonTabActivity.Start(this, Horse.TrainerID);
                     };

@@ -195,7 +195,7 @@ namespace AldeTro.UI.Activities
 
 			// When ServiceProviderID is 452, a Results tab takes the place of the Notes tab, and
 			// Notes moves to the options menu instead.
-			if (App.Data.Config.ServiceProviderID == 452)
+			if (App.Data.Config.ServiceProviderID == (int)ServiceProviderType.FenteNo)
 			{
 				tabSpec = TabHost.NewTabSpec("results");
 				var intent = new Intent(this, typeof(HorseResultsActivity));
@@ -278,7 +278,7 @@ namespace AldeTro.UI.Activities
 				menu.RemoveItem(Resource.Id.menu_documents_but_no_payment);
 
 			// Adds a Notes item here, matching the provider-452 tab layout that has no Notes tab.
-			if (App.Data.Config.ServiceProviderID == 452)
+			if (App.Data.Config.ServiceProviderID == (int)ServiceProviderType.FenteNo)
 			{
 				var item_Notes = menu.Add("Notes");
 				item_Notes.SetOnMenuItemClickListener(new MenuItemClickListener(() =>

@@ -543,7 +543,7 @@ namespace AldeTro.UI.Activities
             // For service provider 452, the worksheet fields become a Clearance section. It
             // appears only for vet-list, bleeder-list or lame procedures, and the Days From value
             // is shown as a cleared date.
-            if (App.Config.ServiceProviderID == 452)
+            if (App.Config.ServiceProviderID == (int)ServiceProviderType.FenteNo)
             {
                 if (procedure != null && (procedure.IsVetList || procedure.IsBleederList || procedure.IsLame))
                 {
@@ -819,7 +819,7 @@ namespace AldeTro.UI.Activities
 
             // Carer
             if (App.Data.TalrotoSql.Roles.Any(r => r.RoleDescription.Equals("Carer", StringComparison.OrdinalIgnoreCase)) &&
-                App.Config.ServiceProviderID != 452)
+                App.Config.ServiceProviderID != (int)ServiceProviderType.FenteNo)
             {
                 var carerRole = App.Data.TalrotoSql.Roles.FirstOrDefault(r => r.RoleDescription.Equals("Carer", StringComparison.InvariantCultureIgnoreCase));
                 var carerName = string.Empty;
@@ -907,7 +907,7 @@ namespace AldeTro.UI.Activities
             ResetProcedure();
 
             _procedureID = procedure.ProcedureID;
-            if (App.Data.Config.ServiceProviderID == 452)
+            if (App.Data.Config.ServiceProviderID == (int)ServiceProviderType.FenteNo)
             {
                 if (procedure.IsVetList || procedure.IsBleederList || procedure.IsLame)
                 {
@@ -1272,7 +1272,7 @@ namespace AldeTro.UI.Activities
             {
                 // For this provider, Days To is left at 0 when a procedure is picked, so a
                 // positive Days From with Days To of 0 is let through rather than rejected.
-                if (_daysTo == 0 && App.Data.Config.ServiceProviderID == 452)
+                if (_daysTo == 0 && App.Data.Config.ServiceProviderID == (int)ServiceProviderType.FenteNo)
                 {
                     // Do not stop the procedure if days to is zero as some procedures do not have a days to
                 }
@@ -1282,7 +1282,7 @@ namespace AldeTro.UI.Activities
                 }
             }
             if (
-                App.Config.ServiceProviderID == 452 &&
+                App.Config.ServiceProviderID == (int)ServiceProviderType.FenteNo &&
                 App.Settings.PractitionerID == 0)
             {
                 return "Please select practitioner";

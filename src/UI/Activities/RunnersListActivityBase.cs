@@ -96,7 +96,7 @@ namespace AldeTro.UI.Activities {
                         TextCell cell = new TextCell(runner.PrimaryText, runner.SecondaryText);
 
                         // Going to the placing page on tap is disabled for this service provider.
-                        if (App.Config.ServiceProviderID != 452)
+                        if (App.Config.ServiceProviderID != (int)ServiceProviderType.FenteNo)
                         {
                             cell.Tapped += () =>
                             {

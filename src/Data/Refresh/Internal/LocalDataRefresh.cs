@@ -65,7 +65,7 @@ namespace AldeTro.Data.Refresh.Internal
 				AddOperation("ServiceDetails", context.ServiceDetails.Cache.FillMemoryFromDatabase);
 				AddOperation("StudCategories", context.StudCategories.Cache.FillMemoryFromDatabase);
 			}
-			if (config.ServiceProviderID == 452)
+			if (config.ServiceProviderID == (int)ServiceProviderType.FenteNo)
 			{
 				AddOperation("HorsesRaceClub", context.HorsesRaceClub.Cache.FillMemoryFromDatabase);
 			}

@@ -278,7 +278,7 @@ namespace AldeTro.Data.Refresh.Internal
 						context.Races.InsertAll(Data.WebApi.GetRaces(user, pass, Data.WebApi.ClientVersion));
 					});
 				}
-				if (config.ServiceProviderID == 452)
+				if (config.ServiceProviderID == (int)ServiceProviderType.FenteNo)
 				{
 					AddOperation("HorsesRaceClub", () =>
 					{
@@ -330,7 +330,7 @@ namespace AldeTro.Data.Refresh.Internal
 					newContext.AdHocReports.Cache.SetMemory(context.AdHocReports, false);
 				}
 				newContext.Horses.Cache.SetMemory(context.Horses, false);
-				if (config.ServiceProviderID == 452)
+				if (config.ServiceProviderID == (int)ServiceProviderType.FenteNo)
 				{
 					newContext.HorsesRaceClub.Cache.SetMemory(context.HorsesRaceClub, false);
 				}

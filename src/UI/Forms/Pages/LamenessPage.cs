@@ -79,7 +79,7 @@ namespace AldeTro.UI.Forms.Pages
 
 			// This provider scores whole limbs only. Each limb reuses the screen position of a
 			// joint from the full layout.
-			if (App.Config.ServiceProviderID == 452)     // Limbs only for this service provider
+			if (App.Config.ServiceProviderID == (int)ServiceProviderType.FenteNo)     // Limbs only for this service provider
 			{
 				TouchPoints = new[] {
 					new TouchPoint(this, Limb.RightFore, 240, 314),

@@ -154,12 +154,12 @@ namespace AldeTro.UI.Forms.Pages
 
                 // The trainer is looked up only for service provider 452, and only when the horse
                 // has a TrainerID.
-                Person trainer = (App.Data.Config.ServiceProviderID == 452 && horse.TrainerID != 0) ? App.Data.TalrotoSql.People.Find(horse.TrainerID) : null;
+                Person trainer = (App.Data.Config.ServiceProviderID == (int)ServiceProviderType.FenteNo && horse.TrainerID != 0) ? App.Data.TalrotoSql.People.Find(horse.TrainerID) : null;
 
                 // For provider 452 the cell leaves out the name and the sire/dam line and shows
                 // the trainer instead. JoinNonEmpty drops any null parts, such as a missing
                 // location.
-                nameCell = new ButtonViewStringElement(App.Data.Config.ServiceProviderID == 452
+                nameCell = new ButtonViewStringElement(App.Data.Config.ServiceProviderID == (int)ServiceProviderType.FenteNo
                     ? TextUtil.JoinNonEmpty(Environment.NewLine,
                         horse.GetAgeColourSex(),
                         trainer?.DisplayName,
@@ -271,7 +271,7 @@ namespace AldeTro.UI.Forms.Pages
                         // work either as Completed or as Pending.
                         pp.PendingStatus = App.Data.Config.TrackworkProceduresStatusDefaultsToCompleted() ? ProcedurePendingStatus.Completed : ProcedurePendingStatus.Pending;
                         pp.NominationID = NominationID;
-                        if (App.Data.Config.ServiceProviderID == 452)
+                        if (App.Data.Config.ServiceProviderID == (int)ServiceProviderType.FenteNo)
                         {
                             // Only set these for these procedures
                             if (procedure.IsVetList || procedure.IsBleederList || procedure.IsLame)
@@ -377,7 +377,7 @@ namespace AldeTro.UI.Forms.Pages
 
             // Racing data is loaded for providers other than 452, and only when the config turns
             // it on.
-            if (App.Data.Config.HorseScreenShowRaceDetails && App.Data.Config.ServiceProviderID != 452)
+            if (App.Data.Config.HorseScreenShowRaceDetails && App.Data.Config.ServiceProviderID != (int)ServiceProviderType.FenteNo)
                 FillWithRacingData(nameCell.ButtonView, horse.HorseID, ct);
 
             // The new root replaces the whole table in one step, so a partly built table is never
