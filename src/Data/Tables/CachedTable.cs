@@ -39,21 +39,24 @@ namespace AldeTro.Data.Tables
         public override void Insert(TEntity entity)
         {
             this.ThrowIfDisposed();
-            this.DB.Insert(entity);
+            lock (this.DB)
+                this.DB.Insert(entity);
             base.Insert(entity);
         }
 
         public override void Update(TEntity entity)
         {
             this.ThrowIfDisposed();
-            this.DB.Update(entity);
+            lock (this.DB)
+                this.DB.Update(entity);
             base.Update(entity);
         }
 
         public override void Delete(TEntity entity)
         {
             this.ThrowIfDisposed();
-            this.DB.Delete(entity);
+            lock (this.DB)
+                this.DB.Delete(entity);
             base.Delete(entity);
         }
 
@@ -134,8 +137,8 @@ namespace AldeTro.Data.Tables
                 var tableMapping = this.Table.DB.GetMapping(typeof(TEntity));
 
                 // Drops and recreates the table instead of deleting rows, so the schema follows
-                // the current TEntity mapping. The DROP fails if the table does not exist.
-                this.Table.DB.Execute("DROP TABLE " + tableMapping.TableName + ";");
+                // the current TEntity mapping. The DROP does nothing if the table does not exist.
+                this.Table.DB.Execute("DROP TABLE IF EXISTS " + tableMapping.TableName + ";");
                 this.Table.DB.CreateTable<TEntity>();
                 // true runs all inserts in one transaction, so either every row is stored or none
                 // is.
