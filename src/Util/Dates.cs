@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 
 namespace AldeTro.Util
 {
@@ -58,7 +57,7 @@ namespace AldeTro.Util
 		/// <param name="obj">The object containing properties to make UTC.</param>
 		public static void MakeUtc(object obj)
 		{
-			MakeUtc(obj, new HashSet<object>(ReferenceComparer.Instance));
+			MakeUtc(obj, new HashSet<object>(ReferenceEqualityComparer.Instance));
 		}
 
 		private static void MakeUtc(object obj, HashSet<object> visited)
@@ -179,21 +178,6 @@ namespace AldeTro.Util
 				Start = thisWeek.Start.AddDays(7),
 				End = thisWeek.End.AddDays(7),
 			};
-		}
-
-		private sealed class ReferenceComparer : IEqualityComparer<object>
-		{
-			public static readonly ReferenceComparer Instance = new ReferenceComparer();
-
-			bool IEqualityComparer<object>.Equals(object x, object y)
-			{
-				return ReferenceEquals(x, y);
-			}
-
-			int IEqualityComparer<object>.GetHashCode(object obj)
-			{
-				return RuntimeHelpers.GetHashCode(obj);
-			}
 		}
 	}
 
