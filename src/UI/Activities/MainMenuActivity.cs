@@ -1026,7 +1026,7 @@ namespace AldeTro.UI.Activities
             // requests alike.
             if(requestCode == REQUEST_COARSE_LOCATION)
             {
-                if(grantResults.Length == 1 && grantResults[0] == Android.Content.PM.Permission.Granted)
+                if(grantResults.Length > 0 && grantResults.All(r => r == Android.Content.PM.Permission.Granted))
                     await HandleScannerConnectToggleAsync();
             }
             else

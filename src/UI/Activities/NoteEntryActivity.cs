@@ -197,18 +197,28 @@ namespace AldeTro.UI.Activities
 			var sectionInfo = new TableSection("Race");
 			sectionInfo.Add(new LoadingItem("Loading..."));
 			root.Add(sectionInfo);
-			var ds = await Task.Run(() =>
+			DataSet ds;
+			try
 			{
-				using (var service = new RacingDataService())
+				ds = await Task.Run(() =>
 				{
-					return service.GetMobileFieldsDS(RaceCode, App.Data.Config.ServiceProviderID);
+					using (var service = new RacingDataService())
+					{
+						return service.GetMobileFieldsDS(RaceCode, App.Data.Config.ServiceProviderID);
+					}
+				});
+				// The video link is only requested for post-race notes under service provider 57;
+				// for every other case link stays empty and no Video section is added.
+				if (App.Data.Config.ServiceProviderID == 57 && SubType == NoteSubType.PostRace)
+				{
+					link = await Task.Run(() => App.Data.WebApi.GetAtTheRacesLinkForNominationID(App.Data.Config.UserID, App.Data.Config.Password, Intent.GetIntExtra(NoteEntryActivity.Args.NominationID, 0), App.ClientVersion));
 				}
-			});
-			// The video link is only requested for post-race notes under service provider 57; for
-			// every other case link stays empty and no Video section is added.
-			if (App.Data.Config.ServiceProviderID == 57 && SubType == NoteSubType.PostRace)
+			}
+			catch (Exception)
 			{
-				link = await Task.Run(() => App.Data.WebApi.GetAtTheRacesLinkForNominationID(App.Data.Config.UserID, App.Data.Config.Password, Intent.GetIntExtra(NoteEntryActivity.Args.NominationID, 0), App.ClientVersion));
+				// This is async void, so a failure would end the app; the note can still be written.
+				Toast.MakeText(this, "Unable to load the race.", ToastLength.Long).Show();
+				return;
 			}
 			// The "Loading..." placeholder is cleared before the video and race rows are added, so
 			// the Race section stays in its original position above any Video and Entries
@@ -304,10 +314,10 @@ namespace AldeTro.UI.Activities
 			}
 			if(Note.Notes != null)
 			{
-				// Splitting on both '\n' and '\r' turns a "\r\n" pair into an empty middle piece,
-				// so "a\r\nb" becomes "a\r\n\r\nb"; text typed with single '\n' breaks is
-				// normalised to "\r\n".
-				Note.Notes = string.Join("\r\n", Note.Notes.Split('\n', '\r'));
+				// A "\r\n" pair is made one '\n' first, so text that already has "\r\n" breaks (a
+				// pasted note, or a Retry after a failed save) keeps them as they are; text typed
+				// with single '\n' breaks is normalised to "\r\n".
+				Note.Notes = string.Join("\r\n", Note.Notes.Replace("\r\n", "\n").Split('\n', '\r'));
 			}
 			try
 			{

@@ -62,6 +62,7 @@ namespace AldeTro.UI.Activities
         private List<CommsNumber> _commsNumbers;
         private List<CommsNumber> _commsNumbersToDelete;
         private List<PersonRole> _personRoles;
+        private CommsNumber _editedCommsNumber;
 
         static string[] CommunicationsSendByItems = new string[] {"Print and Post","Email"};
 
@@ -480,13 +481,15 @@ namespace AldeTro.UI.Activities
                         // Existing active roles are merged into the new selection. A role that is
                         // kept takes its original DateEffective, so re-saving does not restart it.
                         // A role that was dropped gets DateExpired set and is added back, so the
-                        // save sends its expiry rather than leaving it active.
+                        // save sends its expiry rather than leaving it active. A role the dialog
+                        // does not offer, such as Family Company, is added back unchanged.
                         foreach (var pr in App.Data.TalrotoSql.PersonRoles.Where(pr=> pr.PersonID==_personID && pr.DateExpired==DateTime.MinValue)) {
                             var prNew = _personRoles.FirstOrDefault(personRole=> personRole.RoleID==pr.RoleID);
                             if(prNew!=null){
                                 prNew.DateEffective=pr.DateEffective;
                             } else {
-                                pr.DateExpired = DateTime.Now;
+                                if(roles.Contains(App.Data.TalrotoSql.Roles.FirstOrDefault(r=> r.RoleID==pr.RoleID)?.RoleDescription))
+                                    pr.DateExpired = DateTime.Now;
                                 // Expired rows stay in _personRoles but GetRoles filters them out,
                                 // so the Role cell shows only active roles.
                                 _personRoles.Add(pr);
@@ -527,9 +530,10 @@ namespace AldeTro.UI.Activities
                 var commItem = new TextCell (cn.TheNumber, cn.Description +(cn.Preferred? " (preferred)":""));
                 commItem.Tapped += delegate {
                     var intent = new Intent (this, typeof(PersonEditCommsActivty));
-                    // The number's CommsID is passed so the result can be matched back to it in
-                    // OnActivityResult.
+                    // The number's CommsID is passed so the editor can load it; the result is
+                    // matched back to the tapped number in OnActivityResult.
                     intent.PutExtra ("commsId", cn.CommsID);
+                    _editedCommsNumber = cn;
                     StartActivityForResult (intent, COMMS_EXISTING_UPDATED);
                 };
                 commItem.LongClick+=delegate {
@@ -829,7 +833,7 @@ namespace AldeTro.UI.Activities
             }
             App.Data.TalrotoSql.People.Insert (newPerson);
 
-            var existingAddress = App.Data.TalrotoSql.Addresses.SingleOrDefault (a => a.PersonID == newPerson.PersonID);
+            var existingAddress = App.Data.TalrotoSql.Addresses.SingleOrDefault (a => a.PersonID == newPerson.PersonID && a.PrimaryAddress);
             if (existingAddress != null) {
                 App.Data.TalrotoSql.Addresses.Delete (existingAddress);
             }
@@ -901,7 +905,9 @@ namespace AldeTro.UI.Activities
                     if(commId==-1) {
                         throw new InvalidOperationException("No comm id passed back");
                     }
-                    var commsNumberExisting=_commsNumbers.Where(cm=> cm.CommsID==commId).FirstOrDefault();
+                    // The tapped number itself is updated, as numbers added in this session all
+                    // have CommsID 0.
+                    var commsNumberExisting=_commsNumbers.Where(cm=> cm==_editedCommsNumber).FirstOrDefault();
                     if(commsNumberExisting==null) {
                         throw new InvalidOperationException("No comm for commid "+commId);
                     }

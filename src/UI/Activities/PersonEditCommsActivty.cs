@@ -32,12 +32,12 @@ namespace AldeTro.UI.Activities
         private bool _preferred;
         private int _commsId;
 
-        public static void Start(Context context, int commsId)
+        public static void Start(Activity activity, int commsId, int requestCode)
         {
-            var intent = new Intent(context, typeof(PersonEditCommsActivty));
+            var intent = new Intent(activity, typeof(PersonEditCommsActivty));
             // The literal is the same key as Args.CommsId, which OnCreate reads.
             intent.PutExtra("commsId", commsId);
-            context.StartActivity(intent);
+            activity.StartActivityForResult(intent, requestCode);
         }
 
         protected override void OnCreate(Bundle bundle)

@@ -426,9 +426,10 @@ namespace AldeTro.UI.Activities
 
                 noteSection.Add(horseCell);
 
-                // Always starts unchecked, even for a saved note that has a follow-up date; the
-                // flag only changes when the cell is tapped.
+                // Starts checked for a note that has a follow-up date, so an update keeps it; the
+                // flag then changes only when the cell is tapped.
                 var followUpCell = new CheckBoxCell("Follow up", null);
+                followUpCell.IsChecked = this.FollowUp = FollowUpDate != default(DateTime);
 
                 followUpCell.Tapped += () =>
                 {
@@ -493,11 +494,11 @@ namespace AldeTro.UI.Activities
                 return;
             }
 
-            // Splitting on both \n and \r then joining with \r\n gives Windows line endings, but a
-            // \r\n pair in the text turns into two line breaks.
+            // Splitting on both \n and \r then joining with \r\n gives Windows line endings; a \r\n
+            // pair is made one \n first, so it stays one line break, on Retry as well.
             if (this.NoteText != null)
             {
-                this.NoteText = string.Join("\r\n", this.NoteText.Split(new [] { '\n', '\r' }));
+                this.NoteText = string.Join("\r\n", this.NoteText.Replace("\r\n", "\n").Split(new [] { '\n', '\r' }));
             }
 
             try

@@ -919,10 +919,6 @@ namespace AldeTro.UI.Activities
                     _daysFrom = 0;
                     _worksheet = "";
                 }
-                // This runs after both branches, so for this provider Days From is always 0
-                // straight after a procedure is picked, even when the procedure has DaysToClear.
-                // The cleared date then starts as the procedure date until the user picks one.
-                _daysFrom = 0;
             }
             else
             {

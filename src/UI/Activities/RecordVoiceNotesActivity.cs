@@ -153,7 +153,6 @@ namespace AldeTro.UI.Activities
             StopButton.Click += (_, e) =>
             {
                 StopRecording();
-                MessageBox.Show("Recording Saved!");
 
             };
             // Play and Stop start hidden; Stop shows only while recording and Play only after a
@@ -259,7 +258,16 @@ namespace AldeTro.UI.Activities
             {
                 timer.Stop();
 
-                Recorder.Stop();
+                try
+                {
+                    Recorder.Stop();
+                }
+                catch (Exception)
+                {
+                    // Stop throws when no audio has arrived yet, as when Stop follows Record at
+                    // once. Nothing was recorded, so the temp file goes and Save reports that.
+                    File.Delete(TempFileName);
+                }
                 IsRecording = false;
                 RecordButton.Visibility = ViewStates.Visible;
                 StopButton.Visibility = ViewStates.Invisible;
@@ -285,7 +293,7 @@ namespace AldeTro.UI.Activities
                if (ex == null)
                 {
                     MessageBox.Show("Unable to resolve data directory. Please restart your phone and try again.");
-
+                    IsRecorderPrepared = false;
                     return;
                 }
                 // Second-resolution timestamp, e.g. "Red_Sky_20240101093005.mp3"; two saves in the
@@ -316,7 +324,7 @@ namespace AldeTro.UI.Activities
 
         /// <summary>
         /// Moves the temp recording to its final path and stores a VoiceNote row for the current
-        /// horse and nomination; any failure is swallowed, leaving VoiceNote unchanged.
+        /// horse and nomination, then says so; a failure is shown instead.
         /// </summary>
         private void Save(string fileName)
         {
@@ -333,9 +341,11 @@ namespace AldeTro.UI.Activities
                     Expired = false
                 };
                 App.Data.Local.VoiceNotes.Insert(this.VoiceNote);
+                MessageBox.Show("Recording Saved!");
             }
             catch (Exception)
             {
+                MessageBox.Show("Unable to save the recording.");
             }
         }
 

@@ -41,8 +41,8 @@ namespace AldeTro.UI.ListTemplate
 
 		protected Cell()
 		{
-			// Registering in the constructor means a type is counted only once an instance exists,
-			// so the view type count grows as new cell classes are first created.
+			// The app's cell classes are registered up front; this adds a class from elsewhere
+			// when its first instance is created.
 			ViewTypeRegistry.Register (this.GetType ());
 		}
 

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using AldeTro.Tests.Host;
+using AndroidHost;
 using Xunit;
 
 namespace AldeTro.Tests.Jobs
@@ -42,6 +43,21 @@ namespace AldeTro.Tests.Jobs
 				Assert.NotEqual("", url);
 				using (var http = new HttpClient())
 					Assert.StartsWith("Vet certificate for Autumn Rose", http.GetStringAsync(url).Result);
+
+				// A serve this season that slipped is shown with its service date.
+				var served = System.DateTime.Today.AddDays(-50);
+				var slipped = new ServiceDetail { ServiceDetailsID = 699, Season = 2025, MareID = 203, StallionID = 204, StallionName = "Midnight Express", Result = "Slipped", ServiceDate = served, MostRecent = true };
+				MainThread.Invoke(() => App.Data.TalrotoSql.ServiceDetails.Insert(slipped));
+				try
+				{
+					Do("back");
+					Do("back");
+					Assert.Contains("Slipped to Midnight Express - LSD was " + served.ToShortDateString(), Do("tap Bella Notte"));
+				}
+				finally
+				{
+					MainThread.Invoke(() => App.Data.TalrotoSql.ServiceDetails.Delete(slipped));
+				}
 			}
 			finally
 			{

@@ -108,6 +108,13 @@ namespace AldeTro.Tests.Jobs
                 Assert.Contains("Connect Microchip Scanner", screen);
                 Assert.Equal("The microchip scanner is not connected.", Run("scan 985100010000206").Trim());
 
+                // Granting the two location permissions that the tap asks for connects it.
+                var location = new[] { Android.Manifest.Permission.AccessCoarseLocation, Android.Manifest.Permission.AccessFineLocation };
+                var granted = new[] { Android.Content.PM.Permission.Granted, Android.Content.PM.Permission.Granted };
+                AndroidHost.MainThread.Invoke(() => AldeTroApplication.TopLevelActivity.OnRequestPermissionsResult(1, location, granted));
+                Assert.Contains("Disconnect Microchip Scanner", Run("show"));
+                Run("tap Disconnect Microchip Scanner");
+
                 // At a meeting the read opens the runner's trackwork, and a read there moves on to
                 // the next runner.
                 Session.LogIn("vet", "river10");

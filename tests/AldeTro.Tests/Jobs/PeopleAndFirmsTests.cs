@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using AldeTro.Tests.Host;
+using AndroidHost;
 using Xunit;
 
 namespace AldeTro.Tests.Jobs
@@ -153,6 +154,8 @@ namespace AldeTro.Tests.Jobs
                 screen = Do("tap Oakdale Farm (Ann Lee)", "menu Edit",
                     "tap 0400 111 222", "tap Number", "type Number 0400 333 444", "choose OK", "menu Save",
                     "tap Add number", "tap Description", "choose Fax Work", "tap Number", "type Number 02 9000 1000", "choose OK", "menu Save",
+                    "tap Add number", "tap Description", "choose Phone Work", "tap Number", "type Number 02 9000 2000", "choose OK", "menu Save",
+                    "tap 02 9000 2000", "tap Description", "choose Phone Work", "tap Number", "type Number 02 9000 3000", "choose OK", "menu Save",
                     "hold 0400 333 444", "choose Delete", "menu Save");
                 Assert.StartsWith("== PersonTabActivity \"Oakdale Farm (Ann Lee)\"", screen);
                 Assert.Contains("Oakdale Farm | Organisation", screen);
@@ -165,7 +168,7 @@ namespace AldeTro.Tests.Jobs
                 Assert.Equal(new[] { "Ann", "Lee", "Oakdale Farm", "ann@oakdale.example" }, new[] { person.FirstName, person.Surname, person.Organisation, person.Email });
                 Assert.True(person.gstRegistered);
                 var numbers = App.Data.WebApi.GetCommsNumbers(config.UserID, config.Password, App.ClientVersion, 0).Where(n => n.PersonID == person.PersonID);
-                Assert.Equal(new[] { "02 9000 1000" }, numbers.Select(n => n.TheNumber));
+                Assert.Equal(new[] { "02 9000 1000", "02 9000 3000" }, numbers.Select(n => n.TheNumber).OrderBy(n => n));
                 var roles = App.Data.WebApi.GetPersonRoles(config.UserID, config.Password, App.ClientVersion, 0).Where(r => r.PersonID == person.PersonID);
                 Assert.Equal(new[] { 7 }, roles.Select(r => r.RoleID));
 
@@ -179,6 +182,22 @@ namespace AldeTro.Tests.Jobs
                 Assert.StartsWith("== PersonEditActivity", Do("menu Edit"));
                 roles = App.Data.WebApi.GetPersonRoles(config.UserID, config.Password, App.ClientVersion, 0).Where(r => r.PersonID == 105 && r.DateExpired == DateTime.MinValue);
                 Assert.Equal(new[] { 1 }, roles.Select(r => r.RoleID));
+
+                // A role the dialog does not offer stays, and a second stored address is kept.
+                var familyCompany = new PersonRole { PersonRoleID = 99, PersonID = 104, RoleID = 10, DateEffective = new DateTime(2020, 1, 1) };
+                var postal = new Address { AddressID = 1099, PersonID = 104, Address1 = "PO Box 7" };
+                MainThread.Invoke(() =>
+                {
+                    App.Data.TalrotoSql.Roles.Insert(new Role { RoleID = 10, RoleDescription = "Family Company" });
+                    App.Data.TalrotoSql.PersonRoles.Insert(familyCompany);
+                    App.Data.TalrotoSql.Addresses.Insert(postal);
+                });
+                screen = Do("tap Role", "choose OK", "menu Save");
+                Assert.StartsWith("== PersonTabActivity \"Mary Collins\"", screen);
+                Assert.Contains("PO Box 7", screen);
+                roles = App.Data.WebApi.GetPersonRoles(config.UserID, config.Password, App.ClientVersion, 0).Where(r => r.PersonID == 104 && r.DateExpired == DateTime.MinValue);
+                Assert.Equal(new[] { 1, 9, 10 }, roles.Select(r => r.RoleID).OrderBy(id => id));
+                MainThread.Invoke(() => App.Data.TalrotoSql.Addresses.Delete(postal));
             }
             finally
             {
@@ -235,7 +254,7 @@ namespace AldeTro.Tests.Jobs
 
                 Do("menu Add note",
                     "tap Subject", "type Subject Race plan", "choose OK",
-                    "tap Details", "type Details Spring campaign", "choose OK",
+                    "tap Details", "type Details Spring campaign\nthen the Derby", "choose OK",
                     "tap Horse", "choose River Star",
                     "tap Follow up", "tap Follow up date", "type datePicker " + DateTime.Today.AddDays(9).ToString("yyyy-MM-dd"), "choose OK");
                 screen = Do("menu Save", "tap Notes");
@@ -243,9 +262,14 @@ namespace AldeTro.Tests.Jobs
                 var added = notes().Single(n => n.NotesSubject == "Race plan");
                 Assert.Equal((251, DateTime.Today.AddDays(9)), (added.LinkHorseID, added.FollowUpDate.Date));
 
+                // Edited, it keeps its follow-up date and one break per line.
+                Do("tap #0", "choose Edit note", "tap Subject", "type Subject Race plans", "choose OK", "menu Save");
+                added = notes().Single(n => n.NotesSubject == "Race plans");
+                Assert.Equal(("Spring campaign\r\nthen the Derby", DateTime.Today.AddDays(9)), (added.Notes, added.FollowUpDate.Date));
+
                 screen = Do("tap #0", "choose Delete note", "choose Delete");
                 Assert.DoesNotContain("Race plan", screen);
-                Assert.DoesNotContain(notes(), n => n.NotesSubject == "Race plan");
+                Assert.DoesNotContain(notes(), n => n.NotesSubject == "Race plans");
             }
             finally
             {

@@ -115,6 +115,14 @@ namespace AldeTro.Tests.Jobs
                 Do("tap Breeding");
                 Do("tap Served");
                 Assert.Contains("Toast: This Mare (Autumn Rose) is already recorded as being pregnant for season 2025.", Do("menu Save"));
+
+                // For provider 452 a bleeder's days to clear give its cleared date.
+                Session.LogIn("coast", "coast602");
+                Do("tap Entry");
+                Do("tap #1");
+                Do("tap Sea Breeze");
+                Do("tap Select");
+                Assert.Contains("Date Cleared | " + DateTime.Today.AddDays(90).ToShortDateString(), Do("tap Bleeder - first"));
             }
             finally
             {

@@ -1,8 +1,10 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using AldeTro.Tests.Host;
+using AndroidHost;
 using Xunit;
 
 namespace AldeTro.Tests.Jobs
@@ -53,6 +55,19 @@ namespace AldeTro.Tests.Jobs
                 Assert.StartsWith("== ReportGridPage \"Last 30 days\"", screen);
                 Assert.Contains("| Silver Comet | Lameness examination | 90.00 | Dr Sarah Lee", screen);
                 Assert.Contains("| Kingsford | Shoeing - full set | 120.00 | Jim Walsh", screen);
+
+                // On a German device the list view still reads the Server's 47.5 as 47.5.
+                var culture = MainThread.Invoke(() => CultureInfo.CurrentCulture);
+                MainThread.Invoke(() => CultureInfo.CurrentCulture = new CultureInfo("de-DE"));
+                try
+                {
+                    screen = Do("menu List view");
+                }
+                finally
+                {
+                    MainThread.Invoke(() => CultureInfo.CurrentCulture = culture);
+                }
+                Assert.Contains("Label \"47,50\"", screen);
             }
             finally
             {

@@ -81,7 +81,7 @@ namespace AldeTro.Tests.Jobs
         /// <summary>
         /// A port on this machine that nothing listens on.
         /// </summary>
-        static int ClosedPort()
+        internal static int ClosedPort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using AldeTro.Tests.Host;
 using Xunit;
 
@@ -41,6 +43,35 @@ namespace AldeTro.Tests.Jobs
             var note = App.Data.WebApi.GetNotesForEntity(config.UserID, config.Password, 204, "Horse", App.ClientVersion).Single(n => n.Notes == "Covered three mares this week");
             Assert.Equal(photo.PhotoID, note.PhotoID);
             Assert.Equal("Horse progress", note.SubType);
+
+            // Text pasted with Windows line breaks keeps one break per line.
+            Do("menu Write note");
+            Do("tap Text");
+            Do("type \"Text Note\" Shod all round\r\nTrimmed the colts");
+            Do("choose OK");
+            Do("menu Save");
+            Assert.Contains(App.Data.WebApi.GetNotesForEntity(config.UserID, config.Password, 204, "Horse", App.ClientVersion), n => n.Notes == "Shod all round\r\nTrimmed the colts");
+        }
+
+        [Fact]
+        public void APreRaceNoteThatCannotLoadItsRaceCanStillBeWritten()
+        {
+            Session.LogIn("jane", "grange20");
+            Do("tap Runners");
+            Do("hold Silver Comet");
+            var proxy = HttpClient.DefaultProxy;
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + SyncJobTests.ClosedPort());
+            string screen;
+            try
+            {
+                screen = Do("choose Pre-Race Text Note");
+            }
+            finally
+            {
+                HttpClient.DefaultProxy = proxy;
+            }
+            Assert.StartsWith("== NoteEntryActivity \"Text Note\"", screen);
+            Assert.Contains("Toast: Unable to load the race.", screen);
         }
     }
 }

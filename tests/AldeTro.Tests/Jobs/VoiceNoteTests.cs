@@ -66,6 +66,19 @@ namespace AldeTro.Tests.Jobs
             Do("tap Horses");
             Do("tap Silver Comet");
             Do("menu Voice note");
+
+            // A recording that cannot take its file name is reported and keeps no note.
+            var taken = Enumerable.Range(0, 60).Select(s => Path.Combine(ExternalFiles, "Silver_Comet_" + DateTime.Now.AddSeconds(s).ToString("yyyyMMddHHmmss") + ".mp3")).ToArray();
+            Directory.CreateDirectory(ExternalFiles);
+            foreach (var file in taken)
+                File.WriteAllText(file, "");
+            Do("tap btnRecord");
+            var stopped = Do("tap btnStop");
+            foreach (var file in taken)
+                File.Delete(file);
+            Assert.Contains("Toast: Unable to save the recording.", stopped);
+            Assert.DoesNotContain("Recording Saved!", stopped);
+
             Do("tap btnRecord");
             Do("tap btnStop");
             File.WriteAllBytes(Path.Combine(ExternalFiles, "refused.mp3"), new byte[] { 1, 2, 3 });

@@ -190,21 +190,22 @@ namespace AldeTro.UI.Forms.Pages
                         var value = row[columnName].ToString();
 
                         // Values stay as the raw strings from the service unless both a format and
-                        // a value exist; parsing uses the current culture and throws on text that
-                        // does not parse.
+                        // a value exist; the service's text is culture-invariant, so it is parsed
+                        // that way (throwing on text that does not parse) and shown in the
+                        // current culture.
                         if (!string.IsNullOrEmpty(col.Format) && !string.IsNullOrEmpty(value))
                         {
                             if (col.Type == "System.Decimal")
                             {
-                                value = decimal.Parse(value).ToString(col.Format);
+                                value = decimal.Parse(value, System.Globalization.CultureInfo.InvariantCulture).ToString(col.Format);
                             }
                             else if (col.Type == "System.Integer")
                             {
-                                value = int.Parse(value).ToString(col.Format);
+                                value = int.Parse(value, System.Globalization.CultureInfo.InvariantCulture).ToString(col.Format);
                             }
                             else if (col.Type == "System.DateTime")
                             {
-                                value = DateTime.Parse(value).ToString(col.Format);
+                                value = DateTime.Parse(value, System.Globalization.CultureInfo.InvariantCulture).ToString(col.Format);
                             }
                         }
 

@@ -228,12 +228,11 @@ namespace AldeTro.UI.HorseList.ListItems
                 }
             }
 
-            // A slipped result clears the due date and service date, so later branches treat the
-            // mare as neither in foal nor served.
+            // A slipped result clears the due date, so later branches do not treat the mare as in
+            // foal; a service date this season is kept for the slipped line of status2.
             if (result.Equals("Slipped", stringComparison))
             {
                 dueToFoal = DateTime.MinValue;
-                lsd = DateTime.MinValue;
             }
 
             if (lsd != DateTime.MinValue)

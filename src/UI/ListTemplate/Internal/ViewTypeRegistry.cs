@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 
 namespace AldeTro.UI.ListTemplate.Internal
 {
@@ -10,6 +11,17 @@ namespace AldeTro.UI.ListTemplate.Internal
 	internal static class ViewTypeRegistry
 	{
 		private static readonly ConcurrentDictionary<Type, int> ViewTypes = new ConcurrentDictionary<Type, int>();
+
+		/// <summary>
+		/// Every cell class of the app is registered up front, because a list reads the view type
+		/// count once, when its adapter is set; a class first created later would get an index
+		/// beyond it.
+		/// </summary>
+		static ViewTypeRegistry ()
+		{
+			foreach (var type in typeof(Cell).Assembly.GetTypes ().Where (t => typeof(Cell).IsAssignableFrom (t) && !t.IsAbstract))
+				Register (type);
+		}
 
 		public static int Count {
 			get { return ViewTypes.Count; }
